@@ -1,0 +1,27 @@
+using Agilent.B1500.Instrumentation.Models.TalroBex.Primitives;
+
+namespace Agilent.B1500.Test.Methods.PrimitiveTest
+{
+    public class ChannelUnitPortScriptProviderSet : ChannelUnitPortSetupProviderSet
+    {
+        static readonly ChannelUnitPortSetupProvider[] scriptProviders;
+
+        protected override ChannelUnitPortSetupProvider[] GetProviders()
+        {
+            return scriptProviders;
+        }
+
+        public ChannelUnitPortScriptProviderSet()
+        {
+        }
+    
+        static ChannelUnitPortScriptProviderSet()
+        {
+            scriptProviders = new ChannelUnitPortSetupProvider[] {
+                                 new SmuPortScriptProvider(),
+                                 new CmuPortScriptProvider(),
+                                 new SpguPortScriptProvider()
+                             };
+        }
+    }
+}

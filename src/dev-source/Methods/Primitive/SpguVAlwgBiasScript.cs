@@ -1,0 +1,40 @@
+using System.Xml.Serialization;
+using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives;
+using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
+using Agilent.B1500.Transport;
+
+namespace Agilent.B1500.Test.Methods.PrimitiveTest
+{
+	[XmlRoot("SpguVAlwgBiasScript", Namespace = "Agilent.B1500.Test.Methods.PrimitiveTest")]
+	public class SpguVAlwgBiasScript : SpguVAlwgBiasSetup, ISpguVAlwgBiasScript
+	{
+		public SpguVAlwgBiasScript()
+		{
+		}
+		
+		protected SpguVAlwgBiasScript(SpguVAlwgBiasScript x)
+			: base(x)
+		{
+		}
+
+		public override object Clone()
+		{
+			return new SpguVAlwgBiasScript(this);
+		}
+
+		public void Evaluate(IScriptContext context)
+		{
+		}
+		
+		public void Pack(IParameterPack package, int index)
+		{
+			Throw.ForNull(package);
+			
+			package.AddParameter("Measurement.Bias.Source", index, 0.0);
+		}
+
+        public void Unpack(IParameterPack package, int index)
+        {
+        }
+	}
+}
