@@ -506,7 +506,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 
             if (Synchronous.Enabled)
             {
-                if (Synchronous is Test.Methods.PrimitiveTest.ServiceInterface.IScript spawnedScript)
+                if (Synchronous is IScript spawnedScript)
                 {
                     spawnedScript.Evaluate(context);
                 }

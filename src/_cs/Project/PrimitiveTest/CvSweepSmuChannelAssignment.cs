@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Agilent.B1500.DataModels;
-using Agilent.B1500.Instrumentation.Models.TalroBex.Primitives;
-using Agilent.B1500.Instrumentation.Models.TalroBex.Primitives.ServiceInterface;
+using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives;
+using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
 using Agilent.B1500.ObjectModels;

@@ -1,5 +1,5 @@
 using System;
-using Agilent.B1500.Instrumentation.Models.TalroBex.Primitives.ServiceInterface;
+using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
 using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
 using Agilent.B1500.Test.Methods.ServiceInterface;

@@ -1,6 +1,6 @@
 using System;
-using Agilent.B1500.Instrumentation.Models.TalroBex.Primitives;
-using Agilent.B1500.Instrumentation.Models.TalroBex.Primitives.ServiceInterface;
+using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives;
+using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterface;
 using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
 
 namespace Agilent.B1500.Test.Methods.PrimitiveTest

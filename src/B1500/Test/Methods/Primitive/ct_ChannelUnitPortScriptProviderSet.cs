@@ -1,4 +1,4 @@
-using Agilent.B1500.Instrumentation.Models.TalroBex.Primitives;
+using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives;
 
 namespace Agilent.B1500.Test.Methods.PrimitiveTest
 {

@@ -2,8 +2,8 @@ using System;
 using System.Xml.Serialization;
 
 using Agilent.B1500.DataModels;
-using Agilent.B1500.Instrumentation.Models.TalroBex.Primitives;
-using Agilent.B1500.Instrumentation.Models.TalroBex.Primitives.ServiceInterface;
+using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives;
+using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterface;
 using Agilent.B1500.Transport;
 using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
 using Agilent.B1500.Test.Methods.ServiceInterface;

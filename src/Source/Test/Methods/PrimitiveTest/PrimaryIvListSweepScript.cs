@@ -4,7 +4,6 @@ using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.AgB1500A.Intrinsics;
 using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives;
 using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
-using Agilent.EasyExpert;
 
 namespace Agilent.B1500.Test.Methods.PrimitiveTest
 {

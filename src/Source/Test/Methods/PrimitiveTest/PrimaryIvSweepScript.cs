@@ -5,7 +5,6 @@ using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives;
 using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
 using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
-using Agilent.EasyExpert;
 using IPostOutputScript = Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface.IPostOutputScript;
 
 namespace Agilent.B1500.Test.Methods.PrimitiveTest

@@ -202,10 +202,10 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
         {
             Throw.ForNull(stream);
 
-            PrimitiveTestSetup testSetup = new PrimitiveTestSetup("MultiChannelSpguScript");
+            Transport.PrimitiveTestSetup testSetup = new Transport.PrimitiveTestSetup("MultiChannelSpguScript");
             Pack(testSetup.CreateTestParameterPack( ));
 
-            using (PackageTransporter trans = new TestSetupPackage(new TestSetup("MultiChannelSpguScript", testSetup)).CreateTransporter( ))
+            using (PackageTransporter trans = new TestSetupPackage(new Transport.TestSetup("MultiChannelSpguScript", testSetup)).CreateTransporter( ))
             {
                 trans.StoreTo(stream);
             }
@@ -217,8 +217,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 
             using (PackageTransporter trans = new PackageTransporter(stream))
             {
-                TestSetup setup = new TestSetupPackage(trans).TestSetup;
-                PrimitiveTestSetup primitive = null;
+                Transport.TestSetup setup = new TestSetupPackage(trans).TestSetup;
+                Transport.PrimitiveTestSetup primitive = null;
 
                 setup.GetSetup(ref primitive);
 

@@ -1,0 +1,15 @@
+using Agilent.B1500.DataModels;
+using Agilent.B1500.InterOpModels;
+using Agilent.B1500.Test.Methods.ServiceInterface;
+using Agilent.B1500.Transport;
+
+namespace Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface {
+	public
+	interface IDataProcessDefinition {
+
+		IMacroDefinitionSet AnalysisMacros { get; }
+		IMacroDefinitionSet OperationMacros { get; }
+
+	}
+
+}

@@ -1,0 +1,11 @@
+using Agilent.B1500.Test.Methods.ServiceInterface;
+
+namespace Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface {
+	public
+	interface IMultiChannelSpguAlwgScript {
+
+		IAlwgData Waveform { get; set; }
+
+	}
+
+}

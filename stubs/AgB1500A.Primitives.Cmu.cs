@@ -1,0 +1,409 @@
+// Stand-in for the B1500A instrument's primitive setups (Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives): the CMU's
+// port, bias and capacitance monitor setups, and the measurement-wide setups (timing, wait time, selector relays).
+// Plain data holders. Written from how the primitive tests plug-in calls it.
+using System;
+using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterface;
+using Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
+
+namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
+{
+	// CMU.
+
+	public class CmuPortSetup : ChannelUnitPortSetup
+	{
+		private CmuDescriptor cmuDscr;
+
+		public CmuPortSetup(ISetupContext context, CmuDescriptor cmuDscr)
+			: base(context)
+		{
+			if (cmuDscr == null) throw new ArgumentNullException("cmuDscr");
+			this.cmuDscr = cmuDscr;
+		}
+
+		protected CmuPortSetup(CmuPortSetup x)
+			: base(x)
+		{
+			cmuDscr = x.cmuDscr;
+		}
+
+		public virtual CmuDescriptor CmuDscr
+		{
+			get { return cmuDscr; }
+			set
+			{
+				if (value == null) throw new ArgumentNullException("value");
+				cmuDscr = value;
+			}
+		}
+
+		public override ResourceDescriptor ResDscr
+		{
+			get { return CmuDscr; }
+			set { CmuDscr = (CmuDescriptor)value; }
+		}
+
+		public override object Clone()
+		{
+			return new CmuPortSetup(this);
+		}
+	}
+
+	public class CmuVBiasSetup : ChannelUnitBiasSetup
+	{
+		private CmuDescriptor cmuDscr;
+		private IQualifiedDouble source;
+
+		public CmuVBiasSetup(ISetupContext context, CmuDescriptor cmuDscr)
+			: base(context)
+		{
+			if (cmuDscr == null) throw new ArgumentNullException("cmuDscr");
+			this.cmuDscr = cmuDscr;
+			source = Num.Q(0.0);
+		}
+
+		protected CmuVBiasSetup(CmuVBiasSetup x)
+			: base(x)
+		{
+			cmuDscr = x.cmuDscr;
+			source = x.source;
+		}
+
+		public CmuDescriptor CmuDscr
+		{
+			get { return cmuDscr; }
+			set
+			{
+				if (value == null) throw new ArgumentNullException("value");
+				cmuDscr = value;
+			}
+		}
+
+		public override ResourceDescriptor ResDscr
+		{
+			get { return CmuDscr; }
+			set { CmuDscr = (CmuDescriptor)value; }
+		}
+
+		// The DC bias, volts.
+		public virtual IQualifiedDouble Source
+		{
+			get { return source; }
+			set { source = value; }
+		}
+
+		public override object Clone()
+		{
+			return new CmuVBiasSetup(this);
+		}
+	}
+
+	// The impedance parameters the CMU measures.
+	public class CmuImpedanceModeSetting
+	{
+		public static readonly IDescriptor CpG = new Descriptor("CP-G");
+
+		private IDescriptor mode;
+
+		public CmuImpedanceModeSetting()
+		{
+			mode = CpG;
+		}
+
+		public IDescriptor Mode
+		{
+			get { return mode; }
+			set { mode = value; }
+		}
+	}
+
+	// Conversions of the CMU's measured data.
+	public static class CmuCmDataConverter
+	{
+		// The measurement frequency, hertz.
+		public delegate double GetFrequency();
+	}
+
+	public class CmuCMonitorSetup : ChannelUnitMonitorSetup
+	{
+		private static readonly IDescriptor autoRanging = Intrinsics.CmuRanging.Mode.Auto;
+		private static readonly IDescriptorSet rangingModes = Intrinsics.CmuRanging.Mode.Set;
+
+		private CmuDescriptor cmuDscr;
+		private CmuImpedanceModeSetting setting;
+		private CmuCmDataConverter.GetFrequency getFrequency;
+		private IDescriptor rangingMode;
+		private IQualifiedDouble rangeBoundary;
+		private string acMonitorName;
+		private string dcMonitorName;
+
+		public CmuCMonitorSetup(ISetupContext context, CmuDescriptor cmuDscr, CmuImpedanceModeSetting setting,
+			CmuCmDataConverter.GetFrequency getFrequency)
+			: base(context)
+		{
+			if (cmuDscr == null || setting == null || getFrequency == null) throw new ArgumentNullException();
+			this.cmuDscr = cmuDscr;
+			this.setting = setting;
+			this.getFrequency = getFrequency;
+			rangingMode = autoRanging;
+			rangeBoundary = new IntegralQualifiedDouble(50);
+			acMonitorName = "Cp";
+			dcMonitorName = "G";
+		}
+
+		protected CmuCMonitorSetup(CmuCMonitorSetup x)
+			: base(x)
+		{
+			cmuDscr = x.cmuDscr;
+			setting = x.setting;
+			getFrequency = x.getFrequency;
+			rangingMode = x.rangingMode;
+			rangeBoundary = x.rangeBoundary;
+			acMonitorName = x.acMonitorName;
+			dcMonitorName = x.dcMonitorName;
+		}
+
+		public CmuDescriptor CmuDscr
+		{
+			get { return cmuDscr; }
+			set
+			{
+				if (value == null) throw new ArgumentNullException("value");
+				cmuDscr = value;
+			}
+		}
+
+		public override ResourceDescriptor ResDscr
+		{
+			get { return CmuDscr; }
+			set { CmuDscr = (CmuDescriptor)value; }
+		}
+
+		public CmuImpedanceModeSetting Setting
+		{
+			get { return setting; }
+		}
+
+		// The measurement frequency in effect.
+		public double Frequency
+		{
+			get { return getFrequency(); }
+		}
+
+		public virtual IDescriptor RangingMode
+		{
+			get { return rangingMode; }
+			set { rangingMode = value; }
+		}
+
+		public IDescriptorSet RangingModes
+		{
+			get { return rangingModes; }
+		}
+
+		// The impedance range, ohms.
+		public virtual IQualifiedDouble RangeBoundary
+		{
+			get { return rangeBoundary; }
+			set { rangeBoundary = value; }
+		}
+
+		public int RangeBoundaryValue
+		{
+			get { return (int)Math.Round(Num.V(RangeBoundary)); }
+			set { RangeBoundary = new IntegralQualifiedDouble(value); }
+		}
+
+		// The names of the primary (AC) and secondary (DC) measured data.
+		public string AcMonitorName
+		{
+			get { return acMonitorName; }
+			set { acMonitorName = value; }
+		}
+
+		public string DcMonitorName
+		{
+			get { return dcMonitorName; }
+			set { dcMonitorName = value; }
+		}
+
+		public override object Clone()
+		{
+			return new CmuCMonitorSetup(this);
+		}
+	}
+
+	// Measurement-wide setups.
+
+	// Hold time before the first step and delay time before each measurement, seconds.
+	public class IvSweepTimingSetup : Setup
+	{
+		private IQualifiedDouble holdTime;
+		private IQualifiedDouble delayTime;
+
+		public IvSweepTimingSetup(ISetupContext context)
+			: base(context)
+		{
+			holdTime = Num.Q(0.0);
+			delayTime = Num.Q(0.0);
+		}
+
+		protected IvSweepTimingSetup(IvSweepTimingSetup x)
+			: base(x)
+		{
+			holdTime = x.holdTime;
+			delayTime = x.delayTime;
+		}
+
+		public virtual IQualifiedDouble HoldTime
+		{
+			get { return holdTime; }
+			set { holdTime = value; }
+		}
+
+		public virtual IQualifiedDouble DelayTime
+		{
+			get { return delayTime; }
+			set { delayTime = value; }
+		}
+
+		public override object Clone()
+		{
+			return new IvSweepTimingSetup(this);
+		}
+	}
+
+	// The wait times the instrument inserts: coefficient x its initial wait + offset, for sources and monitors.
+	public class WaitTimeSetup : Setup
+	{
+		private IQualifiedDouble sourceCoeff;
+		private IQualifiedDouble sourceOffset;
+		private IDescriptor sourceStat;
+		private IQualifiedDouble monitorCoeff;
+		private IQualifiedDouble monitorOffset;
+		private IDescriptor monitorStat;
+
+		public WaitTimeSetup(ISetupContext context)
+			: base(context)
+		{
+			sourceCoeff = Num.Q(1.0);
+			sourceOffset = Num.Q(0.0);
+			sourceStat = SmuOptions.On;
+			monitorCoeff = Num.Q(1.0);
+			monitorOffset = Num.Q(0.0);
+			monitorStat = SmuOptions.On;
+		}
+
+		protected WaitTimeSetup(WaitTimeSetup x)
+			: base(x)
+		{
+			sourceCoeff = x.sourceCoeff;
+			sourceOffset = x.sourceOffset;
+			sourceStat = x.sourceStat;
+			monitorCoeff = x.monitorCoeff;
+			monitorOffset = x.monitorOffset;
+			monitorStat = x.monitorStat;
+		}
+
+		public virtual IQualifiedDouble SourceCoeff
+		{
+			get { return sourceCoeff; }
+			set { sourceCoeff = value; }
+		}
+
+		public virtual IQualifiedDouble SourceOffset
+		{
+			get { return sourceOffset; }
+			set { sourceOffset = value; }
+		}
+
+		public virtual IDescriptor SourceStat
+		{
+			get { return sourceStat; }
+			set { sourceStat = value; }
+		}
+
+		public virtual IQualifiedDouble MonitorCoeff
+		{
+			get { return monitorCoeff; }
+			set { monitorCoeff = value; }
+		}
+
+		public virtual IQualifiedDouble MonitorOffset
+		{
+			get { return monitorOffset; }
+			set { monitorOffset = value; }
+		}
+
+		public virtual IDescriptor MonitorStat
+		{
+			get { return monitorStat; }
+			set { monitorStat = value; }
+		}
+
+		public override object Clone()
+		{
+			return new WaitTimeSetup(this);
+		}
+	}
+
+	// The states of the selector's semiconductor relays.
+	public static class SemiconductorRelayState
+	{
+		public static readonly IDescriptor Open = new Descriptor("OPEN");
+		public static readonly IDescriptor Close = new Descriptor("CLOSE");
+		public static readonly IDescriptor Default = Open;
+		public static readonly IDescriptorSet Set = Options.Set(Open, Close);
+
+		public static IDescriptor FindInSet(string name)
+		{
+			return Options.Find(name, Set);
+		}
+	}
+
+	// The semiconductor relays of the 16440A selector on channels 1 and 3.
+	public class SelectorSemiconductorRelaySetup : Setup
+	{
+		private IDescriptor channel1;
+		private IDescriptor channel3;
+		private bool enabled;
+
+		public SelectorSemiconductorRelaySetup(ISetupContext context)
+			: base(context)
+		{
+			channel1 = SemiconductorRelayState.Default;
+			channel3 = SemiconductorRelayState.Default;
+		}
+
+		protected SelectorSemiconductorRelaySetup(SelectorSemiconductorRelaySetup x)
+			: base(x)
+		{
+			channel1 = x.channel1;
+			channel3 = x.channel3;
+			enabled = x.enabled;
+		}
+
+		public bool Enabled
+		{
+			get { return enabled; }
+			set { enabled = value; }
+		}
+
+		public virtual IDescriptor Channel1
+		{
+			get { return channel1; }
+			set { channel1 = value; }
+		}
+
+		public virtual IDescriptor Channel3
+		{
+			get { return channel3; }
+			set { channel3 = value; }
+		}
+
+		public override object Clone()
+		{
+			return new SelectorSemiconductorRelaySetup(this);
+		}
+	}
+}
