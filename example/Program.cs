@@ -1,0 +1,169 @@
+// The host example: does the host program's part for the primitive tests plug-in and no more.
+// It loads the catalog, exports a test's default setup to a setup file, imports a setup file through the
+// catalog and runs it on the stand-in instrument, printing the result vectors and the summary notes.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using Agilent.B1500;
+using Agilent.B1500.Analysis.Methods;
+using Agilent.B1500.DataModels;
+using Agilent.B1500.Nls;
+using Agilent.B1500.Scripting;
+using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
+
+namespace Agilent.B1500.Test.Methods.PrimitiveTest.Example
+{
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+			try
+			{
+				return Run(args, Console.Out);
+			}
+			catch (Exception x) when (x is NlsException || x is ArgumentException || x is FormatException || x is IOException)
+			{
+				Console.Error.WriteLine("error: " + Describe(x));
+				return 1;
+			}
+		}
+
+		public static int Run(string[] args, TextWriter output)
+		{
+			StandardPrimitiveTestCatalog catalog = new StandardPrimitiveTestCatalog();
+			string command = args.Length > 0 ? args[0] : "";
+			switch (command)
+			{
+				case "list":
+					List(catalog, output);
+					return 0;
+				case "export":
+					if (args.Length != 3) break;
+					Export(catalog, args[1], args[2]);
+					output.WriteLine("exported \"{0}\" to {1}", args[1], args[2]);
+					return 0;
+				case "run":
+					if (args.Length < 2) break;
+					RunSetup(catalog, args[1], output, ParseVariables(args, 2));
+					return 0;
+			}
+			output.WriteLine("usage: list | export \"<test name>\" <file> | run <file> [name=value ...]");
+			return 2;
+		}
+
+		public static void List(StandardPrimitiveTestCatalog catalog, TextWriter output)
+		{
+			IPrimitiveTestCatalog all = catalog;
+			for (int i = 0; i < all.Count; i++)
+			{
+				PrimitiveTestProvider provider = catalog[i];
+				System.Drawing.Image icon = provider.Profile.Icon;
+				output.WriteLine("{0}\t{1}\ticon {2}x{3}", provider.Name, provider.Description, icon.Width, icon.Height);
+			}
+		}
+
+		public static void Export(StandardPrimitiveTestCatalog catalog, string name, string file)
+		{
+			PrimitiveTestSetup setup = Find(catalog, name).CreateSetup();
+			Transport.TestSetup envelope;
+			setup.Export(out envelope);
+			using (StreamWriter writer = new StreamWriter(file, false, new UTF8Encoding(false)))
+			{
+				envelope.Write(writer);
+			}
+		}
+
+		public static PrimitiveTestSetup Import(StandardPrimitiveTestCatalog catalog, string file)
+		{
+			Transport.TestSetup envelope;
+			using (StreamReader reader = new StreamReader(file))
+			{
+				envelope = Transport.TestSetup.Read(reader);
+			}
+			PrimitiveTestSetup setup = catalog.ImportSetup(envelope);
+			if (setup == null)
+			{
+				throw new ArgumentException("No test of the catalog reads " + file);
+			}
+			return setup;
+		}
+
+		public static AnalysisSuite RunSetup(StandardPrimitiveTestCatalog catalog, string file, TextWriter output, ScriptContext variables)
+		{
+			PrimitiveTestSetup setup = Import(catalog, file);
+			setup.SetExternalScriptContextQuery(() => variables);
+			setup.Evaluate(variables);
+			setup.DefineChannels();
+			setup.DefineDataProcess();
+			AnalysisSuiteSelector selector = new AnalysisSuiteSelector();
+			setup.BindOutput(selector);
+			setup.Run();
+			AnalysisSuite suite = (AnalysisSuite)setup.AnalysisSuite;
+			Print(suite, output);
+			return suite;
+		}
+
+		private static void Print(AnalysisSuite suite, TextWriter output)
+		{
+			if (suite == null || suite.VectorDataSet == null)
+			{
+				output.WriteLine("(no data)");
+				return;
+			}
+			for (int i = 0; i < suite.VectorDataSet.Count; i++)
+			{
+				IDatumDescriptor datum = suite.VectorDataSet[i].Key;
+				IQualifiedDoubleVectorCollection vectors = suite.VectorDataSet[i].Value.Value;
+				for (int j = 0; j < vectors.Count; j++)
+				{
+					StringBuilder line = new StringBuilder(vectors.Count > 1 ? datum.Name + "[" + j + "] =" : datum.Name + " =");
+					foreach (IQualifiedDouble value in vectors[j])
+					{
+						line.Append(' ').Append(value.Value.ToString("G6", CultureInfo.InvariantCulture));
+					}
+					output.WriteLine(line);
+				}
+			}
+			for (int i = 0; i < suite.ScalarDataSet.Count; i++)
+			{
+				output.WriteLine("{0} = {1}", suite.ScalarDataSet[i].Key.Name, suite.ScalarDataSet[i].Value);
+			}
+			foreach (string note in suite.Setup.Vector.Graph.Notes)
+			{
+				output.WriteLine(note);
+			}
+		}
+
+		private static PrimitiveTestProvider Find(StandardPrimitiveTestCatalog catalog, string name)
+		{
+			IPrimitiveTestCatalog all = catalog;
+			for (int i = 0; i < all.Count; i++)
+			{
+				if (catalog[i].Name == name) return catalog[i];
+			}
+			throw new ArgumentException("No test named \"" + name + "\" in the catalog");
+		}
+
+		// The host's variables (name=value on the command line), as the host's program would hold them.
+		private static ScriptContext ParseVariables(string[] args, int start)
+		{
+			ScriptContext context = new ScriptContext();
+			for (int i = start; i < args.Length; i++)
+			{
+				int eq = args[i].IndexOf('=');
+				if (eq <= 0) throw new ArgumentException("Not a variable: " + args[i]);
+				context.Add(new Variable(args[i].Substring(0, eq), new QualifiedDouble(double.Parse(args[i].Substring(eq + 1), CultureInfo.InvariantCulture))));
+			}
+			return context;
+		}
+
+		private static string Describe(Exception x)
+		{
+			string text = x.GetType().Name + ": " + x.Message;
+			return x.InnerException == null ? text : text + " <- " + Describe(x.InnerException);
+		}
+	}
+}
