@@ -14,7 +14,7 @@ using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
 
 namespace Agilent.B1500.Test.Methods.PrimitiveTest.Example
 {
-	public static class Program
+	public static partial class Program
 	{
 		public static int Main(string[] args)
 		{

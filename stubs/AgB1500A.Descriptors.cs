@@ -1,5 +1,5 @@
 // Stand-in for the B1500A's resource descriptors (SMU, CMU, SPGU), their qualifiers and sets, the generic resource
-// descriptor interfaces and the SPA output modes. Written from how the primitive tests plug-in calls them.
+// descriptor interfaces, the SPA output modes and the setup option exceptions. Written from how the primitive tests plug-in calls them.
 // A concrete descriptor is named "SMU1", "CMU1", "SPGU1" (and "GNDU"); Parse reads exactly those names back and throws
 // ArgumentException on anything else. A virtual descriptor stands for a unit known only by a script or a placeholder
 // number: CreateVirtual(n) is named "VSMU<n>" ("VSPGU<n>", "VCMU<n>"), CreateVirtual() "VSMU", CreateVirtual(text) and
@@ -141,7 +141,6 @@ namespace Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterfa
 		public T this[int index]
 		{
 			get { return items[index]; }
-			set { items[index] = value; }
 		}
 
 		IResourceDescriptor IResourceDescriptorSet.this[int index]
@@ -153,12 +152,6 @@ namespace Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterfa
 		{
 			if (item == null) throw new ArgumentNullException("item");
 			items.Add(item);
-		}
-
-		public void Insert(int index, T item)
-		{
-			if (item == null) throw new ArgumentNullException("item");
-			items.Insert(index, item);
 		}
 
 		public int IndexOf(IResourceDescriptor item)

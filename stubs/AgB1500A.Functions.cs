@@ -57,11 +57,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 			context = x.context;
 		}
 
-		protected ISetupContext SetupContext
-		{
-			get { return context; }
-		}
-
 		public virtual int Var2Count
 		{
 			get { return 0; }
@@ -207,11 +202,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 	public class SpguTrigger
 	{
 		private MultiChannelSpguSetup spgu;
-
-		public MultiChannelSpguSetup Spgu
-		{
-			get { return spgu; }
-		}
 
 		public void Associate(MultiChannelSpguSetup spgu)
 		{
