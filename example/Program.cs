@@ -10,6 +10,8 @@ using Agilent.B1500.Analysis.Methods;
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Nls;
 using Agilent.B1500.Scripting;
+using Agilent.B1500.Scripting.Program;
+using Agilent.B1500.Scripting.Program.ServiceInterface;
 using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
 
 namespace Agilent.B1500.Test.Methods.PrimitiveTest.Example
@@ -49,8 +51,15 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.Example
 					if (args.Length < 2) break;
 					RunSetup(catalog, args[1], output, ParseVariables(args, 2));
 					return 0;
+				case "plugins":
+					ListPlugins(new StandardPrimitiveTestPluginProviderGroup(), output);
+					return 0;
+				case "plugin":
+					if (args.Length != 2) break;
+					RunPlugin(new StandardPrimitiveTestPluginProviderGroup(), args[1], output);
+					return 0;
 			}
-			output.WriteLine("usage: list | export \"<test name>\" <file> | run <file> [name=value ...]");
+			output.WriteLine("usage: list | export \"<test name>\" <file> | run <file> [name=value ...] | plugins | plugin \"<keyword>\"");
 			return 2;
 		}
 
@@ -93,7 +102,12 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.Example
 
 		public static AnalysisSuite RunSetup(StandardPrimitiveTestCatalog catalog, string file, TextWriter output, ScriptContext variables)
 		{
-			PrimitiveTestSetup setup = Import(catalog, file);
+			return Execute(Import(catalog, file), output, variables);
+		}
+
+		// Evaluates, defines the channels, binds the output and runs the setup, as the host runs a test.
+		public static AnalysisSuite Execute(PrimitiveTestSetup setup, TextWriter output, ScriptContext variables)
+		{
 			setup.SetExternalScriptContextQuery(() => variables);
 			setup.Evaluate(variables);
 			setup.DefineChannels();
@@ -104,6 +118,27 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.Example
 			AnalysisSuite suite = (AnalysisSuite)setup.AnalysisSuite;
 			Print(suite, output);
 			return suite;
+		}
+
+		public static void ListPlugins(IDefaultProgramComponentProviderGroup group, TextWriter output)
+		{
+			output.WriteLine(group.Name);
+			foreach (IProgramComponentProvider provider in group.GetProviderList())
+			{
+				output.WriteLine("\t" + provider.Keyword);
+			}
+		}
+
+		// Creates the setup through the provider with the keyword, as the program editor does, and runs it.
+		public static AnalysisSuite RunPlugin(IDefaultProgramComponentProviderGroup group, string keyword, TextWriter output)
+		{
+			IProgramComponentProvider provider = group.GetProgramComponentProvider(keyword);
+			if (provider == null)
+			{
+				throw new ArgumentException("No provider has the keyword \"" + keyword + "\"");
+			}
+			PluginSocket socket = (PluginSocket)provider.CreateProgramComponent();
+			return Execute((PrimitiveTestSetup)socket.Plugin.TestSetup, output, new ScriptContext());
 		}
 
 		private static void Print(AnalysisSuite suite, TextWriter output)

@@ -19,7 +19,5 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Functions.ServiceInterface { 
 namespace Agilent.B1500.Instrumentation.Models.Spa.Intrinsics { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.InterOpModels.ApplicationTest { internal static class NamespaceDoc { } }
-namespace Agilent.B1500.Scripting.Program { internal static class NamespaceDoc { } }
-namespace Agilent.B1500.Scripting.Program.ServiceInterface { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.Scripting.ServiceInterface { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.Instrumentation.Models.AgB220xA.Intrinsics { internal static class NamespaceDoc { } }

@@ -270,6 +270,12 @@ namespace Agilent.B1500.Test.Methods
 
 		public abstract bool CanCreate(ITestSetupPlugin plugin);
 
+		// The profile of the test whose plug-ins this provider creates.
+		public TestProfile TestProfile
+		{
+			get { return GetTestProfile(); }
+		}
+
 		protected abstract TestProfile GetTestProfile();
 	}
 }

@@ -1,0 +1,20 @@
+using Agilent.B1500.Scripting.Program;
+
+namespace Agilent.B1500.Test.Methods.PrimitiveTest
+{
+    /// <summary>
+    /// The program component provider group of the primitive tests this assembly provides, as the host loads it:
+    /// one plug-in socket provider a test setup plug-in provider.
+    /// </summary>
+    public class StandardPrimitiveTestPluginProviderGroup : PrimitiveTestPluginProviderGroup
+    {
+        public StandardPrimitiveTestPluginProviderGroup() : base("Primitive Test", CreateProviders(), CreateProviders()) { }
+
+        private static PluginSocketProvider[] CreateProviders()
+        {
+            return new PluginSocketProvider[] {
+                new PluginSocketProvider(new IvSweepTestSetupPluginProvider()),
+            };
+        }
+    }
+}
