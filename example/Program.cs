@@ -51,6 +51,14 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.Example
 					if (args.Length < 2) break;
 					RunSetup(catalog, args[1], output, ParseVariables(args, 2));
 					return 0;
+				case "matrix":
+					if (args.Length < 2) break;
+					RunMatrixSetup(catalog, args[1], output, ParseVariables(args, 2));
+					return 0;
+				case "swm":
+					if (args.Length != 2) break;
+					PrintSwmToModule(args[1], output);
+					return 0;
 				case "plugins":
 					ListPlugins(new StandardPrimitiveTestPluginProviderGroup(), output);
 					return 0;
@@ -59,7 +67,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.Example
 					RunPlugin(new StandardPrimitiveTestPluginProviderGroup(), args[1], output);
 					return 0;
 			}
-			output.WriteLine("usage: list | export \"<test name>\" <file> | run <file> [name=value ...] | plugins | plugin \"<keyword>\"");
+			output.WriteLine("usage: list | export \"<test name>\" <file> | run <file> [name=value ...] | matrix <file> [name=value ...] | swm <port> | plugins | plugin \"<keyword>\"");
 			return 2;
 		}
 
@@ -164,7 +172,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.Example
 			}
 			for (int i = 0; i < suite.ScalarDataSet.Count; i++)
 			{
-				output.WriteLine("{0} = {1}", suite.ScalarDataSet[i].Key.Name, suite.ScalarDataSet[i].Value);
+				output.WriteLine("{0} = {1}", suite.ScalarDataSet[i].Key.Name, suite.ScalarDataSet[i].Value.Evaluate().Value.ToString("G6", CultureInfo.InvariantCulture));
 			}
 			foreach (string note in suite.Setup.Vector.Graph.Notes)
 			{

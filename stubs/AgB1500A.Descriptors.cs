@@ -118,8 +118,15 @@ namespace Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterfa
 		}
 	}
 
+	// What every set of descriptors answers, whatever its kind of descriptor.
+	public abstract class ResourceDescriptorSetBase
+	{
+		// The index of the descriptor, or -1.
+		public abstract int IndexOf(IDescriptor item);
+	}
+
 	// A mutable list of descriptors of one kind.
-	public class ResourceDescriptorList<T> : IResourceDescriptorSet, IEnumerable<T> where T : ResourceDescriptor
+	public class ResourceDescriptorList<T> : ResourceDescriptorSetBase, IResourceDescriptorSet, IEnumerable<T> where T : ResourceDescriptor
 	{
 		private readonly List<T> items;
 
@@ -161,6 +168,11 @@ namespace Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterfa
 				if (items[i].Equals(item)) return i;
 			}
 			return -1;
+		}
+
+		public override int IndexOf(IDescriptor item)
+		{
+			return IndexOf(item as IResourceDescriptor);
 		}
 
 		public bool Contains(IResourceDescriptor item)
@@ -487,14 +499,14 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface
 	{
 		IDescriptorSet OutputModes { get; }
 	}
-
-	public interface IVirtualSmuQualifier : ISmuQualifier
-	{
-	}
 }
 
 namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterface
 {
+	public interface IVirtualSmuQualifier : ISmuQualifier
+	{
+	}
+
 	public class SmuQualifier : ISmuQualifier
 	{
 		private readonly string name;
@@ -623,6 +635,12 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 			: base(items)
 		{
 		}
+
+		// The set of the one unit.
+		public SmuDescriptorSet(SmuDescriptor item)
+			: base(new SmuDescriptor[] { item })
+		{
+		}
 	}
 
 	public class CmuRangingModeOutOfOptionsException : SetupOptionException
@@ -660,10 +678,31 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 		}
 	}
 
+	// A CMU of an SMU CMU unify unit (SCUU), which shares the unit's SMUs; the configured B1500A has none.
+	public class ScuuMfCmuQualifier : IResourceQualifier
+	{
+		public string Name
+		{
+			get { return "SCUU MFCMU"; }
+		}
+	}
+
+	// An SMU used by a setup together with the SCUU's CMU that it shares a unit with.
+	public class SimultaneousUseOfScuuResourcesException : Agilent.B1500.Nls.NlsException
+	{
+		public SimultaneousUseOfScuuResourcesException(string unit)
+			: base("The SMU " + unit + " cannot be used together with the CMU of its SMU CMU unify unit.")
+		{
+		}
+	}
+
+	// VName (the DC bias datum) defaults to "VC<n>" (CMU1: "VC1"); setting null restores the default.
 	public class CmuDescriptor : ResourceDescriptor
 	{
 		private static readonly IResourceQualifier mfCmu = new UnitQualifier("MFCMU");
 		private static readonly IResourceQualifier virtualCmu = new VirtualCmuQualifier();
+
+		private string vName;
 
 		private CmuDescriptor(string name, string number, IResourceQualifier qualifier)
 			: base(name, number, qualifier)
@@ -673,6 +712,13 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 		protected CmuDescriptor(CmuDescriptor x)
 			: base(x)
 		{
+			vName = x.vName;
+		}
+
+		public string VName
+		{
+			get { return vName ?? "VC" + Number; }
+			set { vName = string.IsNullOrEmpty(value) ? null : value; }
 		}
 
 		// "CMU<n>" (n >= 1).
@@ -710,7 +756,12 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 		{
 			CmuDescriptor result = CreateVirtual(script);
 			CmuDescriptor cmuUnit = unit as CmuDescriptor;
-			return cmuUnit == null ? result : new CmuDescriptor(result.Name, cmuUnit.Number, virtualCmu);
+			if (cmuUnit != null)
+			{
+				result = new CmuDescriptor(result.Name, cmuUnit.Number, virtualCmu);
+				result.VName = cmuUnit.VName;
+			}
+			return result;
 		}
 
 		public override ResourceDescriptor Clone()
@@ -814,7 +865,11 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 		}
 	}
 
-	public class SpguDescriptorSet : ResourceDescriptorList<SpguDescriptor>
+	public interface ISpguDescriptorSet : IResourceDescriptorSet
+	{
+	}
+
+	public class SpguDescriptorSet : ResourceDescriptorList<SpguDescriptor>, ISpguDescriptorSet
 	{
 		public SpguDescriptorSet()
 		{
@@ -822,6 +877,12 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 
 		public SpguDescriptorSet(IEnumerable<SpguDescriptor> items)
 			: base(items)
+		{
+		}
+
+		// The set of the one unit.
+		public SpguDescriptorSet(SpguDescriptor item)
+			: base(new SpguDescriptor[] { item })
 		{
 		}
 	}

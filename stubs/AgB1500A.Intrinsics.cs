@@ -152,6 +152,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Intrinsics
 		public static readonly SweepMode Single = new SweepMode("SINGLE");
 		public static readonly SweepMode Double = new SweepMode("DOUBLE");
 		public static readonly IDescriptorSet Loci = MakeSet(Single, Double);
+		// The scales of a sweep: the primitive setups' SweepScale options.
+		public static readonly IDescriptorSet Scales = Primitives.SweepScale.Set;
 
 		private SweepMode(string name)
 			: base(name)
@@ -161,6 +163,24 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Intrinsics
 		public static SweepMode FindInLoci(string name)
 		{
 			return Find<SweepMode>(name, Loci);
+		}
+	}
+
+	// What the sweep sources output after the sweep: their start or their stop value.
+	public sealed class PostSweepOutput : IntrinsicDescriptor
+	{
+		public static readonly PostSweepOutput Start = new PostSweepOutput("START");
+		public static readonly PostSweepOutput Stop = new PostSweepOutput("STOP");
+		public static readonly IDescriptorSet Set = MakeSet(Start, Stop);
+
+		private PostSweepOutput(string name)
+			: base(name)
+		{
+		}
+
+		public static PostSweepOutput FindInSet(string name)
+		{
+			return Find<PostSweepOutput>(name, Set);
 		}
 	}
 
@@ -182,20 +202,33 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Intrinsics
 		}
 	}
 
-	// The instrument channel a command addresses: the channel of a configured unit.
+	// The instrument channel a command addresses: the channel of a configured unit, and its number in the commands
+	// (0 when the channel is not numbered).
 	public sealed class Channel
 	{
 		private readonly ResourceDescriptor unit;
+		private readonly int number;
 
 		public Channel(ResourceDescriptor unit)
+			: this(unit, 0)
+		{
+		}
+
+		public Channel(ResourceDescriptor unit, int number)
 		{
 			if (unit == null) throw new ArgumentNullException("unit");
 			this.unit = unit;
+			this.number = number;
 		}
 
 		public ResourceDescriptor Unit
 		{
 			get { return unit; }
+		}
+
+		public int Number
+		{
+			get { return number; }
 		}
 
 		public override string ToString()

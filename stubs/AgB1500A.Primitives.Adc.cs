@@ -401,11 +401,16 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			configuration = x.configuration;
 		}
 
-		// Standard measurements, or pulsed ones (which average over a time only).
+		// Standard measurements, or pulsed ones (which average over a time only). HRC and HSC: the same for the I/V list
+		// sweep (with a pulsed channel, HSC); Spot and Waveform: the same for the multi channel I/V sweep.
 		public enum Configuration
 		{
 			Standard,
-			Pulsed
+			Pulsed,
+			HRC,
+			HSC,
+			Spot = Standard,
+			Waveform = Pulsed
 		}
 
 		public Configuration Configured
@@ -434,7 +439,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		{
 			get
 			{
-				return configuration == Configuration.Pulsed ?
+				return configuration == Configuration.Pulsed || configuration == Configuration.HSC ?
 					Options.Set(HsAdcAveragingSetup.AveragingMode.Time) : HsAdcAveragingSetup.AveragingMode.Set;
 			}
 		}

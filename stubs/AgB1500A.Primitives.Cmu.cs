@@ -53,6 +53,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	{
 		private CmuDescriptor cmuDscr;
 		private IQualifiedDouble source;
+		private bool dependent;
 
 		public CmuVBiasSetup(ISetupContext context, CmuDescriptor cmuDscr)
 			: base(context)
@@ -67,6 +68,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		{
 			cmuDscr = x.cmuDscr;
 			source = x.source;
+			dependent = x.dependent;
 		}
 
 		public CmuDescriptor CmuDscr
@@ -92,28 +94,79 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			set { source = value; }
 		}
 
+		// Whether the bias follows a sweep rather than being a source of its own.
+		public bool Dependent
+		{
+			get { return dependent; }
+			set { dependent = value; }
+		}
+
 		public override object Clone()
 		{
 			return new CmuVBiasSetup(this);
 		}
 	}
 
-	// The impedance parameters the CMU measures.
+	// The impedance parameters the CMU measures, and the datum name of each kind of quantity (C, L, G, R, Q, D, Y, Z, Th, B, X).
 	public class CmuImpedanceModeSetting
 	{
 		public static readonly IDescriptor CpG = new Descriptor("CP-G");
 
 		private IDescriptor mode;
+		private readonly System.Collections.Generic.Dictionary<string, string> names;
 
 		public CmuImpedanceModeSetting()
 		{
 			mode = CpG;
+			names = new System.Collections.Generic.Dictionary<string, string>();
+			names["C"] = "Cp";
+			names["L"] = "Lp";
+			names["G"] = "G";
+			names["R"] = "Rp";
+			names["Q"] = "Q";
+			names["D"] = "D";
+			names["Y"] = "Y";
+			names["Z"] = "Z";
+			names["Th"] = "Th";
+			names["B"] = "B";
+			names["X"] = "X";
 		}
 
 		public IDescriptor Mode
 		{
 			get { return mode; }
 			set { mode = value; }
+		}
+
+		public string CName { get { return NameOf("C"); } set { SetName("C", value); } }
+		public string LName { get { return NameOf("L"); } set { SetName("L", value); } }
+		public string GName { get { return NameOf("G"); } set { SetName("G", value); } }
+		public string RName { get { return NameOf("R"); } set { SetName("R", value); } }
+		public string QName { get { return NameOf("Q"); } set { SetName("Q", value); } }
+		public string DName { get { return NameOf("D"); } set { SetName("D", value); } }
+		public string YName { get { return NameOf("Y"); } set { SetName("Y", value); } }
+		public string ZName { get { return NameOf("Z"); } set { SetName("Z", value); } }
+		public string ThName { get { return NameOf("Th"); } set { SetName("Th", value); } }
+		public string BName { get { return NameOf("B"); } set { SetName("B", value); } }
+		public string XName { get { return NameOf("X"); } set { SetName("X", value); } }
+
+		public CmuImpedanceModeSetting Clone()
+		{
+			CmuImpedanceModeSetting clone = new CmuImpedanceModeSetting();
+			clone.mode = mode;
+			foreach (System.Collections.Generic.KeyValuePair<string, string> name in names) clone.names[name.Key] = name.Value;
+			return clone;
+		}
+
+		internal string NameOf(string kind)
+		{
+			return names[kind];
+		}
+
+		internal void SetName(string kind, string name)
+		{
+			if (name == null) throw new ArgumentNullException("name");
+			names[kind] = name;
 		}
 	}
 
@@ -147,8 +200,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			this.getFrequency = getFrequency;
 			rangingMode = autoRanging;
 			rangeBoundary = new IntegralQualifiedDouble(50);
-			acMonitorName = "Cp";
-			dcMonitorName = "G";
+			acMonitorName = string.Empty;
+			dcMonitorName = string.Empty;
 		}
 
 		protected CmuCMonitorSetup(CmuCMonitorSetup x)
@@ -214,7 +267,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			set { RangeBoundary = new IntegralQualifiedDouble(value); }
 		}
 
-		// The names of the primary (AC) and secondary (DC) measured data.
+		// The names of the AC level and the DC bias the CMU measures beside the impedance; empty for none.
 		public string AcMonitorName
 		{
 			get { return acMonitorName; }

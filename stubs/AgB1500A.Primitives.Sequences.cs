@@ -10,8 +10,22 @@ using Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
 
 namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 {
+	// What every ordered list of setups does, whatever its setups (channel units or not): counting, cloning, moving
+	// and removing them.
+	public abstract class SetupSequence : ICloneable
+	{
+		public abstract int Count { get; }
+
+		public abstract object Clone();
+
+		// Moves the setup at index from to index to.
+		public abstract void Move(int from, int to);
+
+		public abstract void RemoveRange(int index, int count);
+	}
+
 	// An ordered list of setups, one a unit.
-	public abstract class SetupSequence<T> : ICloneable, IEnumerable<T> where T : Setup
+	public abstract class SetupSequence<T> : SetupSequence, ICloneable, IEnumerable<T> where T : Setup
 	{
 		private readonly List<T> items;
 		private ISetupContext context;
@@ -37,7 +51,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			context = x.context;
 		}
 
-		public int Count
+		public override int Count
 		{
 			get { return items.Count; }
 		}
@@ -98,7 +112,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			items.RemoveAt(index);
 		}
 
-		public void RemoveRange(int index, int count)
+		public override void RemoveRange(int index, int count)
 		{
 			items.RemoveRange(index, count);
 		}
@@ -109,7 +123,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		}
 
 		// Moves the setup at index from to index to.
-		public void Move(int from, int to)
+		public override void Move(int from, int to)
 		{
 			T setup = items[from];
 			items.RemoveAt(from);
@@ -131,7 +145,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			return items.GetEnumerator();
 		}
 
-		public abstract object Clone();
+		public abstract override object Clone();
 
 		// Creates the setup of a unit.
 		protected abstract T CreateItem(ISetupContext context, ResourceDescriptor unit);
@@ -561,6 +575,52 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		protected virtual BiasSetupSequence CreateSequence(ChannelUnitBiasSetup[] setups)
 		{
 			return new BiasSetupSequence(setups, sequence.Providers);
+		}
+	}
+
+	// The monitors of a measurement: a sequence of channel unit monitor setups.
+	public class MultiChannelMonitorSetup : Setup
+	{
+		private MonitorSetupSequence sequence;
+
+		public MultiChannelMonitorSetup(ISetupContext context, MonitorSetupSequence sequence)
+			: base(context)
+		{
+			if (sequence == null) throw new ArgumentNullException("sequence");
+			this.sequence = sequence;
+			sequence.Context = context;
+		}
+
+		protected MultiChannelMonitorSetup(MultiChannelMonitorSetup x)
+			: base(x)
+		{
+			sequence = (MonitorSetupSequence)x.sequence.Clone();
+		}
+
+		public MonitorSetupSequence Sequence
+		{
+			get { return sequence; }
+		}
+
+		public virtual ChannelUnitMonitorSetup[] SetupSequenceIO
+		{
+			get { return sequence.ToArray(); }
+			set
+			{
+				if (value == null) throw new ArgumentNullException("value");
+				sequence = CreateSequence(value);
+				sequence.Context = Context;
+			}
+		}
+
+		public override object Clone()
+		{
+			return new MultiChannelMonitorSetup(this);
+		}
+
+		protected virtual MonitorSetupSequence CreateSequence(ChannelUnitMonitorSetup[] setups)
+		{
+			return new MonitorSetupSequence(setups, sequence.Providers);
 		}
 	}
 

@@ -343,7 +343,9 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public enum SetupSwitch
 		{
 			Normal,
-			Reverse
+			Reverse,
+			Voltage = Normal,
+			Current = Reverse
 		}
 
 		public SmuDescriptor SmuDscr

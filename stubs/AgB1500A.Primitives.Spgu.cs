@@ -1084,6 +1084,16 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			alwg.Align(bias);
 		}
 
+		// The output time of a run, seconds: the pulse count x the period (COUNT), the duration (DURATION), one period
+		// (FREE RUN).
+		public double GetDuration()
+		{
+			double period = Num.V(pulse.Period);
+			if (runControl.Effective == runControl.Burst) return Num.V(runControl.Burst.Count) * period;
+			if (runControl.Effective == runControl.Duration) return Num.V(runControl.Duration.Duration);
+			return period;
+		}
+
 		public override void SetUp()
 		{
 			alwg.SetUp();

@@ -44,12 +44,13 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		}
 	}
 
-	// What the primary sweep source outputs after the sweep.
-	public static class PostSweepOutput
+	// What the primary sweep source outputs after the sweep: the instrument's options (Intrinsics.PostSweepOutput), here
+	// for the setups of this namespace; internal, so that the plug-in's files that import both namespaces see one.
+	internal static class PostSweepOutput
 	{
-		public static readonly IDescriptor Start = new Descriptor("START");
-		public static readonly IDescriptor Stop = new Descriptor("STOP");
-		public static readonly IDescriptorSet Set = Options.Set(Start, Stop);
+		public static readonly IDescriptor Start = Intrinsics.PostSweepOutput.Start;
+		public static readonly IDescriptor Stop = Intrinsics.PostSweepOutput.Stop;
+		public static readonly IDescriptorSet Set = Intrinsics.PostSweepOutput.Set;
 
 		public static IDescriptor FindInSet(string name)
 		{
@@ -489,6 +490,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		private IQualifiedDouble stepCount;
 		private bool enabled;
 		private bool pulsed;
+		private bool multiChannelPulsed;
 
 		protected SmuSecondarySweepSetup(double stepWidth, double compliance)
 			: base(new NullSetupContext(), SmuDescriptor.CreateVirtual(), compliance)
@@ -506,6 +508,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			stepCount = x.stepCount;
 			enabled = x.enabled;
 			pulsed = x.pulsed;
+			multiChannelPulsed = x.multiChannelPulsed;
 		}
 
 		public bool Enabled
@@ -518,6 +521,12 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		{
 			get { return pulsed; }
 			set { pulsed = value; }
+		}
+
+		public bool MultiChannelPulsed
+		{
+			get { return multiChannelPulsed; }
+			set { multiChannelPulsed = value; }
 		}
 
 		public virtual IQualifiedDouble Start
@@ -761,7 +770,9 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public enum SetupSwitch
 		{
 			Normal,
-			Reverse
+			Reverse,
+			Voltage = Normal,
+			Current = Reverse
 		}
 
 		public SmuSecondarySweepSetup Sweep

@@ -19,17 +19,22 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 
 		// The instrument's command I/O that setups program the units through.
 		CommandIo Cuio { get; }
+
+		// The switching matrix the instrument measures through; null for none.
+		AgB220xA.Primitives.IMatrixSetupContext Matrix { get; }
 	}
 
 	// Keeps the commands written to the instrument, in order.
 	public class CommandIo
 	{
 		private readonly List<object> commands = new List<object>();
+		private readonly Intrinsics.SpguStatus spgus = new Intrinsics.SpguStatus();
 
 		public void Write(object command)
 		{
 			if (command == null) throw new ArgumentNullException("command");
 			commands.Add(command);
+			spgus.Receive(command);
 		}
 
 		public object[] Written
@@ -40,6 +45,12 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public void Clear()
 		{
 			commands.Clear();
+		}
+
+		// The instrument's SPGUs, as the commands and the functions programmed them.
+		public Intrinsics.SpguStatus Spgus
+		{
+			get { return spgus; }
 		}
 	}
 
@@ -99,6 +110,24 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			return CreateSmus(smus);
 		}
 
+		// The SMUs that are not paired in a source/monitor unit: here every SMU.
+		public SmuDescriptorSet GetScuuIndependentSmuDescriptors()
+		{
+			return CreateSmus(smus);
+		}
+
+		public CmuDescriptorSet GetCmuDescriptors()
+		{
+			CmuDescriptorSet set = new CmuDescriptorSet();
+			foreach (string name in cmus) set.Add(CmuDescriptor.Parse(name));
+			return set;
+		}
+
+		public CmuDescriptorSet CmuDescriptors
+		{
+			get { return GetCmuDescriptors(); }
+		}
+
 		public SmuDescriptorSet GetGnduDescriptors()
 		{
 			return CreateSmus(gndus);
@@ -146,6 +175,12 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			get { return cuio; }
 		}
 
+		// The host's configured B2200A.
+		public AgB220xA.Primitives.IMatrixSetupContext Matrix
+		{
+			get { return Spa.Primitives.GlobalContext.Context.Matrix; }
+		}
+
 		internal static SetupContext CreateB1500A()
 		{
 			return new SetupContext(new SetupConfiguration(new ResourceMap(
@@ -170,13 +205,18 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		{
 			get { return cuio; }
 		}
+
+		public AgB220xA.Primitives.IMatrixSetupContext Matrix
+		{
+			get { return null; }
+		}
 	}
 
 	// The base of every setup: the context it is made for, cloning and the set-up hook.
 	public abstract class Setup : Agilent.B1500.ObjectModels.VolatileObject
 	{
 		private static readonly ISetupContext globalContext = SetupContext.CreateB1500A();
-		private readonly ISetupContext context;
+		private ISetupContext context;
 
 		protected Setup()
 			: this(new NullSetupContext())
@@ -215,6 +255,13 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public override object Clone()
 		{
 			return MemberwiseClone();
+		}
+
+		// Puts a setup made without an instrument onto the instrument of the function that runs it.
+		internal void Rebind(ISetupContext context)
+		{
+			if (context == null) throw new ArgumentNullException("context");
+			if (this.context is NullSetupContext) this.context = context;
 		}
 
 		// Brings the setup into a consistent state before it is run.

@@ -28,6 +28,7 @@ namespace Agilent.B1500
 		IQualifiedDoubleVectorCollection EvaluateAsNumericVector(string script);
 		string EvaluateAsString(string script);
 		IDescriptor EvaluateAsDescriptor(string script);
+		ScriptDataType EvaluateAsScriptDataType(string script);
 		Agilent.B1500.Test.Methods.ServiceInterface.IAlwgData EvaluateAsAlwgData(string script);
 
 		IdentifiableScriptObjectPool Pool { get; }

@@ -203,7 +203,7 @@ namespace Agilent.B1500.Analysis.Methods
 	/// <summary>
 	/// A graph axis: the datum it shows and its range (NaN: scaled to the data).
 	/// </summary>
-	public class AxisSetup : ICloneable
+	public class AxisSetup : IAxisDatumDefinition, ICloneable
 	{
 		private string name;
 		private double minimum = double.NaN;
@@ -234,6 +234,24 @@ namespace Agilent.B1500.Analysis.Methods
 		{
 			get { return maximum; }
 			set { maximum = value; }
+		}
+
+		DatumDescriptor IAxisDatumDefinition.Datum
+		{
+			get { return name == null ? null : new DatumDescriptor(name); }
+			set { name = value == null ? null : value.Name; }
+		}
+
+		IQualifiedDouble IAxisDatumDefinition.LeftBottom
+		{
+			get { return new QualifiedDouble(minimum); }
+			set { minimum = value == null ? double.NaN : value.Value; }
+		}
+
+		IQualifiedDouble IAxisDatumDefinition.RightTop
+		{
+			get { return new QualifiedDouble(maximum); }
+			set { maximum = value == null ? double.NaN : value.Value; }
 		}
 
 		public void Assign(AxisSetup x)
@@ -367,6 +385,7 @@ namespace Agilent.B1500.Analysis.Methods
 		private bool nop = true;
 		private int var2StepCount = 1;
 		private string var2StepScript;
+		private int marker = -1;
 		private AnalysisSuite bound;
 		private int signals;
 
@@ -386,6 +405,15 @@ namespace Agilent.B1500.Analysis.Methods
 		{
 			get { return var2StepScript; }
 			set { var2StepScript = value; }
+		}
+
+		/// <summary>
+		/// The point (index in the first VAR1 sweep) the analysis puts the graph's marker on; -1: none.
+		/// </summary>
+		public int Marker
+		{
+			get { return marker; }
+			set { marker = value; }
 		}
 
 		/// <summary>
@@ -429,6 +457,7 @@ namespace Agilent.B1500.Analysis.Methods
 			package.AddParameter(prefix + ".Enabled", 0, !nop);
 			package.AddParameter(prefix + ".Var2Step", 0, var2StepCount);
 			if (var2StepScript != null) package.AddParameter(prefix + ".Var2StepScript", 0, var2StepScript);
+			if (marker >= 0) package.AddParameter(prefix + ".Marker", 0, marker);
 		}
 
 		public void Unpack(IParameterPack package, string prefix)
@@ -443,6 +472,10 @@ namespace Agilent.B1500.Analysis.Methods
 			if (p != null) p.GetValue(ref step);
 			p = package.Parameters[prefix + ".Var2StepScript", 0];
 			if (p != null) p.GetValue(ref script);
+			int point = -1;
+			p = package.Parameters[prefix + ".Marker", 0];
+			if (p != null) p.GetValue(ref point);
+			marker = point;
 			nop = !enabled;
 			var2StepCount = step;
 			var2StepScript = script;
@@ -514,6 +547,7 @@ namespace Agilent.B1500.Analysis.Methods
 				}
 			}
 			if (step < 1) throw new ProgramAbendException(new AutoAnalysisDataNotFoundException());
+			if (setup.BoundSuite != null) setup.BoundSuite.Setup.Vector.Graph.Operation.Marker = setup.Marker;
 			if (signal) setup.Signal();
 		}
 
@@ -549,6 +583,56 @@ namespace Agilent.B1500.Test.Methods.ServiceInterface
 {
 	public interface IOutputDefinition
 	{
+		IGraphicOutputDefinition Graph { get; }
+		IDatumOutputDefinitionList List { get; }
+
+		void Inspect();
+	}
+
+	/// <summary>
+	/// The graph of an output: whether it is shown, its X axis and its Y axes.
+	/// </summary>
+	public interface IGraphicOutputDefinition
+	{
+		bool Enabled { get; set; }
+		IAxisDatumDefinition XAxis { get; }
+		IAxisDatumDefinitionList YAxes { get; }
+	}
+
+	/// <summary>
+	/// A graph axis: the datum it shows, from LeftBottom to RightTop.
+	/// </summary>
+	public interface IAxisDatumDefinition
+	{
+		DatumDescriptor Datum { get; set; }
+		IQualifiedDouble LeftBottom { get; set; }
+		IQualifiedDouble RightTop { get; set; }
+	}
+
+	public interface IAxisDatumDefinitionList
+	{
+		int Count { get; }
+		IAxisDatumDefinition this[int index] { get; }
+
+		IAxisDatumDefinition Add();
+		void Remove(IAxisDatumDefinition axis);
+	}
+
+	/// <summary>
+	/// A datum on the list (or the scalar panel) of an output.
+	/// </summary>
+	public interface IDatumOutputDefinition
+	{
+		DatumDescriptor Datum { get; set; }
+	}
+
+	public interface IDatumOutputDefinitionList
+	{
+		int Count { get; }
+		IDatumOutputDefinition this[int index] { get; }
+
+		IDatumOutputDefinition Add();
+		void Remove(IDatumOutputDefinition datum);
 	}
 
 	public interface IAutoAnalysisSetup
@@ -586,7 +670,17 @@ namespace Agilent.B1500.Test.Methods.ServiceInterface
 			get { return graph; }
 		}
 
+		IGraphicOutputDefinition IOutputDefinition.Graph
+		{
+			get { return graph; }
+		}
+
 		public DatumOutputList List
+		{
+			get { return list; }
+		}
+
+		IDatumOutputDefinitionList IOutputDefinition.List
 		{
 			get { return list; }
 		}
@@ -624,6 +718,25 @@ namespace Agilent.B1500.Test.Methods.ServiceInterface
 			foreach (string name in ConfiguredNames())
 			{
 				if (data.IndexOf(new DatumDescriptor(name)) < 0) throw new ArgumentException("No data named " + name + " to output.");
+			}
+		}
+
+		/// <summary>
+		/// Checks every axis of the graph and every datum of the list and the scalar panel names a datum.
+		/// </summary>
+		public void Inspect()
+		{
+			for (int i = 0; i < graph.YAxes.Count; i++)
+			{
+				if (graph.YAxes[i].Name == null) throw new ArgumentException("A Y axis of the graph shows no datum.");
+			}
+			for (int i = 0; i < list.Count; i++)
+			{
+				if (list[i].Datum.Name == null) throw new ArgumentException("A datum of the list has no name.");
+			}
+			for (int i = 0; i < scalar.Count; i++)
+			{
+				if (scalar[i].Datum.Name == null) throw new ArgumentException("A scalar has no name.");
 			}
 		}
 
@@ -725,7 +838,7 @@ namespace Agilent.B1500.Test.Methods.ServiceInterface
 			return ret;
 		}
 
-		public class GraphOutput
+		public class GraphOutput : IGraphicOutputDefinition
 		{
 			private bool enabled = true;
 			private AxisSetup xAxis = new AxisSetup();
@@ -747,6 +860,48 @@ namespace Agilent.B1500.Test.Methods.ServiceInterface
 				get { return yAxes; }
 			}
 
+			IAxisDatumDefinition IGraphicOutputDefinition.XAxis
+			{
+				get { return xAxis; }
+			}
+
+			IAxisDatumDefinitionList IGraphicOutputDefinition.YAxes
+			{
+				get { return new AxisList(yAxes); }
+			}
+
+			private sealed class AxisList : IAxisDatumDefinitionList
+			{
+				private readonly List<AxisSetup> axes;
+
+				public AxisList(List<AxisSetup> axes)
+				{
+					this.axes = axes;
+				}
+
+				public int Count
+				{
+					get { return axes.Count; }
+				}
+
+				public IAxisDatumDefinition this[int index]
+				{
+					get { return axes[index]; }
+				}
+
+				public IAxisDatumDefinition Add()
+				{
+					AxisSetup axis = new AxisSetup();
+					axes.Add(axis);
+					return axis;
+				}
+
+				public void Remove(IAxisDatumDefinition axis)
+				{
+					axes.Remove(axis as AxisSetup);
+				}
+			}
+
 			internal GraphOutput Clone()
 			{
 				GraphOutput ret = (GraphOutput)MemberwiseClone();
@@ -757,9 +912,9 @@ namespace Agilent.B1500.Test.Methods.ServiceInterface
 			}
 		}
 
-		public class DatumOutput
+		public class DatumOutput : IDatumOutputDefinition
 		{
-			private readonly DatumDescriptor datum;
+			private DatumDescriptor datum;
 
 			public DatumOutput(string name)
 			{
@@ -770,9 +925,15 @@ namespace Agilent.B1500.Test.Methods.ServiceInterface
 			{
 				get { return datum; }
 			}
+
+			DatumDescriptor IDatumOutputDefinition.Datum
+			{
+				get { return datum; }
+				set { datum = new DatumDescriptor(value == null ? null : value.Name); }
+			}
 		}
 
-		public class DatumOutputList
+		public class DatumOutputList : IDatumOutputDefinitionList
 		{
 			private List<DatumOutput> items = new List<DatumOutput>();
 
@@ -786,10 +947,27 @@ namespace Agilent.B1500.Test.Methods.ServiceInterface
 				get { return items[index]; }
 			}
 
+			IDatumOutputDefinition IDatumOutputDefinitionList.this[int index]
+			{
+				get { return items[index]; }
+			}
+
 			public void Add(string name)
 			{
 				if (name == null) throw new ArgumentNullException("name");
 				items.Add(new DatumOutput(name));
+			}
+
+			IDatumOutputDefinition IDatumOutputDefinitionList.Add()
+			{
+				DatumOutput datum = new DatumOutput(null);
+				items.Add(datum);
+				return datum;
+			}
+
+			public void Remove(IDatumOutputDefinition datum)
+			{
+				items.Remove(datum as DatumOutput);
 			}
 
 			public void Clear()

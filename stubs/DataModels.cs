@@ -124,7 +124,7 @@ namespace Agilent.B1500.DataModels
 
 	public interface IQualifiedDouble : ICloneable
 	{
-		double Value { get; }
+		double Value { get; set; }
 	}
 
 	public class ValidityQualifier
@@ -135,10 +135,23 @@ namespace Agilent.B1500.DataModels
 	{
 	}
 
-	public class QualifiedDouble : IQualifiedDouble, ICloneable
+	// The base of the qualified doubles that scripts compute with (a script function's numeric arguments).
+	public abstract class QualifiedDoubleBase : IQualifiedDouble
+	{
+		public abstract double Value { get; set; }
+
+		public abstract object Clone();
+	}
+
+	public class QualifiedDouble : QualifiedDoubleBase, ICloneable
 	{
 		private double value;
 		private ValidityQualifier validity;
+
+		// A valid qualified double without a value yet (NaN).
+		public QualifiedDouble() : this(double.NaN)
+		{
+		}
 
 		public QualifiedDouble(double value) : this(value, new ValidityQualifier())
 		{
@@ -154,12 +167,18 @@ namespace Agilent.B1500.DataModels
 		{
 		}
 
-		public double Value
+		// A value as the instrument reports it, with its range and status codes; the stand-in keeps the value and validity.
+		public QualifiedDouble(double value, int range, int status, ValidityQualifier validity) : this(value, validity)
 		{
-			get { return value; }
 		}
 
-		public virtual object Clone()
+		public override double Value
+		{
+			get { return value; }
+			set { this.value = value; }
+		}
+
+		public override object Clone()
 		{
 			return MemberwiseClone();
 		}
@@ -225,6 +244,30 @@ namespace Agilent.B1500.DataModels
 		}
 	}
 
+	// From MinValue to MaxValue.
+	public class QualifiedDoubleRange
+	{
+		private readonly IQualifiedDouble minValue;
+		private readonly IQualifiedDouble maxValue;
+
+		public QualifiedDoubleRange(IQualifiedDouble minValue, IQualifiedDouble maxValue)
+		{
+			if (minValue == null || maxValue == null) throw new ArgumentNullException();
+			this.minValue = minValue;
+			this.maxValue = maxValue;
+		}
+
+		public IQualifiedDouble MinValue
+		{
+			get { return minValue; }
+		}
+
+		public IQualifiedDouble MaxValue
+		{
+			get { return maxValue; }
+		}
+	}
+
 	// Physical units and their display.
 
 	public sealed class PhysicalUnit
@@ -279,15 +322,37 @@ namespace Agilent.B1500.DataModels
 	public class DatumDescriptor : IDatumDescriptor, ICloneable
 	{
 		private string name;
+		private QualifiedDoubleRange range;
+		private PhysicalUnit unit = PhysicalUnit.None;
 
 		public DatumDescriptor(string name)
 		{
 			this.name = name;
 		}
 
+		// A datum with the range its values are shown in; the label is the host's display.
+		public DatumDescriptor(string name, string label, PhysicalUnit unit, QualifiedDoubleRange range)
+			: this(name)
+		{
+			this.range = range;
+			this.unit = unit ?? PhysicalUnit.None;
+		}
+
 		public string Name
 		{
 			get { return name; }
+		}
+
+		// The range the datum is shown in; null when not given.
+		public QualifiedDoubleRange Range
+		{
+			get { return range; }
+		}
+
+		// The unit of the datum's values; PhysicalUnit.None when not given.
+		public PhysicalUnit Unit
+		{
+			get { return unit; }
 		}
 
 		public object Clone()
@@ -313,7 +378,7 @@ namespace Agilent.B1500.DataModels
 	}
 
 	// A set of data, unique by name.
-	public class DatumDescriptorSet : IDatumDescriptorSet
+	public class DatumDescriptorSet : IDatumDescriptorSet, IDescriptorSet
 	{
 		private readonly List<DatumDescriptor> items = new List<DatumDescriptor>();
 
@@ -330,6 +395,22 @@ namespace Agilent.B1500.DataModels
 		IDatumDescriptor IDatumDescriptorSet.this[int index]
 		{
 			get { return items[index]; }
+		}
+
+		IDescriptor IDescriptorSet.this[int index]
+		{
+			get { return items[index]; }
+		}
+
+		// Whether the set has a datum of the item's name.
+		public bool Contains(IDescriptor item)
+		{
+			return ((IDescriptorSet)this).IndexOf(item) >= 0;
+		}
+
+		int IDescriptorSet.IndexOf(IDescriptor item)
+		{
+			return IndexOf(item as IDatumDescriptor);
 		}
 
 		// Throws DuplicateDataNameException when the set has a datum of that name already.
@@ -399,12 +480,23 @@ namespace Agilent.B1500.DataModels
 {
 	// Data process macros: user functions (operation) and analysis functions, each a name, a unit and a procedure.
 
+	public interface IMacroDefinition
+	{
+		string Name { get; set; }
+		string Unit { get; set; }
+		string Procedure { get; set; }
+	}
+
 	public interface IMacroDefinitionSet
 	{
 		int Count { get; }
+		IMacroDefinition this[int index] { get; }
+
+		IMacroDefinition Add();
+		void Remove(IMacroDefinition macro);
 	}
 
-	public class MacroDefinition : ICloneable
+	public class MacroDefinition : IMacroDefinition, ICloneable
 	{
 		// Answers the identifiers (function or variable names) a macro may refer to.
 		public delegate string[] IdentifierQuery();
@@ -465,12 +557,27 @@ namespace Agilent.B1500.DataModels
 			get { return items[index]; }
 		}
 
+		IMacroDefinition IMacroDefinitionSet.this[int index]
+		{
+			get { return items[index]; }
+		}
+
 		// Appends a new, empty macro and returns it.
 		public MacroDefinition Add()
 		{
 			MacroDefinition m = new MacroDefinition();
 			items.Add(m);
 			return m;
+		}
+
+		IMacroDefinition IMacroDefinitionSet.Add()
+		{
+			return Add();
+		}
+
+		public void Remove(IMacroDefinition macro)
+		{
+			items.Remove(macro as MacroDefinition);
 		}
 
 		public void Clear()

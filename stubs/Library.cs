@@ -172,12 +172,32 @@ namespace Agilent.B1500.Library
 		private readonly int partitionSize;
 		private readonly List<IQualifiedDouble[]> rows = new List<IQualifiedDouble[]>();
 		private bool sealedStream;
+		private readonly IStopCondition stopCondition;
+		private bool stopped;
+
+		/// <summary>
+		/// A stream of one row a partition (a measurement of single points).
+		/// </summary>
+		public TestDataStream(DatumDescriptorSet descriptors)
+			: this(descriptors, 1)
+		{
+		}
 
 		public TestDataStream(DatumDescriptorSet descriptors, int partitionSize)
 		{
 			Throw.ForNull(descriptors);
 			this.descriptors = descriptors;
 			this.partitionSize = partitionSize;
+		}
+
+		/// <summary>
+		/// A stream that refuses the rows after the one on which the stop condition holds (a sampling stopped early).
+		/// </summary>
+		public TestDataStream(DatumDescriptorSet descriptors, int partitionSize, IStopCondition stopCondition)
+			: this(descriptors, partitionSize)
+		{
+			Throw.ForNull(stopCondition);
+			this.stopCondition = stopCondition;
 		}
 
 		public DatumDescriptorSet Descriptors
@@ -196,15 +216,17 @@ namespace Agilent.B1500.Library
 		}
 
 		/// <summary>
-		/// Appends a row; returns the number of rows written, or -1 once the stream is sealed.
+		/// Appends a row; returns the number of rows written, or -1 once the stream is sealed or its stop condition
+		/// has held on a row written before.
 		/// </summary>
 		public int Write(IQualifiedDouble[] row)
 		{
 			Throw.ForNull(row);
 			lock (rows)
 			{
-				if (sealedStream) return -1;
+				if (sealedStream || stopped) return -1;
 				rows.Add((IQualifiedDouble[])row.Clone());
+				if (stopCondition != null) stopped = stopCondition.Judge(descriptors, row);
 				return 1;
 			}
 		}

@@ -147,11 +147,13 @@ namespace Agilent.B1500.Scripting
 	}
 
 	/// <summary>
-	/// A named scalar function: its value is the macro proxy's.
+	/// A named function: a scalar function, whose value is the macro proxy's, or a function of arguments
+	/// ("label(arg, ...)") that its implementation carries out.
 	/// </summary>
 	public class Function : IdentifiableScriptObject
 	{
 		private readonly MacroProxy proxy;
+		private readonly IFunctionImplementation implementation;
 
 		public Function(string label, MacroProxy proxy) : base(label)
 		{
@@ -159,18 +161,117 @@ namespace Agilent.B1500.Scripting
 			this.proxy = proxy;
 		}
 
+		public Function(string label, IFunctionImplementation implementation) : base(label)
+		{
+			if (implementation == null) throw new ArgumentNullException("implementation");
+			this.implementation = implementation;
+		}
+
+		/// <summary>
+		/// The scalar function's value; FunctionSignatureMismatchException for a function of arguments.
+		/// </summary>
 		public IQualifiedDouble Evaluate()
 		{
+			if (proxy == null) throw new FunctionSignatureMismatchException();
 			return proxy.Evaluate();
+		}
+
+		/// <summary>
+		/// The function of arguments' value; FunctionSignatureMismatchException for a scalar function or arguments
+		/// of types the implementation does not take.
+		/// </summary>
+		internal ScriptDataType Invoke(ScriptDataType[] args)
+		{
+			if (implementation == null) throw new FunctionSignatureMismatchException();
+			Type[] types = new Type[args.Length];
+			for (int i = 0; i < args.Length; i++) types[i] = args[i].GetType();
+			implementation.TestEvaluation(types);
+			return implementation.DoTypedEvaluation(args);
+		}
+	}
+
+	/// <summary>
+	/// A function of arguments: checks the argument types and computes the value.
+	/// </summary>
+	public interface IFunctionImplementation
+	{
+		void TestEvaluation(Type[] types);
+		ScriptDataType DoTypedEvaluation(ScriptDataType[] args);
+		Type GetTypedEvaluationType(Type[] types);
+		Type[] GetPossibleTypedEvaluationTypes();
+	}
+
+	/// <summary>
+	/// The rank of a function's value (0 for a number, 1 for vectors), by which the host orders its evaluation.
+	/// </summary>
+	public interface IRankable
+	{
+		int Rank { get; }
+	}
+
+	/// <summary>
+	/// A value a function of arguments takes or gives.
+	/// </summary>
+	public abstract class ScriptDataType
+	{
+		public abstract object Obj { get; }
+	}
+
+	/// <summary>
+	/// A number, held as a QualifiedDoubleBase.
+	/// </summary>
+	public class NumericType : ScriptDataType
+	{
+		private readonly QualifiedDoubleBase value;
+
+		public NumericType(IQualifiedDouble value)
+		{
+			if (value == null) throw new ArgumentNullException("value");
+			this.value = value as QualifiedDoubleBase ?? new QualifiedDouble(value);
+		}
+
+		public override object Obj
+		{
+			get { return value; }
+		}
+	}
+
+	/// <summary>
+	/// A descriptor (an instrument unit, an option).
+	/// </summary>
+	public class DescriptorType : ScriptDataType
+	{
+		private readonly IDescriptor value;
+
+		public DescriptorType(IDescriptor value)
+		{
+			if (value == null) throw new ArgumentNullException("value");
+			this.value = value;
+		}
+
+		public override object Obj
+		{
+			get { return value; }
+		}
+	}
+
+	public class FunctionSignatureMismatchException : Agilent.B1500.Nls.NlsException
+	{
+		public FunctionSignatureMismatchException()
+			: base("The arguments do not match the function.")
+		{
 		}
 	}
 
 	/// <summary>
 	/// Vectors of qualified doubles, as a script value. Streamers append to its last vector.
 	/// </summary>
-	public class VectorDataType
+	public class VectorDataType : ScriptDataType
 	{
 		private readonly List<List<IQualifiedDouble>> vectors = new List<List<IQualifiedDouble>>();
+
+		private readonly bool constantInVector;
+		private readonly bool commonToVectors;
 
 		public VectorDataType(IQualifiedDoubleVectorCollection value)
 		{
@@ -181,6 +282,25 @@ namespace Agilent.B1500.Scripting
 			}
 		}
 
+		// Vectors of a sweep's axis: constantInVector for one value a run (the secondary sweep's), commonToVectors for one
+		// vector that every run shares (the primary sweep's).
+		public VectorDataType(IQualifiedDoubleVectorCollection value, bool constantInVector, bool commonToVectors)
+			: this(value)
+		{
+			this.constantInVector = constantInVector;
+			this.commonToVectors = commonToVectors;
+		}
+
+		public bool ConstantInVector
+		{
+			get { return constantInVector; }
+		}
+
+		public bool CommonToVectors
+		{
+			get { return commonToVectors; }
+		}
+
 		public IQualifiedDoubleVectorCollection Value
 		{
 			get
@@ -189,6 +309,12 @@ namespace Agilent.B1500.Scripting
 				for (int i = 0; i < ret.Length; i++) ret[i] = vectors[i].ToArray();
 				return new QualifiedDoubleVectorCollection(ret);
 			}
+		}
+
+		// The vectors, as a QualifiedDoubleVectorCollection.
+		public override object Obj
+		{
+			get { return Value; }
 		}
 
 		internal int ElementCount
@@ -402,7 +528,8 @@ namespace Agilent.B1500.Scripting
 		}
 
 		/// <summary>
-		/// The descriptor a constant holds, or the instrument unit the text names ("SMU1", "CMU1", "SPGU1").
+		/// The descriptor a constant holds or a function call gives ("swmToModule(1)"), or the instrument unit the text
+		/// names ("SMU1", "CMU1", "SPGU1").
 		/// </summary>
 		public IDescriptor EvaluateAsDescriptor(string script)
 		{
@@ -415,10 +542,57 @@ namespace Agilent.B1500.Scripting
 				if (d == null) throw new NonDescriptorScriptException(script);
 				return d;
 			}
+			ScriptDataType called = Call(text);
+			if (called != null)
+			{
+				IDescriptor d = called.Obj as IDescriptor;
+				if (d == null) throw new NonDescriptorScriptException(script);
+				return d;
+			}
 			try { return SmuDescriptor.Parse(text); } catch (ArgumentException) { }
 			try { return CmuDescriptor.Parse(text); } catch (ArgumentException) { }
 			try { return SpguDescriptor.Parse(text); } catch (ArgumentException) { }
 			throw new NonDescriptorScriptException(script);
+		}
+
+		// The value of "label(arg, ...)" when label is a function of arguments, each argument evaluated as vectors when
+		// it has any, else as a number; null for any other text.
+		internal ScriptDataType Call(string text)
+		{
+			text = text.Trim();
+			int open = text.IndexOf('(');
+			if (open <= 0 || !text.EndsWith(")") || text.IndexOf(')') != text.Length - 1) return null;
+			Function f = Find(text.Substring(0, open).Trim()) as Function;
+			if (f == null) return null;
+			string inner = text.Substring(open + 1, text.Length - open - 2);
+			string[] parts = inner.Trim().Length == 0 ? new string[0] : inner.Split(',');
+			ScriptDataType[] args = new ScriptDataType[parts.Length];
+			for (int i = 0; i < parts.Length; i++)
+			{
+				try
+				{
+					args[i] = new VectorDataType(EvaluateAsNumericVector(parts[i]));
+				}
+				catch (NonNumericVectorScriptException)
+				{
+					args[i] = new NumericType(EvaluateAsNumeric(parts[i]));
+				}
+			}
+			return f.Invoke(args);
+		}
+
+		/// <summary>
+		/// The value of a function call ("compenReZ(f, R, X)"), the vectors or descriptor a constant holds, or else a number.
+		/// </summary>
+		public ScriptDataType EvaluateAsScriptDataType(string script)
+		{
+			if (script == null) throw new NonNumericScriptException(script);
+			ScriptDataType called = Call(script);
+			if (called != null) return called;
+			Constant c = Find(script.Trim()) as Constant;
+			if (c != null && c.TypedValue is VectorDataType) return (VectorDataType)c.TypedValue;
+			if (c != null && c.TypedValue is IDescriptor) return new DescriptorType((IDescriptor)c.TypedValue);
+			return new NumericType(EvaluateAsNumeric(script));
 		}
 
 		public IAlwgData EvaluateAsAlwgData(string script)
@@ -456,6 +630,15 @@ namespace Agilent.B1500.Scripting
 		public object DoEvaluation()
 		{
 			return Evaluator.EvaluateScalar(context, script, 0);
+		}
+
+		/// <summary>
+		/// The type of the value the expression gives: NumericType for a scalar expression, VectorDataType for one
+		/// computed element by element. UnknownRankException as Rank.
+		/// </summary>
+		public Type GetTypedEvaluationType()
+		{
+			return Rank == 0 ? typeof(NumericType) : typeof(VectorDataType);
 		}
 
 		internal IQualifiedDouble EvaluateAt(int vector, int element)
@@ -516,6 +699,13 @@ namespace Agilent.B1500.Scripting
 
 		public static double EvaluateScalar(ScriptContext context, string script, int depth)
 		{
+			ScriptDataType called = script == null ? null : context.Call(script);
+			if (called != null)
+			{
+				IQualifiedDouble value = called.Obj as IQualifiedDouble;
+				if (value == null) throw new NonNumericScriptException(script);
+				return value.Value;
+			}
 			List<Token> tokens = Tokenize(script);
 			StringBuilder text = new StringBuilder();
 			foreach (Token t in tokens)
@@ -534,6 +724,9 @@ namespace Agilent.B1500.Scripting
 
 		public static IQualifiedDoubleVectorCollection EvaluateVector(ScriptContext context, string script, int depth)
 		{
+			ScriptDataType called = script == null ? null : context.Call(script);
+			if (called is VectorDataType) return ((VectorDataType)called).Value;
+			if (called != null) throw new NonNumericVectorScriptException(script);
 			List<Token> tokens = Tokenize(script);
 			Operand[] operands = Resolve(context, script, tokens, depth);
 			IQualifiedDouble[][] shape = null;
@@ -742,9 +935,9 @@ namespace Agilent.B1500.Scripting
 					}
 					tokens.Add(new Token { Kind = TokenKind.Number, Text = text, Number = number });
 				}
-				else if (char.IsLetter(c) || c == '_')
+				else if (char.IsLetter(c) || c == '_' || c == '@')
 				{
-					int start = i;
+					int start = i++;
 					while (i < script.Length && (char.IsLetterOrDigit(script[i]) || script[i] == '_' || script[i] == '\'')) i++;
 					tokens.Add(new Token { Kind = TokenKind.Name, Text = script.Substring(start, i - start) });
 				}
@@ -1013,10 +1206,38 @@ namespace Agilent.B1500.Scripting
 	/// </summary>
 	public static class ReadoutFunctionProvider
 	{
+		// The marker readouts: @MX and @MY, the graph's X and first Y data at the marker (NaN without a marker).
 		public static Function[] CreateAllFunctionSet(AnalysisSuite suite)
 		{
 			if (suite == null) throw new ArgumentNullException("suite");
-			return new Function[0];
+			GraphAnalysisSetup graph = suite.Setup.Vector.Graph;
+			string y = graph.YAxes.Count > 0 ? graph.YAxes[0].Name : null;
+			return new Function[] {
+				CreateReadout("@MX", ReadAtMarker(suite, graph.XAxis.Name, 0)),
+				CreateReadout("@MY", ReadAtMarker(suite, y, 1)),
+			};
+		}
+
+		private static Function CreateReadout(string label, double value)
+		{
+			ScriptContext context = new ScriptContext();
+			context.Add(new Variable("value", new QualifiedDouble(value)));
+			return new Function(label, new MacroProxy(context, new FunctionMacro(label, "value")));
+		}
+
+		// The datum's value at the marker; a datum the graph does not name is the vector at the fallback position.
+		private static double ReadAtMarker(AnalysisSuite suite, string name, int fallback)
+		{
+			NamedVectorSet vectors = suite.VectorDataSet;
+			int marker = suite.Setup.Vector.Graph.Operation.Marker;
+			if (vectors == null || marker < 0) return double.NaN;
+			for (int i = 0; i < vectors.Count; i++)
+			{
+				if (name == null ? i != fallback : vectors[i].Key.Name != name) continue;
+				IQualifiedDoubleVectorCollection v = vectors[i].Value.Value;
+				return v.Count > 0 && marker < v[0].Length ? v[0][marker].Value : double.NaN;
+			}
+			return double.NaN;
 		}
 	}
 }

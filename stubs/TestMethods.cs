@@ -19,6 +19,12 @@ namespace Agilent.B1500.Test.Methods
 	public class DataModule
 	{
 	}
+
+	// The private profile marker for the files that name it without importing Agilent.B1500.Library.ServiceInterface
+	// (the Multi Channel I/V Sweep test setup, its setup profile and its setup plug-in provider).
+	public class PrivateProfile : Agilent.B1500.Library.ServiceInterface.PrivateProfile
+	{
+	}
 }
 
 namespace Agilent.B1500.Test.Methods
@@ -195,6 +201,32 @@ namespace Agilent.B1500.Test.Methods
 		{
 		}
 
+		/// <summary>
+		/// Writes the setup to the stream as a package image: its export envelope, in the setup file format.
+		/// </summary>
+		protected void WritePackageImage(System.IO.Stream stream)
+		{
+			if (stream == null) throw new ArgumentNullException("stream");
+			Agilent.B1500.Transport.TestSetup envelope;
+			Export(out envelope);
+			using (Agilent.B1500.Transport.PackageTransporter transporter = new Agilent.B1500.Transport.TestSetupPackage(envelope).CreateTransporter())
+			{
+				transporter.StoreTo(stream);
+			}
+		}
+
+		/// <summary>
+		/// Reads a package image written by WritePackageImage and imports it.
+		/// </summary>
+		protected void ReadPackageImage(System.IO.Stream stream)
+		{
+			if (stream == null) throw new ArgumentNullException("stream");
+			using (Agilent.B1500.Transport.PackageTransporter transporter = new Agilent.B1500.Transport.PackageTransporter(stream))
+			{
+				Import(new Agilent.B1500.Transport.TestSetupPackage(transporter).TestSetup);
+			}
+		}
+
 		public class Binding : ModuleBinding
 		{
 			public Binding()
@@ -288,6 +320,13 @@ namespace Agilent.B1500.Test.Methods.ServiceInterface
 	}
 
 	/// <summary>
+	/// What creates a test's setup plug-ins (MultiChannelIvSweepTestSetupPluginProvider names it; nothing calls it).
+	/// </summary>
+	public interface ITestSetupPluginProvider
+	{
+	}
+
+	/// <summary>
 	/// Arbitrary linear waveform data: one pattern sequence a SPGU channel.
 	/// </summary>
 	public interface IAlwgData
@@ -371,6 +410,22 @@ namespace Agilent.B1500.Test.Methods.ServiceInterface
 		public NonDescriptorScriptException(string script)
 			: base(script, "Not a descriptor script: " + script)
 		{
+		}
+	}
+
+	/// <summary>
+	/// A unit script that does not evaluate to an instrument unit; Expression is the script.
+	/// </summary>
+	public class NonResourceDescriptorScriptException : ScriptException
+	{
+		public NonResourceDescriptorScriptException(string script)
+			: base(script, "Not a unit script: " + script)
+		{
+		}
+
+		public string Expression
+		{
+			get { return Script; }
 		}
 	}
 

@@ -24,7 +24,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
         #region protected constructors
         protected MatrixScript(IMatrixSetupContext context)
         {
-            this.context = Verify.NotNull(context);
+            this.context = Verify.NotNull(context) as IMatrixSetupContext;
         }
 
         protected MatrixScript(MatrixScript x)
@@ -36,7 +36,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
         #region public methods
         public virtual void Preset(IMatrixSetupContext context)
         {
-            this.context = Verify.NotNull(context);
+            this.context = Verify.NotNull(context) as IMatrixSetupContext;
         }
         #endregion
     }

@@ -2,6 +2,7 @@ using System;
 
 using System.Collections;
 
+using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives;
 using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterface;
@@ -93,6 +94,12 @@ public class IvListSweepChannelDefinition
 				(this.optDataSymDef = value).Associate(
 					this.function.Sweep, this.function.Monitor);
 			}
+		}
+		// Not an I/V sweep's OptionalDataSymbolDefinition: see OptDataSymDef
+		OptionalDataSymbolDefinition
+		IIvSweepChannelDefinition.OptDataSymDef {
+			get { throw new NotSupportedException(); }
+			set { throw new NotSupportedException(); }
 		}
 
 		IIvSweepChannelAssignment

@@ -1,6 +1,6 @@
 namespace Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface {
 	public
-	interface ICmuCMonitorScript : IChannelUnitMonitorScript {
+	interface ICmuCMonitorScript : IChannelUnitMonitorScript, IPackableItem {
 	}
 
 }

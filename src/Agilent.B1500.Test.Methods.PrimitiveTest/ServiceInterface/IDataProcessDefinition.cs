@@ -5,10 +5,12 @@ using Agilent.B1500.Transport;
 
 namespace Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface {
 	public
-	interface IDataProcessDefinition {
+	interface IDataProcessDefinition : System.ICloneable {
 
 		IMacroDefinitionSet AnalysisMacros { get; }
 		IMacroDefinitionSet OperationMacros { get; }
+
+		void Inspect();
 
 	}
 

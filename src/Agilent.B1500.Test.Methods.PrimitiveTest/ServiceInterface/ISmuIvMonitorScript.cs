@@ -1,6 +1,6 @@
 namespace Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface {
 	public
-	interface ISmuIvMonitorScript : IChannelUnitMonitorScript, IScript {
+	interface ISmuIvMonitorScript : IChannelUnitMonitorScript, IPackableItem, IScript {
 
 		ISmuIMonitorScript IMonitor { get; }
 		ISmuVMonitorScript VMonitor { get; }

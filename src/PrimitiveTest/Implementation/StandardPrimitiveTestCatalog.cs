@@ -13,6 +13,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
         {
             return new PrimitiveTestProvider[] {
                 new IvSweepTestProvider(),
+                new MatrixTestProvider(),
             };
         }
     }

@@ -88,10 +88,10 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest {
 
 			if (x == null) throw new ArgumentNullException();
 			if (this.IName == x.IName && this.IName != String.Empty || this.IName == x.VName && this.IName != String.Empty) {
-				throw new DuplicateChannelDataNameException(this.IName);
+				throw new UTS.DuplicateChannelDataNameException(this.IName);
 			}
 			if (this.VName == x.IName && this.VName != String.Empty || this.VName == x.VName && this.VName != String.Empty) {
-				throw new DuplicateChannelDataNameException(this.VName);
+				throw new UTS.DuplicateChannelDataNameException(this.VName);
 			}
 		}
 
@@ -102,7 +102,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest {
 			}
 			foreach (String x in opts) {
 				if ((this.IName == x && x != String.Empty) || (this.VName == x && x != String.Empty)) {
-					throw new DuplicateChannelDataNameException(x);
+					throw new UTS.DuplicateChannelDataNameException(x);
 				}
 			}
 		}

@@ -464,8 +464,8 @@ public class IvtSamplingChannelDefinition : Setup, IIvtSamplingChannelDefinition
                                          ResourceDescriptor unit           = a.Unit;
                                          int indexAtPss                    = pss.IndexOf(unit);
                                          if (0>indexAtPss) pss.Insert(i, unit); else if (indexAtPss!=i) pss.Move(indexAtPss, i);
-                                         if (unit is AgB1500A.Primitives.ServiceInterface.SmuDescriptor) (pss[i] as SmuPortScript).SmuDscrScript   = a.UnitScript;
-                                         if (unit is AgB1500A.Primitives.ServiceInterface.SpguDescriptor) (pss[i] as SpguPortScript).SpguDscrScript = a.UnitScript;
+                                         if (unit is SmuDescriptor) (pss[i] as SmuPortScript).SmuDscrScript   = a.UnitScript;
+                                         if (unit is SpguDescriptor) (pss[i] as SpguPortScript).SpguDscrScript = a.UnitScript;
 
                                          int indexAtBss                    = bss.IndexOf(unit);
                                          if (0>indexAtBss) bss.Insert(i, unit); else if (indexAtBss!=i) bss.Move(indexAtBss, i);

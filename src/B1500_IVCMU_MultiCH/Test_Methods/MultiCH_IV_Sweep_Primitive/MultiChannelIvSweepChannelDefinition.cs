@@ -126,6 +126,12 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 				optDataSymDef.Associate(function.Sweep, function.Monitor);
 			}
 		}
+		// Not an I/V sweep's OptionalDataSymbolDefinition: see OptDataSymDef
+		OptionalDataSymbolDefinition IIvSweepChannelDefinition.OptDataSymDef
+		{
+			get { throw new NotSupportedException(); }
+			set { throw new NotSupportedException(); }
+		}
 
 		IIvSweepChannelAssignment IIvSweepChannelDefinition.this[int index]
 		{
@@ -781,7 +787,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 					}
 				}
 			}
-			IAlwgPatternSequenceList pattern_seq_list = function.Spgu.Alwg.Waveform.PatternSequenceList;
+			Agilent.B1500.Test.Methods.ServiceInterface.IAlwgPatternSequenceList pattern_seq_list = function.Spgu.Alwg.Waveform.PatternSequenceList;
 			for(int i = 0 ; i < pattern_seq_list.Count; ++i) {
 				IResourceDescriptor rd = pattern_seq_list[i].Channel;
 				if (updates.ContainsKey(rd)) {

@@ -18,7 +18,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
     /// IvListSweepTestProfile holds the profile information of IvListSweep primitive.
     /// A user can't edit it.
     /// </summary>
-    [XmlRoot(elementName="IvListSweepTestProfile", Namespace="Agilent.B1500.Test.Methods.PrimitiveTest")]
+    [XmlRoot(elementName: "IvListSweepTestProfile", Namespace="Agilent.B1500.Test.Methods.PrimitiveTest")]
     [Guid("C1441496-13F4-4271-8FCD-BF4F068E62CC")]
     [FunctionModule(typeof(CodeModule), typeof(DataModule), typeof(PrivateProfile), ModificationControl = false)]
     public class IvListSweepTestProfile : PrimitiveTestProfile

@@ -28,7 +28,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
     /// IvListSweepTestSetup holds the editable configuration setup information of IvListSweep primitive.
     /// A user can edit it.
     /// </summary>
-    [XmlRoot(elementName="IvListSweepTestSetup", Namespace="Agilent.B1500.Test.Methods.PrimitiveTest")]
+    [XmlRoot(elementName: "IvListSweepTestSetup", Namespace="Agilent.B1500.Test.Methods.PrimitiveTest")]
     [Guid("C74730BE-DE70-4197-93C0-5C0C15D4FA6B")]
     [FunctionModule(typeof(CodeModule), typeof(DataModule), typeof(PrivateProfile), ModificationControl = false)]
     public class IvListSweepTestSetup : PrimitiveTestSetup, IIvListSweepTestSetup

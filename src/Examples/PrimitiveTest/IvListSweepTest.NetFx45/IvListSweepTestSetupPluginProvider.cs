@@ -14,7 +14,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
     /// <summary>
     /// IvListSweepTestSetupPluginProvider provides IvListSweepTestSetupPlugin object.
     /// </summary>
-    [XmlRoot(elementName = "IvListSweepTestSetupPluginProvider", Namespace = "Agilent.B1500.Test.Methods.PrimitiveTest")]
+    [XmlRoot(elementName: "IvListSweepTestSetupPluginProvider", Namespace = "Agilent.B1500.Test.Methods.PrimitiveTest")]
     [Guid("E85DB6AB-BDDB-4d14-9216-60C2AF342516")]
     [FunctionModule(typeof(CodeModule), typeof(DataModule), typeof(PrivateProfile), ModificationControl = false)]
     public class IvListSweepTestSetupPluginProvider : PrimitiveTestSetupPluginProvider

@@ -60,7 +60,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 
             package.AddParameter("Instruction.Input", index, input);
             package.AddParameter("Instruction.Rule", index, rule);
-            package.AddParameter("Instruction.Outputs", index, MatrixSwitchSetupData.PackOutputs(outputs));
+            package.AddParameter("Instruction.Outputs", index, PackOutputs(outputs));
         }
 
         public override void Unpack(IParameterPack package, int index)

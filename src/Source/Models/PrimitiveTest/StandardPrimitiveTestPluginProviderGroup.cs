@@ -14,6 +14,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
         {
             return new PluginSocketProvider[] {
                 new PluginSocketProvider(new IvSweepTestSetupPluginProvider()),
+                new PluginSocketProvider(new MatrixTestSetupPluginProvider()),
             };
         }
     }

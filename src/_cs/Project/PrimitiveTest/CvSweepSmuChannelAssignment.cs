@@ -162,7 +162,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
             if (param != null)
             {
                 string value = null;
-                param.GetValue(out value);
+                param.GetValue(ref value);
                 ParseAsUnit(value);
                 port.SmuDscr = SmuUnit;
             }
@@ -171,7 +171,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
             if (param1 != null)
             {
                 string value = null;
-                param1.GetValue(out value);
+                param1.GetValue(ref value);
                 IDescriptor function = OutputFunction.FindInSet(value);
                 if (function != null)
                 {

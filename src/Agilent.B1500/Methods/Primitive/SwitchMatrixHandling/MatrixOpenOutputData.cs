@@ -51,7 +51,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
             Throw.ForNull(package);
 
             base.Pack(package, index);
-            package.AddParameter("Instruction.Outputs", index, MatrixInstructionData.PackOutputs(this.outputs));
+            package.AddParameter("Instruction.Outputs", index, PackOutputs(this.outputs));
         }
 
         public override void Unpack(IParameterPack package, int index)
@@ -63,7 +63,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
             {
                 string value = null;
                 param.GetValue(ref value);
-                this.outputs = MatrixInstructionData.UnpackOutputs(value);
+                this.outputs = UnpackOutputs(value);
             }
         }
 

@@ -139,7 +139,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 
             try
             {
-                base.BiasRetention = DescriptorResolver.Resolve<Switch>( context.EvaluateAsString( biasRetentionScript ), Switch.Set );
+                base.BiasRetention = DescriptorResolver.Resolve( context.EvaluateAsString( biasRetentionScript ), Switch.Set );
             }
             catch ( NonStringScriptException )
             {

@@ -15,7 +15,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
     /// IvListSweepTestSetupProfile holds the editable profile information of IvListSweepTest primitive.
     /// A user can edit it.
     /// </summary>
-    [XmlRoot(elementName = "IvListSweepTestSetupProfile", Namespace = "Agilent.B1500.Test.Methods.PrimitiveTest")]
+    [XmlRoot(elementName: "IvListSweepTestSetupProfile", Namespace = "Agilent.B1500.Test.Methods.PrimitiveTest")]
     [Guid("E227BD4A-51BA-4666-834C-3ACCEACF21E7")]
     [FunctionModule(typeof(CodeModule), typeof(DataModule), typeof(PrivateProfile), ModificationControl = false)]
     public class IvListSweepTestSetupProfile : PrimitiveTestSetupProfile

@@ -2,7 +2,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 {
     using System;
 
-    using LanguageSpecific = Microsoft.Contracts;
+    using LanguageSpecific = Agilent.B1500.Library;
 
     using TargetResource = Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
     using LanguageAbstract = Agilent.B1500.Scripting.ServiceInterface;

@@ -3,13 +3,13 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 	using System;
 	using System.Xml.Serialization;
 
-	using LanguageSpecific = Microsoft.Contracts;
+	using LanguageSpecific = Agilent.B1500.Library;
 
 	using Target = Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives;
 	using TargetResource = Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterface;
 	using TargetSpa = Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
 	using TargetService = Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
-    using LanguageAbstract = Agilent.B1500.Scripting.ServiceInterface;
+    using LanguageAbstract = Agilent.B1500;
     using Agilent.B1500.Transport;
 
 	/// <summary>

@@ -6,10 +6,10 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 
 	using Service = System.Runtime.InteropServices;
 
-	using LanguageSpecific = Microsoft.Contracts;
+	using LanguageSpecific = Agilent.B1500.Library;
 
 	using Reflection = Agilent.B1500.Library;
-	using LanguageAbstract = Agilent.B1500.Scripting.ServiceInterface;
+	using LanguageAbstract = Agilent.B1500;
 
 	using Target = Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives;
 	using TargetFn = Agilent.B1500.Instrumentation.Models.AgB1500A.Functions;

@@ -1,0 +1,11 @@
+namespace Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface {
+	public
+	interface IMatrixInstruction {
+
+		IMatrixInstructionDefinition Definition { get; }
+		IMatrixInstructionDescriptor Instruction { get; set; }
+		IMatrixInstructionDescriptorSet InstructionCandidates { get; }
+
+	}
+
+}

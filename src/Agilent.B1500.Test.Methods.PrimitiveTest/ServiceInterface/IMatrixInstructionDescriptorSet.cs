@@ -1,0 +1,8 @@
+using Agilent.B1500.DataModels;
+
+namespace Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface {
+	public
+	interface IMatrixInstructionDescriptorSet : IDescriptorSet {
+	}
+
+}
