@@ -4,6 +4,7 @@
 // ArgumentException on anything else. A virtual descriptor stands for a unit known only by a script or a placeholder
 // number: CreateVirtual(n) is named "VSMU<n>" ("VSPGU<n>", "VCMU<n>"), CreateVirtual() "VSMU", CreateVirtual(text) and
 // CreateVirtual(unit, text) the text itself; CreateVirtual(d.ToString()) equals d. Descriptors are equal by type and name.
+// A virtual unit made for a script (CreateVirtual(unit, script)) is known from then on: Parse reads its name back too.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -108,6 +109,17 @@ namespace Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterfa
 			int i = text.Length;
 			while (i > 0 && char.IsDigit(text[i - 1])) i--;
 			return text.Substring(i);
+		}
+
+		// Whether a virtual unit of that name was made for a script.
+		protected static bool IsScripted(HashSet<string> scripted, string text)
+		{
+			lock (scripted) return text != null && scripted.Contains(text);
+		}
+
+		protected static void AddScripted(HashSet<string> scripted, string name)
+		{
+			lock (scripted) scripted.Add(name);
 		}
 
 		protected static string VirtualText(string text)
@@ -566,6 +578,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 
 	public class SmuDescriptor : SpaSmuDescriptor
 	{
+		private static readonly HashSet<string> scripted = new HashSet<string>();
+
 		private static readonly SmuQualifier smu = new SmuQualifier();
 		private static readonly GnduQualifier gndu = new GnduQualifier();
 		private static readonly VirtualSmuQualifier virtualSmu = new VirtualSmuQualifier();
@@ -583,6 +597,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 		// "SMU<n>" (n >= 1) or "GNDU".
 		public static SmuDescriptor Parse(string text)
 		{
+			if (IsScripted(scripted, text)) return CreateVirtual(text);
 			if (text == "GNDU") return new SmuDescriptor(text, string.Empty, gndu);
 			int n = ParseNumber(text, "SMU");
 			return new SmuDescriptor(text, n.ToString(System.Globalization.CultureInfo.InvariantCulture), smu);
@@ -616,6 +631,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 				result.IName = smuUnit.IName;
 				result.VName = smuUnit.VName;
 			}
+			AddScripted(scripted, result.Name);
 			return result;
 		}
 
@@ -699,6 +715,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 	// VName (the DC bias datum) defaults to "VC<n>" (CMU1: "VC1"); setting null restores the default.
 	public class CmuDescriptor : ResourceDescriptor
 	{
+		private static readonly HashSet<string> scripted = new HashSet<string>();
+
 		private static readonly IResourceQualifier mfCmu = new UnitQualifier("MFCMU");
 		private static readonly IResourceQualifier virtualCmu = new VirtualCmuQualifier();
 
@@ -724,6 +742,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 		// "CMU<n>" (n >= 1).
 		public static CmuDescriptor Parse(string text)
 		{
+			if (IsScripted(scripted, text)) return CreateVirtual(text);
 			int n = ParseNumber(text, "CMU");
 			return new CmuDescriptor(text, n.ToString(System.Globalization.CultureInfo.InvariantCulture), mfCmu);
 		}
@@ -761,6 +780,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 				result = new CmuDescriptor(result.Name, cmuUnit.Number, virtualCmu);
 				result.VName = cmuUnit.VName;
 			}
+			AddScripted(scripted, result.Name);
 			return result;
 		}
 
@@ -801,6 +821,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 	// VName defaults to "VP<n>" (SPGU1: "VP1", apart from the SMUs' "V1"); setting null restores the default.
 	public class SpguDescriptor : ResourceDescriptor, ISpguDescriptor
 	{
+		private static readonly HashSet<string> scripted = new HashSet<string>();
+
 		private static readonly IResourceQualifier spgu = new UnitQualifier("SPGU");
 		private static readonly IResourceQualifier virtualSpgu = new VirtualSpguQualifier();
 
@@ -826,6 +848,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 		// "SPGU<n>" (n >= 1).
 		public static SpguDescriptor Parse(string text)
 		{
+			if (IsScripted(scripted, text)) return CreateVirtual(text);
 			int n = ParseNumber(text, "SPGU");
 			return new SpguDescriptor(text, n.ToString(System.Globalization.CultureInfo.InvariantCulture), spgu);
 		}
@@ -856,6 +879,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 				result = new SpguDescriptor(result.Name, spguUnit.Number, virtualSpgu);
 				result.VName = spguUnit.VName;
 			}
+			AddScripted(scripted, result.Name);
 			return result;
 		}
 

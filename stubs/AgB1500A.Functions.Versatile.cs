@@ -19,9 +19,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 	{
 		public delegate string TestSetupNameQuery();
 
-		public const double Capacitance = 1e-12;
-		public const double Conductance = 1e-6;
-
 		private ISetupContext context;
 		private TestSetupNameQuery queryTestSetupName;
 		protected MultiChannelPortSetup port;
@@ -78,12 +75,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 			get { return selectorRelay; }
 		}
 
-		// The name of the test setup the function runs for, as its owner tells it.
-		public string TestSetupName
-		{
-			get { return queryTestSetupName == null ? string.Empty : queryTestSetupName(); }
-		}
-
+		// Tells the function how to ask its owner for the name of the test setup it runs for.
 		public void SetTestSetupNameQuery(TestSetupNameQuery query)
 		{
 			queryTestSetupName = query;
@@ -170,8 +162,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 		{
 			VersatileObservableType type = observable.Type;
 			if (!on.Contains(observable.Unit.Name)) return 0.0;
-			if (type == VersatileObservableType.Cp) return Capacitance;
-			if (type == VersatileObservableType.G) return Conductance;
+			if (type == VersatileObservableType.Cp) return CapacitorUnderTest.Capacitance;
+			if (type == VersatileObservableType.G) return CapacitorUnderTest.Conductance;
 			return dut.Measure(observable.Unit, type == VersatileObservableType.I);
 		}
 

@@ -2,6 +2,7 @@
 // port, bias and capacitance monitor setups, and the measurement-wide setups (timing, wait time, selector relays).
 // Plain data holders. Written from how the primitive tests plug-in calls it.
 using System;
+using System.Collections.Generic;
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
@@ -113,12 +114,12 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public static readonly IDescriptor CpG = new Descriptor("CP-G");
 
 		private IDescriptor mode;
-		private readonly System.Collections.Generic.Dictionary<string, string> names;
+		private readonly Dictionary<string, string> names;
 
 		public CmuImpedanceModeSetting()
 		{
 			mode = CpG;
-			names = new System.Collections.Generic.Dictionary<string, string>();
+			names = new Dictionary<string, string>();
 			names["C"] = "Cp";
 			names["L"] = "Lp";
 			names["G"] = "G";
@@ -138,23 +139,77 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			set { mode = value; }
 		}
 
-		public string CName { get { return NameOf("C"); } set { SetName("C", value); } }
-		public string LName { get { return NameOf("L"); } set { SetName("L", value); } }
-		public string GName { get { return NameOf("G"); } set { SetName("G", value); } }
-		public string RName { get { return NameOf("R"); } set { SetName("R", value); } }
-		public string QName { get { return NameOf("Q"); } set { SetName("Q", value); } }
-		public string DName { get { return NameOf("D"); } set { SetName("D", value); } }
-		public string YName { get { return NameOf("Y"); } set { SetName("Y", value); } }
-		public string ZName { get { return NameOf("Z"); } set { SetName("Z", value); } }
-		public string ThName { get { return NameOf("Th"); } set { SetName("Th", value); } }
-		public string BName { get { return NameOf("B"); } set { SetName("B", value); } }
-		public string XName { get { return NameOf("X"); } set { SetName("X", value); } }
+		public string CName
+		{
+			get { return NameOf("C"); }
+			set { SetName("C", value); }
+		}
+
+		public string LName
+		{
+			get { return NameOf("L"); }
+			set { SetName("L", value); }
+		}
+
+		public string GName
+		{
+			get { return NameOf("G"); }
+			set { SetName("G", value); }
+		}
+
+		public string RName
+		{
+			get { return NameOf("R"); }
+			set { SetName("R", value); }
+		}
+
+		public string QName
+		{
+			get { return NameOf("Q"); }
+			set { SetName("Q", value); }
+		}
+
+		public string DName
+		{
+			get { return NameOf("D"); }
+			set { SetName("D", value); }
+		}
+
+		public string YName
+		{
+			get { return NameOf("Y"); }
+			set { SetName("Y", value); }
+		}
+
+		public string ZName
+		{
+			get { return NameOf("Z"); }
+			set { SetName("Z", value); }
+		}
+
+		public string ThName
+		{
+			get { return NameOf("Th"); }
+			set { SetName("Th", value); }
+		}
+
+		public string BName
+		{
+			get { return NameOf("B"); }
+			set { SetName("B", value); }
+		}
+
+		public string XName
+		{
+			get { return NameOf("X"); }
+			set { SetName("X", value); }
+		}
 
 		public CmuImpedanceModeSetting Clone()
 		{
 			CmuImpedanceModeSetting clone = new CmuImpedanceModeSetting();
 			clone.mode = mode;
-			foreach (System.Collections.Generic.KeyValuePair<string, string> name in names) clone.names[name.Key] = name.Value;
+			foreach (KeyValuePair<string, string> name in names) clone.names[name.Key] = name.Value;
 			return clone;
 		}
 

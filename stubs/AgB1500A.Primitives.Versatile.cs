@@ -1,7 +1,7 @@
 // Stand-in for the B1500A instrument's direct control setups (Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives): the
 // procedure (a sequence of FLEX commands, each enabled or not, with its instruction's parameters) and the monitor (a sequence
-// of observables, each a named reading of a unit: an SMU's V or I, a CMU's Cp or G). A sequence creates its items through its CreateSetup hook, so the items
-// are the plug-in's scripts. Written from how the primitive tests plug-in calls them.
+// of observables, each a named reading of a unit: an SMU's V or I, a CMU's Cp or G). A sequence creates its items through
+// its CreateSetup hook, so the items are the plug-in's scripts. Written from how the primitive tests plug-in calls them.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -26,6 +26,13 @@ namespace Agilent.B1500.Instrumentation.Models.AgB220xA.Primitives.ServiceInterf
 	{
 	}
 
+	// An input port as the matrix dialog shows it.
+	public interface IInputPort
+	{
+		// The port number and the module wired to it: "1 (SMU1)", or "8" for a free port.
+		string NameWithAssignedResouce { get; }
+	}
+
 	// An input port that no module is wired to.
 	public class InputPortNotAssignedException : Agilent.B1500.Nls.NlsException
 	{
@@ -74,9 +81,11 @@ namespace Agilent.B1500.Instrumentation.Models.AgB220xA.Primitives
 	{
 		private const int InputCount = 12;
 		private const int OutputCount = 24;
+		private const int OutputCountPerBoard = 12;
 
 		private readonly InputPortSet inputPorts;
-		private readonly MatrixTraits traits = new MatrixTraits(OutputCount);
+		private readonly OutputPortSet outputPorts = new OutputPortSet(OutputCount, OutputCountPerBoard);
+		private readonly MatrixTraits traits = new MatrixTraits(OutputCount, OutputCountPerBoard);
 		private readonly MatrixIo mcio = new MatrixIo(InputCount, OutputCount);
 		private readonly CmuCompensation cmuCompensation = new CmuCompensation();
 
@@ -94,6 +103,14 @@ namespace Agilent.B1500.Instrumentation.Models.AgB220xA.Primitives
 		{
 			get { return inputPorts; }
 		}
+
+		public OutputPortSet OutputPorts
+		{
+			get { return outputPorts; }
+		}
+
+		// Raised when the mainframe the matrix is configured with changes; the fixed stand-in mainframe never does.
+		public event EventHandler MainFrameChanged;
 
 		public MatrixTraits Traits
 		{
@@ -124,15 +141,23 @@ namespace Agilent.B1500.Instrumentation.Models.AgB220xA.Primitives
 	public class MatrixTraits
 	{
 		private readonly int maxOutputPortCount;
+		private readonly int outputCountPerBoard;
 
-		internal MatrixTraits(int maxOutputPortCount)
+		internal MatrixTraits(int maxOutputPortCount, int outputCountPerBoard)
 		{
 			this.maxOutputPortCount = maxOutputPortCount;
+			this.outputCountPerBoard = outputCountPerBoard;
 		}
 
 		public int MaxOutputPortCount
 		{
 			get { return maxOutputPortCount; }
+		}
+
+		// The outputs of one matrix card (board).
+		public int OutputCountPerBoard
+		{
+			get { return outputCountPerBoard; }
 		}
 	}
 
@@ -184,9 +209,95 @@ namespace Agilent.B1500.Instrumentation.Models.AgB220xA.Primitives
 			return Parse(value.Name);
 		}
 
+		// The port at the index (0 for port 1); ArgumentOutOfRangeException past the ports.
+		public IInputPort this[int index]
+		{
+			get
+			{
+				if (index < 0 || index >= modules.Length) throw new ArgumentOutOfRangeException("index");
+				return new InputPort(index + 1, modules[index]);
+			}
+		}
+
+		// The port the descriptor names; ArgumentException when the matrix has none.
+		public IInputPort this[SwmInputDescriptor dscr]
+		{
+			get { return this[VerifyDescriptor(dscr).PortNumber - 1]; }
+		}
+
+		// The inputs that share the port's path to the outputs: none on the stand-in's cards.
+		public SwmInputDescriptorSet GetSharedPaths(SwmInputDescriptor dscr)
+		{
+			VerifyDescriptor(dscr);
+			return new SwmInputDescriptorSet();
+		}
+
+		// Whether the port is the master (force) or the slave (sense) of a Kelvin pair: the stand-in has no Kelvin pairs.
+		public bool IsMaster(SwmInputDescriptor dscr)
+		{
+			VerifyDescriptor(dscr);
+			return false;
+		}
+
+		public bool IsSlave(SwmInputDescriptor dscr)
+		{
+			VerifyDescriptor(dscr);
+			return false;
+		}
+
 		internal IResourceDescriptor ModuleOf(int portNumber)
 		{
 			return portNumber >= 1 && portNumber <= modules.Length ? modules[portNumber - 1] : null;
+		}
+	}
+
+	internal class InputPort : IInputPort
+	{
+		private readonly int portNumber;
+		private readonly IResourceDescriptor module;
+
+		public InputPort(int portNumber, IResourceDescriptor module)
+		{
+			this.portNumber = portNumber;
+			this.module = module;
+		}
+
+		public string NameWithAssignedResouce
+		{
+			get
+			{
+				string number = portNumber.ToString(CultureInfo.InvariantCulture);
+				return module == null ? number : number + " (" + module.Name + ")";
+			}
+		}
+	}
+
+	// The output ports, 1 to Count, on cards of CountPerBoard outputs each.
+	public class OutputPortSet
+	{
+		private readonly int count;
+		private readonly int countPerBoard;
+
+		internal OutputPortSet(int count, int countPerBoard)
+		{
+			this.count = count;
+			this.countPerBoard = countPerBoard;
+		}
+
+		public int Count
+		{
+			get { return count; }
+		}
+
+		// The matrix cards (boards).
+		public int CardCount
+		{
+			get { return (count + countPerBoard - 1) / countPerBoard; }
+		}
+
+		public bool IsValidOutput(int output)
+		{
+			return output >= 1 && output <= count;
 		}
 	}
 

@@ -10,7 +10,8 @@ using Agilent.B1500.Test.Methods;
 namespace Agilent.B1500.Library
 {
 	/// <summary>
-	/// A reference to a function module: the module itself when bound to one, and its id.
+	/// A reference to a function module: the module itself when bound to one, and its id (the module's own for a
+	/// function module), by which a binding read back from a file finds the module in the store.
 	/// </summary>
 	public class ModuleBinding
 	{
@@ -22,7 +23,7 @@ namespace Agilent.B1500.Library
 		public ModuleBinding(object target)
 		{
 			module = target;
-			moduleId = Guid.NewGuid();
+			moduleId = target is FunctionModule ? ((FunctionModule)target).ModuleId : Guid.NewGuid();
 		}
 
 		public ModuleBinding(Guid moduleId)
@@ -43,12 +44,31 @@ namespace Agilent.B1500.Library
 			set { moduleId = value; }
 		}
 
+		// Bound to a module in memory, or to one the store holds by the id.
 		public bool IsBindable
 		{
-			get { return module != null; }
+			get { return module != null || ModuleStore.Contains(moduleId); }
 		}
 
+		// The module; a binding by id reads it from the store the first time (ModuleNotFoundException when the
+		// store has none of the id).
 		protected object FunctionModule
+		{
+			get
+			{
+				if (module == null && moduleId != Guid.Empty) module = ModuleStore.Load(moduleId);
+				return module;
+			}
+		}
+
+		// The binding finds its module: in memory, or in the store by the id.
+		public bool IsBound
+		{
+			get { return module != null || ModuleStore.Contains(moduleId); }
+		}
+
+		// The module the binding holds in memory, if any.
+		internal object Held
 		{
 			get { return module; }
 		}

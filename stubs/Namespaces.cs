@@ -10,7 +10,6 @@ namespace Agilent.B1500.Analysis.Methods.ServiceInterface.DerivedSupports.Extrac
 namespace Agilent.B1500.DataModels.ServiceInterface { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.Compression.DataModels { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.Compression.Library { internal static class NamespaceDoc { } }
-namespace Agilent.B1500.Compression.Zip { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.Instrumentation.Models { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions.ServiceInterface { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.Instrumentation.Models.Generic.Primitives { internal static class NamespaceDoc { } }
@@ -32,6 +31,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB220xA.Primitives.IntrinsicType
 namespace Agilent.B1500.Instrumentation.Models.Generic.Functions { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.Instrumentation.Models.Generic.Functions.IntrinsicTypes { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.Instrumentation.Models.Generic.Intrinsics.IntrinsicTypes { internal static class NamespaceDoc { } }
+namespace Agilent.B1500.Instrumentation.Models.Generic.Intrinsics.ServiceInterface { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.Instrumentation.Models.Generic.Primitives.Instruments { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.Instrumentation.Models.Generic.Primitives.IntrinsicTypes { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.Instrumentation.Models.Spa.Functions.Instruments { internal static class NamespaceDoc { } }

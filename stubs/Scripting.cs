@@ -534,6 +534,8 @@ namespace Agilent.B1500.Scripting
 		public IDescriptor EvaluateAsDescriptor(string script)
 		{
 			if (script == null) throw new NonDescriptorScriptException(script);
+			Constant held = Find(script.Trim()) as Constant;
+			if (held != null && held.TypedValue is IDescriptor) return (IDescriptor)held.TypedValue;
 			string text = EvaluateAsString(script);
 			Constant c = Find(text) as Constant;
 			if (c != null)

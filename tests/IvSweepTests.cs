@@ -87,13 +87,15 @@ Measurement.Secondary.Compliance[0] = 0.1
 			StandardPrimitiveTestCatalog catalog = new StandardPrimitiveTestCatalog();
 			string first = Path.GetTempFileName();
 			Program.Export(catalog, "I/V Sweep", first);
+			string edited = File.ReadAllText(first).Replace("Measurement.Bias.Source[1] = 0.0", "Measurement.Bias.Source[1] = 0.3");
 
 			Transport.TestSetup envelope;
-			Program.Import(catalog, first).Export(out envelope);
+			Program.Import(catalog, SetupFiles.Write(edited)).Export(out envelope);
 			StringWriter again = new StringWriter();
 			envelope.Write(again);
 
-			Assert.Equal(File.ReadAllText(first), again.ToString());
+			Assert.Contains("Measurement.Bias.Source[1] = 0.3", edited);
+			Assert.Equal(edited, again.ToString());
 		}
 
 		private static Exception Innermost(Exception x)

@@ -14,6 +14,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
             return new PrimitiveTestProvider[] {
                 new IvSweepTestProvider(),
                 new MatrixTestProvider(),
+                new IvtSamplingTestProvider(),
+                new CvSweepTestProvider(),
             };
         }
     }

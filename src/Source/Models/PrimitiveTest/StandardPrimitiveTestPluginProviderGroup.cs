@@ -15,6 +15,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
             return new PluginSocketProvider[] {
                 new PluginSocketProvider(new IvSweepTestSetupPluginProvider()),
                 new PluginSocketProvider(new MatrixTestSetupPluginProvider()),
+                new PluginSocketProvider(new IvtSamplingTestSetupPluginProvider()),
+                new PluginSocketProvider(new CvSweepTestSetupPluginProvider()),
             };
         }
     }

@@ -1,0 +1,6 @@
+namespace Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface {
+	public
+	interface IChannelUnitPrimaryCvSweepScript : IScript {
+	}
+
+}

@@ -1,0 +1,9 @@
+namespace Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface {
+	public
+	interface IMultiChannelIvPulseScript {
+
+		ISmuIvPulseChannelScriptSequence Sequence { get; }
+
+	}
+
+}
