@@ -59,6 +59,10 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.Example
 					if (args.Length != 2) break;
 					PrintSwmToModule(args[1], output);
 					return 0;
+				case "spgu":
+					if (args.Length < 2) break;
+					RunSpgu(catalog, args[1], output, ParseVariables(args, 2));
+					return 0;
 				case "plugins":
 					ListPlugins(new StandardPrimitiveTestPluginProviderGroup(), output);
 					return 0;
@@ -67,7 +71,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.Example
 					RunPlugin(new StandardPrimitiveTestPluginProviderGroup(), args[1], output);
 					return 0;
 			}
-			output.WriteLine("usage: list | export \"<test name>\" <file> | run <file> [name=value ...] | matrix <file> [name=value ...] | swm <port> | plugins | plugin \"<keyword>\"");
+			output.WriteLine("usage: list | export \"<test name>\" <file> | run <file> [name=value ...] | matrix <file> [name=value ...] | swm <port> | spgu <file> [name=value ...] | plugins | plugin \"<keyword>\"");
 			return 2;
 		}
 

@@ -4,7 +4,8 @@
 // ArgumentException on anything else. A virtual descriptor stands for a unit known only by a script or a placeholder
 // number: CreateVirtual(n) is named "VSMU<n>" ("VSPGU<n>", "VCMU<n>"), CreateVirtual() "VSMU", CreateVirtual(text) and
 // CreateVirtual(unit, text) the text itself; CreateVirtual(d.ToString()) equals d. Descriptors are equal by type and name.
-// A virtual unit made for a script (CreateVirtual(unit, script)) is known from then on: Parse reads its name back too.
+// A virtual unit made for a placeholder that no script could be (a number before a unit's name, as an import's channel
+// bypass names the channels' units for the time of the import) is known from then on: Parse reads its name back too.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -119,6 +120,7 @@ namespace Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterfa
 
 		protected static void AddScripted(HashSet<string> scripted, string name)
 		{
+			if (name.Length == 0 || !char.IsDigit(name[0])) return;
 			lock (scripted) scripted.Add(name);
 		}
 

@@ -16,6 +16,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
                 new MatrixTestProvider(),
                 new IvtSamplingTestProvider(),
                 new CvSweepTestProvider(),
+                new SpguControlTestProvider(),
+                new VersatileTestProvider(),
             };
         }
     }

@@ -17,6 +17,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
                 new PluginSocketProvider(new MatrixTestSetupPluginProvider()),
                 new PluginSocketProvider(new IvtSamplingTestSetupPluginProvider()),
                 new PluginSocketProvider(new CvSweepTestSetupPluginProvider()),
+                new PluginSocketProvider(new SpguControlTestSetupPluginProvider()),
+                new PluginSocketProvider(new VersatileTestSetupPluginProvider()),
             };
         }
     }
