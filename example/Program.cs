@@ -71,7 +71,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.Example
 					RunPlugin(new StandardPrimitiveTestPluginProviderGroup(), args[1], output);
 					return 0;
 			}
-			output.WriteLine("usage: list | export \"<test name>\" <file> | run <file> [name=value ...] | matrix <file> [name=value ...] | swm <port> | spgu <file> [name=value ...] | plugins | plugin \"<keyword>\"");
+			output.WriteLine("usage: list | export \"<test name>\" <file> | run <file> [name=value|name=v1,v2,... ...] | matrix <file> [name=value ...] | swm <port> | spgu <file> [name=value ...] | plugins | plugin \"<keyword>\"");
 			return 2;
 		}
 
@@ -202,7 +202,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.Example
 			{
 				int eq = args[i].IndexOf('=');
 				if (eq <= 0) throw new ArgumentException("Not a variable: " + args[i]);
-				context.Add(new Variable(args[i].Substring(0, eq), new QualifiedDouble(double.Parse(args[i].Substring(eq + 1), CultureInfo.InvariantCulture))));
+				context.Add(ParseVariable(args[i].Substring(0, eq), args[i].Substring(eq + 1)));
 			}
 			return context;
 		}

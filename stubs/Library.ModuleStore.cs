@@ -320,9 +320,18 @@ namespace Agilent.B1500.Library
 
 		private static string Serialize(FunctionModule module)
 		{
-			StringWriter text = new StringWriter();
+			StringWriter text = new Utf8StringWriter();
 			SerializerOf(module.GetType()).Serialize(text, module);
 			return text.ToString();
+		}
+
+		// Text that declares the encoding the store writes its files in.
+		private sealed class Utf8StringWriter : StringWriter
+		{
+			public override Encoding Encoding
+			{
+				get { return new UTF8Encoding(false); }
+			}
 		}
 
 		private static XmlSerializer SerializerOf(Type type)

@@ -18,6 +18,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
                 new CvSweepTestProvider(),
                 new SpguControlTestProvider(),
                 new VersatileTestProvider(),
+                new MultiChannelIvSweepTestProvider(),
+                new IvListSweepTestProvider(),
             };
         }
     }

@@ -19,6 +19,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
                 new PluginSocketProvider(new CvSweepTestSetupPluginProvider()),
                 new PluginSocketProvider(new SpguControlTestSetupPluginProvider()),
                 new PluginSocketProvider(new VersatileTestSetupPluginProvider()),
+                new PluginSocketProvider(new MultiChannelIvSweepTestSetupPluginProvider()),
+                new PluginSocketProvider(new IvListSweepTestSetupPluginProvider()),
             };
         }
     }
