@@ -285,12 +285,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	{
 	}
 
-	// An item that unpacks with translations of its parameter values.
-	public interface ITranslatablePackableItem
-	{
-		void Unpack(IParameterPack package, int index, TranslationSet translations);
-	}
-
 	// The options of a setup: fixed descriptors and the sets they make.
 	internal static class Options
 	{

@@ -14,6 +14,12 @@ namespace Agilent.B1500
 		void Evaluate(IScriptContext context);
 	}
 
+	// An item that unpacks with translations of its parameter values.
+	public interface ITranslatablePackableItem
+	{
+		void Unpack(IParameterPack package, int index, TranslationSet translations);
+	}
+
 	// A setup item that packs its settings into, and unpacks them from, a parameter pack.
 	public interface IPackable
 	{

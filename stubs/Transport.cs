@@ -19,6 +19,11 @@ using Agilent.B1500.Nls;
 
 namespace Agilent.B1500.Transport
 {
+	// The translators of model parameters an interoperable item unpacks with.
+	public interface IParameterTranslatorSet
+	{
+	}
+
 	// One named, indexed value of a pack.
 	public class Parameter
 	{

@@ -2,7 +2,7 @@ using System;
 using Agilent.B1500.Test.Methods.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
 using Agilent.B1500.Transport;
-using IPackableItem = Agilent.B1500.Test.Methods.ServiceInterface.IPackableItem;
+using IPackableItem = Agilent.B1500.Test.Methods.IPackableItem;
 
 
 namespace Agilent.B1500.Test.Methods.PrimitiveTest

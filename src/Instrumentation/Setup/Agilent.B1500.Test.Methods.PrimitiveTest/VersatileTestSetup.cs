@@ -15,7 +15,7 @@ using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.AgB1500A.Functions;
 using Agilent.B1500.InterOpModels.Data;
 using IVersatileTestSetup = Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface.IVersatileTestSetup;
-using IInteroperableTranslatablePackableItem = Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ITranslatablePackableItem;
+using IInteroperableTranslatablePackableItem = Agilent.B1500.Test.Methods.PrimitiveTest.IInteroperableTranslatablePackableItem;
 using IOptionalDataSymbolDefinition = Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface.IOptionalDataSymbolDefinition;
 using IVersatileScriptFunction = Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface.IVersatileScriptFunction;
 using IVersatileChannelDefinition = Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface.IVersatileChannelDefinition;
