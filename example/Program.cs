@@ -63,6 +63,9 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.Example
 					if (args.Length < 2) break;
 					RunSpgu(catalog, args[1], output, ParseVariables(args, 2));
 					return 0;
+				case "preset":
+					if (!RunPreset(args, output)) break;
+					return 0;
 				case "plugins":
 					ListPlugins(new StandardPrimitiveTestPluginProviderGroup(), output);
 					return 0;
@@ -71,7 +74,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.Example
 					RunPlugin(new StandardPrimitiveTestPluginProviderGroup(), args[1], output);
 					return 0;
 			}
-			output.WriteLine("usage: list | export \"<test name>\" <file> | run <file> [name=value|name=v1,v2,... ...] | matrix <file> [name=value ...] | swm <port> | spgu <file> [name=value ...] | plugins | plugin \"<keyword>\"");
+			output.WriteLine("usage: list | export \"<test name>\" <file> | run <file> [name=value|name=v1,v2,... ...] | matrix <file> [name=value ...] | swm <port> | spgu <file> [name=value ...] | preset store <name> <input>:<output> ... | preset list | preset apply <name> | preset copy <name> <new name> | preset run <name> | plugins | plugin \"<keyword>\"");
 			return 2;
 		}
 

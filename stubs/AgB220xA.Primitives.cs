@@ -1,10 +1,11 @@
 // Stand-in for the B2200A switching matrix's primitive setups (Agilent.B1500.Instrumentation.Models.AgB220xA.Primitives and
 // its ServiceInterface) and for the host's global context that holds the matrix (Agilent.B1500.Instrumentation.Models.Spa.Primitives).
 // A fixed B2200A with 12 inputs and 24 outputs: inputs 1-4 are wired to SMU1-SMU4, 5 to CMU1, 6 and 7 to SPGU1 and SPGU2,
-// 8-12 are free; the outputs are on two cards of 12, and no inputs share a path or form a Kelvin pair. The matrix keeps what its setups program: the relay table (input x output, closed or open), the connection
-// sequence rule and the display; QueryStatusSetup reads the closed relays back. Setups are dispatched within a session
-// (IMatrixSetupContext.OpenNewSession); a setup naming a port the matrix does not have is refused as a whole, and
-// ThrowOnError raises SetupException for it. Written from how the primitive tests plug-in calls it.
+// 8-12 are free; the outputs are on two cards of 12, and no inputs share a path or form a Kelvin pair. The matrix keeps
+// what its setups program: the relay table (input x output, closed or open), the connection sequence rule and the display;
+// QueryStatusSetup reads the closed relays back. Setups are dispatched within a session (IMatrixSetupContext.OpenNewSession);
+// a setup naming a port the matrix does not have is refused as a whole, and ThrowOnError raises SetupException for it.
+// Written from how the primitive tests plug-in calls it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
