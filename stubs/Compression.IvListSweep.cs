@@ -16,9 +16,12 @@ namespace Agilent.B1500.Compression.Zip
 			if (name == null) throw new ArgumentNullException("name");
 			using (ZipArchive archive = new ZipArchive(target, ZipArchiveMode.Create, true))
 			{
-				using (Stream entry = archive.CreateEntry(name).Open())
+				ZipArchiveEntry entry = archive.CreateEntry(name);
+				// A fixed time stamp: the same values always pack to the same bytes.
+				entry.LastWriteTime = new DateTimeOffset(1980, 1, 1, 0, 0, 0, TimeSpan.Zero);
+				using (Stream data = entry.Open())
 				{
-					source.CopyTo(entry);
+					source.CopyTo(data);
 				}
 			}
 		}
