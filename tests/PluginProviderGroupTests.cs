@@ -1,6 +1,8 @@
 using System.IO;
 using Agilent.B1500.Analysis.Methods;
+using Agilent.B1500.Scripting.Program;
 using Agilent.B1500.Scripting.Program.ServiceInterface;
+using Agilent.B1500.Test.Methods.ServiceInterface;
 using Agilent.B1500.Test.Methods.PrimitiveTest.Example;
 using Xunit;
 
@@ -29,7 +31,11 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.Tests
 
 			Assert.Null(group.GetProgramComponentProvider("I/V Sweep"));
 			Assert.False(group.HasProgramComponentProvider("Primitive Test No Such Test"));
+			ITestSetupPlugin matrix = new MatrixTestSetupPluginProvider().CreateTestSetupPlugin();
+
 			Assert.True(group.HasProgramComponentProvider(component));
+			Assert.True(new IvSweepTestSetupPluginProvider().CanCreate(((PluginSocket)component).Plugin));
+			Assert.False(new IvSweepTestSetupPluginProvider().CanCreate(matrix));
 			Assert.False(new IvSweepTestSetupPluginProvider().CanCreate(null));
 		}
 	}
