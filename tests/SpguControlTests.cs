@@ -95,6 +95,9 @@ Measurement.Spgu.Pulse.PulseUnit.PrimaryPulseSource.Peak[1] = 3.0
 			StandardPrimitiveTestCatalog catalog = new StandardPrimitiveTestCatalog();
 			string first = Path.GetTempFileName();
 			Program.Export(catalog, "SPGU Control", first);
+			File.WriteAllText(first, File.ReadAllText(first)
+				.Replace("PrimaryPulseSource.Peak[0] = 0.1", "PrimaryPulseSource.Peak[0] = 1.0")
+				.Replace("PrimaryPulseSource.Width[0] = 1E-07", "PrimaryPulseSource.Width[0] = 5E-07"));
 
 			Transport.TestSetup envelope;
 			Program.Import(catalog, first).Export(out envelope);
@@ -102,6 +105,7 @@ Measurement.Spgu.Pulse.PulseUnit.PrimaryPulseSource.Peak[1] = 3.0
 			envelope.Write(again);
 
 			Assert.Equal(File.ReadAllText(first), again.ToString());
+			Assert.Contains("PrimaryPulseSource.Width[0] = 5E-07", again.ToString());
 		}
 
 		[Fact]

@@ -2,7 +2,7 @@ using Agilent.B1500.Test.Methods.ServiceInterface;
 
 namespace Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface {
 	public
-	interface ISpguPortScript : IChannelUnitPortScript, IPackableItem, IScript {
+	interface ISpguPortScript : IChannelUnitPortScript, IPackableItem, ITranslatablePackableItem, IScript {
 	}
 
 }
