@@ -35,13 +35,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 			MultiChannelPortSetup port, CvSweepSourceSetup sweep, MultiChannelBiasSetup bias, CmuImpedanceModeSetup impedanceMode,
 			CvSweepMonitorSetup monitor, CvSweepTimingSetup timing, CmuAdcSetup adc, AdcSetup smuAdc, WaitTimeSetup wait,
 			SelectorSemiconductorRelaySetup selectorRelay)
-			: base(context)
+			: base(context, port, sweep, bias, impedanceMode, monitor, timing, adc, smuAdc, wait, selectorRelay)
 		{
-			if (port == null || sweep == null || bias == null || impedanceMode == null || monitor == null || timing == null ||
-				adc == null || smuAdc == null || wait == null || selectorRelay == null)
-			{
-				throw new ArgumentNullException();
-			}
 			this.port = port;
 			this.sweep = sweep;
 			this.bias = bias;
@@ -149,11 +144,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 				if (cmuMonitor.AcMonitorName.Length > 0) data.Add(new DatumDescriptor(cmuMonitor.AcMonitorName));
 				if (cmuMonitor.DcMonitorName.Length > 0) data.Add(new DatumDescriptor(cmuMonitor.DcMonitorName));
 			}
-			foreach (ChannelUnitMonitorSetup item in monitor.SmuSequence)
-			{
-				SmuIvMonitorSetup smuMonitor = item as SmuIvMonitorSetup;
-				if (smuMonitor != null) data.Add(new DatumDescriptor(smuMonitor.Monitor.DatumName));
-			}
+			AddMonitorData(data, monitor.SmuSequence);
 			if (sweep.IndexName.Length > 0) data.Add(new DatumDescriptor(sweep.IndexName));
 			if (monitor.TimeStampName.Length > 0) data.Add(new DatumDescriptor(monitor.TimeStampName));
 			return data;
@@ -166,7 +157,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 			ChannelUnitPrimaryCvSweepSetup primary = sweep.Primary.Sweep;
 			CmuSecondarySweepSetup secondary = sweep.Secondary.Sweep;
 			ImpedanceMode mode = impedanceMode.Mode;
-			double[] var1 = PrimaryValues(primary);
+			double[] var1 = SweepValues(primary.Start, primary.Stop, primary.StepCount, primary.Scale, primary.StepWidth,
+				primary.Locus);
 			double interval = Value(timing.DelayTime);
 			if (double.IsNaN(interval)) interval = 0.0;
 
@@ -185,19 +177,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 					{
 						CmuVBiasSetup cmuVBias = item as CmuVBiasSetup;
 						if (cmuVBias != null && !cmuVBias.Dependent) cmuBias = Value(cmuVBias.Source);
-						SmuIvBiasSetup smuBias = item as SmuIvBiasSetup;
-						if (smuBias == null || smuBias.Dependent) continue;
-						if (smuBias.InCommonMode)
-						{
-							dut.Force(smuBias.SmuDscr, true, 0.0);
-						}
-						else
-						{
-							bool voltage = smuBias.Bias == smuBias.VBias;
-							dut.Force(smuBias.SmuDscr, voltage, Value(smuBias.Bias.Source));
-							point[smuBias.Bias.DatumName] = Value(smuBias.Bias.Source);
-						}
 					}
+					dut.Force(bias, point);
 					SmuPrimaryCvSweepSetup smuSweep = primary as SmuPrimaryCvSweepSetup;
 					if (smuSweep != null) dut.Force(smuSweep.SmuDscr, true, var1[k]);
 					else cmuBias = var1[k];
@@ -213,59 +194,12 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 						if (cmuMonitor.AcMonitorName.Length > 0) point[cmuMonitor.AcMonitorName] = Value(secondary.ACLevel);
 						if (cmuMonitor.DcMonitorName.Length > 0) point[cmuMonitor.DcMonitorName] = cmuBias;
 					}
-					foreach (ChannelUnitMonitorSetup item in monitor.SmuSequence)
-					{
-						SmuIvMonitorSetup smuMonitor = item as SmuIvMonitorSetup;
-						if (smuMonitor == null) continue;
-						bool current = smuMonitor.Monitor is SmuIMonitorSetup;
-						point[smuMonitor.Monitor.DatumName] = dut.Measure(smuMonitor.SmuDscr, current);
-					}
+					dut.Measure(monitor.SmuSequence, point);
 					if (sweep.IndexName.Length > 0) point[sweep.IndexName] = k + 1;
 					if (monitor.TimeStampName.Length > 0) point[monitor.TimeStampName] = (k + 1) * interval;
 					yield return point;
 				}
 			}
-		}
-
-		// The VAR1 values: start to stop by the step (linear) or by the points a decade (log), and back for a double sweep.
-		private static double[] PrimaryValues(ChannelUnitPrimaryCvSweepSetup primary)
-		{
-			double start = Value(primary.Start);
-			double stop = Value(primary.Stop);
-			int count = Math.Max(1, ToCount(primary.StepCount));
-			int perDecade = SweepScale.PointsPerDecade(primary.Scale);
-			double step = Math.Abs(Value(primary.StepWidth));
-			if (double.IsNaN(step)) step = 0.0;
-			List<double> values = new List<double>();
-			for (int k = 0; k < count; k++)
-			{
-				if (perDecade > 0)
-					values.Add(start * Math.Pow(10.0, Math.Sign(Math.Abs(stop) - Math.Abs(start)) * (double)k / perDecade));
-				else
-					values.Add(start + Math.Sign(stop - start) * step * k);
-			}
-			if (primary.Locus == SweepOptions.DoubleLocus)
-			{
-				for (int k = count - 1; k >= 0; k--) values.Add(values[k]);
-			}
-			return values.ToArray();
-		}
-
-		private static double Value(IQualifiedDouble value)
-		{
-			return value == null ? double.NaN : value.Value;
-		}
-
-		private static int ToCount(IQualifiedDouble value)
-		{
-			double v = Value(value);
-			return double.IsNaN(v) ? 0 : (int)Math.Round(Math.Min(v, int.MaxValue));
-		}
-
-		private static T CloneOf<T>(T item) where T : class
-		{
-			ICloneable cloneable = item as ICloneable;
-			return cloneable == null ? item : (T)cloneable.Clone();
 		}
 
 		[System.Xml.Serialization.XmlRoot("Binding", Namespace = "Agilent.B1500.Instrumentation.Models.AgB1500A.Functions.CvSweepSetupFunctionBase")]

@@ -1,6 +1,5 @@
 // Stand-in for the B1500A's I/V list sweep measurement function (Agilent.B1500.Instrumentation.Models.AgB1500A.Functions),
 // run on the simulated device under test of AgB1500A.Functions.cs. Written from how the primitive tests plug-in calls it.
-using System;
 using System.Collections.Generic;
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives;
@@ -27,13 +26,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 			MultiChannelPortSetup port, IvListSweepSourceSetup sweep, MultiChannelBiasSetup bias, MultiChannelIvPulseSetup pulse,
 			IvListSweepMonitorSetup monitor, IvListSweepTimingSetup timing, AdcSetup adc, WaitTimeSetup wait,
 			MultiChannelSpguSetup spgu, SelectorSemiconductorRelaySetup selectorRelay)
-			: base(context)
+			: base(context, port, sweep, bias, pulse, monitor, timing, adc, wait, spgu, selectorRelay)
 		{
-			if (port == null || sweep == null || bias == null || pulse == null || monitor == null || timing == null ||
-				adc == null || wait == null || spgu == null || selectorRelay == null)
-			{
-				throw new ArgumentNullException();
-			}
 			this.port = port;
 			this.sweep = sweep;
 			this.bias = bias;
@@ -134,11 +128,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 			{
 				data.Add(new DatumDescriptor(primary.Sweep.DatumName));
 			}
-			foreach (ChannelUnitMonitorSetup item in monitor.Sequence)
-			{
-				SmuIvMonitorSetup smuMonitor = item as SmuIvMonitorSetup;
-				if (smuMonitor != null) data.Add(new DatumDescriptor(smuMonitor.Monitor.DatumName));
-			}
+			AddMonitorData(data, monitor.Sequence);
 			SmuSecondaryListSweepSetup secondary = sweep.Secondary.Sweep;
 			if (secondary.Enabled) data.Add(new DatumDescriptor(secondary.DatumName));
 			if (sweep.IndexName.Length > 0) data.Add(new DatumDescriptor(sweep.IndexName));
@@ -162,56 +152,23 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 				{
 					Dictionary<string, double> point = new Dictionary<string, double>();
 					DeviceUnderTest dut = new DeviceUnderTest();
-					foreach (ChannelUnitBiasSetup item in bias.Sequence)
-					{
-						SmuIvBiasSetup smuBias = item as SmuIvBiasSetup;
-						if (smuBias == null || smuBias.Dependent) continue;
-						if (smuBias.InCommonMode)
-						{
-							dut.Force(smuBias.SmuDscr, true, 0.0);
-						}
-						else
-						{
-							bool voltage = smuBias.Bias == smuBias.VBias;
-							dut.Force(smuBias.SmuDscr, voltage, Value(smuBias.Bias.Source));
-							point[smuBias.Bias.DatumName] = Value(smuBias.Bias.Source);
-						}
-					}
+					dut.Force(bias, point);
 					if (secondary.Enabled)
 					{
-						dut.Force(secondary.SmuDscr, secondary == sweep.Secondary.VSweep, var2[j]);
-						point[secondary.DatumName] = var2[j];
+						dut.Force(secondary.SmuDscr, secondary == sweep.Secondary.VSweep, var2[j], point, secondary.DatumName);
 					}
 					foreach (SmuIvListSweepSetup primary in sweep.Primary.Sequence)
 					{
 						double value = primary.Sweep.Sources[0][k];
-						dut.Force(primary.SmuDscr, primary.Sweep == primary.VSweep, value);
-						point[primary.Sweep.DatumName] = value;
+						dut.Force(primary.SmuDscr, primary.Sweep == primary.VSweep, value, point, primary.Sweep.DatumName);
 					}
 
-					foreach (ChannelUnitMonitorSetup item in monitor.Sequence)
-					{
-						SmuIvMonitorSetup smuMonitor = item as SmuIvMonitorSetup;
-						if (smuMonitor == null) continue;
-						bool current = smuMonitor.Monitor is SmuIMonitorSetup;
-						point[smuMonitor.Monitor.DatumName] = dut.Measure(smuMonitor.SmuDscr, current);
-					}
+					dut.Measure(monitor.Sequence, point);
 					if (sweep.IndexName.Length > 0) point[sweep.IndexName] = k + 1;
 					if (monitor.TimeStampName.Length > 0) point[monitor.TimeStampName] = (k + 1) * interval;
 					yield return point;
 				}
 			}
-		}
-
-		private static double Value(IQualifiedDouble value)
-		{
-			return value == null ? double.NaN : value.Value;
-		}
-
-		private static T CloneOf<T>(T item) where T : class
-		{
-			ICloneable cloneable = item as ICloneable;
-			return cloneable == null ? item : (T)cloneable.Clone();
 		}
 	}
 }

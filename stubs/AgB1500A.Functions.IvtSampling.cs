@@ -1,6 +1,5 @@
 // Stand-in for the B1500A's I/V-t sampling measurement function (Agilent.B1500.Instrumentation.Models.AgB1500A.Functions),
 // run on the simulated device under test (AgB1500A.Functions.cs). Written from how the primitive tests plug-in calls it.
-using System;
 using System.Collections.Generic;
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives;
@@ -23,13 +22,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 		protected IvtSamplingSetupFunctionBase(ISetupContext context,
 			MultiChannelPortSetup port, SmuSamplingSetup sampling, MultiChannelBiasSetup bias, IvtSamplingMonitorSetup monitor,
 			AdcSetup adc, WaitTimeSetup wait, MultiChannelSpguSetup spgu, SelectorSemiconductorRelaySetup selectorRelay)
-			: base(context)
+			: base(context, port, sampling, bias, monitor, adc, wait, spgu, selectorRelay)
 		{
-			if (port == null || sampling == null || bias == null || monitor == null || adc == null || wait == null ||
-				spgu == null || selectorRelay == null)
-			{
-				throw new ArgumentNullException();
-			}
 			this.port = port;
 			this.sampling = sampling;
 			this.bias = bias;
@@ -102,11 +96,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 		public override DatumDescriptorSet CollectData()
 		{
 			DatumDescriptorSet data = new DatumDescriptorSet();
-			foreach (ChannelUnitMonitorSetup item in monitor.Sequence)
-			{
-				SmuIvMonitorSetup smuMonitor = item as SmuIvMonitorSetup;
-				if (smuMonitor != null) data.Add(new DatumDescriptor(smuMonitor.Monitor.DatumName));
-			}
+			AddMonitorData(data, monitor.Sequence);
 			if (sampling.IndexName.Length > 0) data.Add(new DatumDescriptor(sampling.IndexName));
 			if (monitor.TimeStampName.Length > 0) data.Add(new DatumDescriptor(monitor.TimeStampName));
 			return data;
@@ -117,7 +107,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 		// at the start; each SMU output sees 1 kOhm to common.
 		internal override IEnumerable<IDictionary<string, double>> Simulate()
 		{
-			double interval = sampling.Interval == null ? double.NaN : sampling.Interval.Value;
+			double interval = Value(sampling.Interval);
 			for (int k = 0; k < sampling.SampleCount; k++)
 			{
 				Dictionary<string, double> point = new Dictionary<string, double>();
@@ -133,12 +123,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 				{
 					Force(dut, point, stepped);
 				}
-				foreach (ChannelUnitMonitorSetup item in monitor.Sequence)
-				{
-					SmuIvMonitorSetup smuMonitor = item as SmuIvMonitorSetup;
-					if (smuMonitor == null) continue;
-					point[smuMonitor.Monitor.DatumName] = dut.Measure(smuMonitor.SmuDscr, smuMonitor.Monitor is SmuIMonitorSetup);
-				}
+				dut.Measure(monitor.Sequence, point);
 				if (sampling.IndexName.Length > 0) point[sampling.IndexName] = k;
 				if (monitor.TimeStampName.Length > 0) point[monitor.TimeStampName] = k * interval;
 				yield return point;
@@ -147,9 +132,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 
 		private static void Force(DeviceUnderTest dut, Dictionary<string, double> point, SmuBiasSetup source)
 		{
-			double value = source.Source == null ? double.NaN : source.Source.Value;
-			dut.Force(source.SmuDscr, source is SmuVBiasSetup, value);
-			point[source.DatumName] = value;
+			dut.Force(source.SmuDscr, source is SmuVBiasSetup, Value(source.Source), point, source.DatumName);
 		}
 
 		private void Associate()
@@ -157,12 +140,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 			monitor.Associate(sampling);
 			sampling.Associate(bias);
 			spguTrigger.Associate(spgu);
-		}
-
-		private static T CloneOf<T>(T item) where T : class
-		{
-			ICloneable cloneable = item as ICloneable;
-			return cloneable == null ? item : (T)cloneable.Clone();
 		}
 
 		[System.Xml.Serialization.XmlRoot("Binding", Namespace = "Agilent.B1500.Instrumentation.Models.AgB1500A.Functions.IvtSamplingSetupFunctionBase")]

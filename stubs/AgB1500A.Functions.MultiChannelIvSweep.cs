@@ -28,13 +28,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 			MultiChannelPortSetup port, MultiChannelIvSweepSourceSetup sweep, MultiChannelBiasSetup bias,
 			MultiChannelIvPulseSetup pulse, MultiChannelIvSweepMonitorSetup monitor, IvSweepTimingSetup timing, AdcSetup adc,
 			WaitTimeSetup wait, MultiChannelSpguSetup spgu, SelectorSemiconductorRelaySetup selectorRelay)
-			: base(context)
+			: base(context, port, sweep, bias, pulse, monitor, timing, adc, wait, spgu, selectorRelay)
 		{
-			if (port == null || sweep == null || bias == null || pulse == null || monitor == null || timing == null ||
-				adc == null || wait == null || spgu == null || selectorRelay == null)
-			{
-				throw new ArgumentNullException();
-			}
 			this.port = port;
 			this.sweep = sweep;
 			this.bias = bias;
@@ -135,11 +130,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 			{
 				data.Add(new DatumDescriptor(range.Sweep.DatumName));
 			}
-			foreach (ChannelUnitMonitorSetup item in monitor.Sequence)
-			{
-				SmuIvMonitorSetup smuMonitor = item as SmuIvMonitorSetup;
-				if (smuMonitor != null) data.Add(new DatumDescriptor(smuMonitor.Monitor.DatumName));
-			}
+			AddMonitorData(data, monitor.Sequence);
 			SmuSecondarySweepSetup secondary = sweep.Secondary.Sweep;
 			if (secondary.Enabled) data.Add(new DatumDescriptor(secondary.DatumName));
 			if (sweep.IndexName.Length > 0) data.Add(new DatumDescriptor(sweep.IndexName));
@@ -155,72 +146,35 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 			SmuSecondarySweepSetup secondary = sweep.Secondary.Sweep;
 			int count = Math.Max(1, primary.StepCount);
 			bool log = SweepScale.PointsPerDecade(primary.Scale) > 0;
-			List<int> steps = new List<int>();
-			for (int k = 0; k < count; k++) steps.Add(k);
-			if (primary.Locus == SweepOptions.DoubleLocus)
-			{
-				for (int k = count - 1; k >= 0; k--) steps.Add(k);
-			}
+			int[] steps = SweepSteps(count, primary.Locus);
 			int var2Count = secondary.Enabled ? Math.Max(1, secondary.Count) : 1;
 			double interval = Value(timing.DelayTime);
 			if (double.IsNaN(interval)) interval = 0.0;
 
 			for (int j = 0; j < var2Count; j++)
 			{
-				for (int n = 0; n < steps.Count; n++)
+				for (int n = 0; n < steps.Length; n++)
 				{
 					Dictionary<string, double> point = new Dictionary<string, double>();
 					DeviceUnderTest dut = new DeviceUnderTest();
-					foreach (ChannelUnitBiasSetup item in bias.Sequence)
-					{
-						SmuIvBiasSetup smuBias = item as SmuIvBiasSetup;
-						if (smuBias == null || smuBias.Dependent) continue;
-						if (smuBias.InCommonMode)
-						{
-							dut.Force(smuBias.SmuDscr, true, 0.0);
-						}
-						else
-						{
-							dut.Force(smuBias.SmuDscr, smuBias.Bias == smuBias.VBias, Value(smuBias.Bias.Source));
-							point[smuBias.Bias.DatumName] = Value(smuBias.Bias.Source);
-						}
-					}
+					dut.Force(bias, point);
 					if (secondary.Enabled)
 					{
 						double v2 = Value(secondary.Start) + Value(secondary.StepWidth) * j;
-						dut.Force(secondary.SmuDscr, secondary == sweep.Secondary.VSweep, v2);
-						point[secondary.DatumName] = v2;
+						dut.Force(secondary.SmuDscr, secondary == sweep.Secondary.VSweep, v2, point, secondary.DatumName);
 					}
 					foreach (SmuIvSweepRangeSetup range in primary.Sequence)
 					{
 						double v1 = range.Sweep.ValueAt(steps[n], count, log);
-						dut.Force(range.SmuDscr, range.Sweep == range.VSweep, v1);
-						point[range.Sweep.DatumName] = v1;
+						dut.Force(range.SmuDscr, range.Sweep == range.VSweep, v1, point, range.Sweep.DatumName);
 					}
 
-					foreach (ChannelUnitMonitorSetup item in monitor.Sequence)
-					{
-						SmuIvMonitorSetup smuMonitor = item as SmuIvMonitorSetup;
-						if (smuMonitor == null) continue;
-						bool current = smuMonitor.Monitor is SmuIMonitorSetup;
-						point[smuMonitor.Monitor.DatumName] = dut.Measure(smuMonitor.SmuDscr, current);
-					}
+					dut.Measure(monitor.Sequence, point);
 					if (sweep.IndexName.Length > 0) point[sweep.IndexName] = n + 1;
 					if (monitor.TimeStampName.Length > 0) point[monitor.TimeStampName] = (n + 1) * interval;
 					yield return point;
 				}
 			}
-		}
-
-		private static double Value(IQualifiedDouble value)
-		{
-			return value == null ? double.NaN : value.Value;
-		}
-
-		private static T CloneOf<T>(T item) where T : class
-		{
-			ICloneable cloneable = item as ICloneable;
-			return cloneable == null ? item : (T)cloneable.Clone();
 		}
 
 		[System.Xml.Serialization.XmlRoot("Binding", Namespace = "Agilent.B1500.Instrumentation.Models.AgB1500A.Functions.MultiChannelIvSweepSetupFunctionBase")]

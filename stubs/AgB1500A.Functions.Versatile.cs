@@ -28,12 +28,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 
 		protected VersatileSetupFunctionBase(ISetupContext context, MultiChannelPortSetup port, VersatileProcedureSetup procedure,
 			VersatileMonitorSetup monitor, SelectorSemiconductorRelaySetup selectorRelay)
-			: base(context)
+			: base(context, port, procedure, monitor, selectorRelay)
 		{
-			if (port == null || procedure == null || monitor == null || selectorRelay == null)
-			{
-				throw new ArgumentNullException();
-			}
 			this.context = context;
 			this.port = port;
 			this.procedure = procedure;

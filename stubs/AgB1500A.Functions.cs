@@ -45,9 +45,11 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 		private BulkyDataSinkingMethod bulkySinker;
 		private volatile bool aborted;
 
-		protected MeasurementFunction(ISetupContext context)
+		// The setups of the function must all be given.
+		protected MeasurementFunction(ISetupContext context, params object[] setups)
 		{
 			if (context == null) throw new ArgumentNullException("context");
+			if (Array.IndexOf(setups, null) >= 0) throw new ArgumentNullException();
 			this.context = context;
 		}
 
@@ -145,6 +147,68 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 			return 0;
 		}
 
+		// The data of the SMU monitors of the sequence: each one's current or voltage.
+		protected static void AddMonitorData(DatumDescriptorSet data, IEnumerable<ChannelUnitMonitorSetup> sequence)
+		{
+			foreach (ChannelUnitMonitorSetup item in sequence)
+			{
+				SmuIvMonitorSetup smuMonitor = item as SmuIvMonitorSetup;
+				if (smuMonitor != null) data.Add(new DatumDescriptor(smuMonitor.Monitor.DatumName));
+			}
+		}
+
+		// The steps of a sweep of count points: 0 to count - 1, and back for a double sweep.
+		protected static int[] SweepSteps(int count, IDescriptor locus)
+		{
+			List<int> steps = new List<int>();
+			for (int k = 0; k < count; k++) steps.Add(k);
+			if (locus == SweepOptions.DoubleLocus)
+			{
+				for (int k = count - 1; k >= 0; k--) steps.Add(k);
+			}
+			return steps.ToArray();
+		}
+
+		// The VAR1 values: start to stop by the step (linear) or by the points a decade (log), and back for a double sweep.
+		protected static double[] SweepValues(IQualifiedDouble start, IQualifiedDouble stop, IQualifiedDouble stepCount,
+			IDescriptor scale, IQualifiedDouble stepWidth, IDescriptor locus)
+		{
+			double first = Value(start);
+			double last = Value(stop);
+			int count = Math.Max(1, ToCount(stepCount));
+			int perDecade = SweepScale.PointsPerDecade(scale);
+			double step = Math.Abs(Value(stepWidth));
+			if (double.IsNaN(step)) step = 0.0;
+			int[] steps = SweepSteps(count, locus);
+			double[] values = new double[steps.Length];
+			for (int n = 0; n < steps.Length; n++)
+			{
+				int k = steps[n];
+				if (perDecade > 0)
+					values[n] = first * Math.Pow(10.0, Math.Sign(Math.Abs(last) - Math.Abs(first)) * (double)k / perDecade);
+				else
+					values[n] = first + Math.Sign(last - first) * step * k;
+			}
+			return values;
+		}
+
+		protected internal static double Value(IQualifiedDouble value)
+		{
+			return value == null ? double.NaN : value.Value;
+		}
+
+		protected static int ToCount(IQualifiedDouble value)
+		{
+			double v = Value(value);
+			return double.IsNaN(v) ? 0 : (int)Math.Round(Math.Min(v, int.MaxValue));
+		}
+
+		protected static T CloneOf<T>(T item) where T : class
+		{
+			ICloneable cloneable = item as ICloneable;
+			return cloneable == null ? item : (T)cloneable.Clone();
+		}
+
 		// The module binding of a measurement function (the function a setup is bound to).
 		[System.Xml.Serialization.XmlRoot("Binding", Namespace = "Agilent.B1500.Instrumentation.Models.AgB1500A.Functions.MeasurementFunction")]
 		public class Binding : ModuleBinding
@@ -196,6 +260,40 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 			if (unit == null || !voltages.TryGetValue(unit.Name, out v)) return 0.0;
 			return current ? v / Resistance : v;
 		}
+
+		// Forces the value and keeps it in the point by the name.
+		public void Force(ResourceDescriptor unit, bool voltage, double value, IDictionary<string, double> point, string name)
+		{
+			Force(unit, voltage, value);
+			point[name] = value;
+		}
+
+		// Forces the SMU biases of the sequence that no sweep depends on: 0 V in common mode, else the source, kept in the
+		// point by the bias's name.
+		public void Force(MultiChannelBiasSetup bias, IDictionary<string, double> point)
+		{
+			foreach (ChannelUnitBiasSetup item in bias.Sequence)
+			{
+				SmuIvBiasSetup smuBias = item as SmuIvBiasSetup;
+				if (smuBias == null || smuBias.Dependent) continue;
+				if (smuBias.InCommonMode)
+					Force(smuBias.SmuDscr, true, 0.0);
+				else
+					Force(smuBias.SmuDscr, smuBias.Bias == smuBias.VBias, MeasurementFunction.Value(smuBias.Bias.Source), point,
+						smuBias.Bias.DatumName);
+			}
+		}
+
+		// Measures each SMU monitor of the sequence into the point by the monitor's name: its current or voltage.
+		public void Measure(IEnumerable<ChannelUnitMonitorSetup> sequence, IDictionary<string, double> point)
+		{
+			foreach (ChannelUnitMonitorSetup item in sequence)
+			{
+				SmuIvMonitorSetup smuMonitor = item as SmuIvMonitorSetup;
+				if (smuMonitor == null) continue;
+				point[smuMonitor.Monitor.DatumName] = Measure(smuMonitor.SmuDscr, smuMonitor.Monitor is SmuIMonitorSetup);
+			}
+		}
 	}
 
 	// Kept by an I/V sweep function: the SPGU setup run with the measurement.
@@ -228,13 +326,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 			MultiChannelPortSetup port, IvSweepSourceSetup sweep, MultiChannelBiasSetup bias, SmuIvPulseSetup pulse,
 			IvSweepMonitorSetup monitor, IvSweepTimingSetup timing, AdcSetup adc, WaitTimeSetup wait,
 			MultiChannelSpguSetup spgu, SelectorSemiconductorRelaySetup selectorRelay)
-			: base(context)
+			: base(context, port, sweep, bias, pulse, monitor, timing, adc, wait, spgu, selectorRelay)
 		{
-			if (port == null || sweep == null || bias == null || pulse == null || monitor == null || timing == null ||
-				adc == null || wait == null || spgu == null || selectorRelay == null)
-			{
-				throw new ArgumentNullException();
-			}
 			this.port = port;
 			this.sweep = sweep;
 			this.bias = bias;
@@ -333,11 +426,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 			DatumDescriptorSet data = new DatumDescriptorSet();
 			SmuPrimarySweepSetup primary = sweep.Primary.Sweep;
 			data.Add(new DatumDescriptor(primary.DatumName));
-			foreach (ChannelUnitMonitorSetup item in monitor.Sequence)
-			{
-				SmuIvMonitorSetup smuMonitor = item as SmuIvMonitorSetup;
-				if (smuMonitor != null) data.Add(new DatumDescriptor(smuMonitor.Monitor.DatumName));
-			}
+			AddMonitorData(data, monitor.Sequence);
 			SmuSecondarySweepSetup secondary = sweep.Secondary.Sweep;
 			if (secondary.Enabled) data.Add(new DatumDescriptor(secondary.DatumName));
 			if (primary.Synchronous.Enabled) data.Add(new DatumDescriptor(primary.Synchronous.DatumName));
@@ -353,7 +442,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 			SmuPrimarySweepSetup primary = sweep.Primary.Sweep;
 			SmuSynchronousSweepSetup synchronous = primary.Synchronous;
 			SmuSecondarySweepSetup secondary = sweep.Secondary.Sweep;
-			double[] var1 = PrimaryValues(primary);
+			double[] var1 = SweepValues(primary.Start, primary.Stop, primary.StepCount, primary.Scale, primary.StepWidth,
+				primary.Locus);
 			int var2Count = secondary.Enabled ? Math.Max(1, ToCount(secondary.StepCount)) : 1;
 			double interval = Value(timing.DelayTime);
 			if (double.IsNaN(interval)) interval = 0.0;
@@ -364,91 +454,27 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Functions
 				{
 					Dictionary<string, double> point = new Dictionary<string, double>();
 					DeviceUnderTest dut = new DeviceUnderTest();
-					foreach (ChannelUnitBiasSetup item in bias.Sequence)
-					{
-						SmuIvBiasSetup smuBias = item as SmuIvBiasSetup;
-						if (smuBias == null || smuBias.Dependent) continue;
-						if (smuBias.InCommonMode)
-						{
-							dut.Force(smuBias.SmuDscr, true, 0.0);
-						}
-						else
-						{
-							bool voltage = smuBias.Bias == smuBias.VBias;
-							dut.Force(smuBias.SmuDscr, voltage, Value(smuBias.Bias.Source));
-							point[smuBias.Bias.DatumName] = Value(smuBias.Bias.Source);
-						}
-					}
+					dut.Force(bias, point);
 					bool primaryVoltage = sweep.Primary.Effective == PrimaryIvSweepSetup.SetupSwitch.Normal;
 					if (secondary.Enabled)
 					{
 						double v2 = Value(secondary.Start) + Value(secondary.StepWidth) * j;
-						dut.Force(secondary.SmuDscr, sweep.Secondary.Effective == SecondaryIvSweepSetup.SetupSwitch.Normal, v2);
-						point[secondary.DatumName] = v2;
+						dut.Force(secondary.SmuDscr, sweep.Secondary.Effective == SecondaryIvSweepSetup.SetupSwitch.Normal, v2, point,
+							secondary.DatumName);
 					}
 					if (synchronous.Enabled)
 					{
 						double v1s = Value(synchronous.Offset) + Value(synchronous.Ratio) * var1[k];
-						dut.Force(synchronous.SmuDscr, primaryVoltage, v1s);
-						point[synchronous.DatumName] = v1s;
+						dut.Force(synchronous.SmuDscr, primaryVoltage, v1s, point, synchronous.DatumName);
 					}
-					dut.Force(primary.SmuDscr, primaryVoltage, var1[k]);
-					point[primary.DatumName] = var1[k];
+					dut.Force(primary.SmuDscr, primaryVoltage, var1[k], point, primary.DatumName);
 
-					foreach (ChannelUnitMonitorSetup item in monitor.Sequence)
-					{
-						SmuIvMonitorSetup smuMonitor = item as SmuIvMonitorSetup;
-						if (smuMonitor == null) continue;
-						bool current = smuMonitor.Monitor is SmuIMonitorSetup;
-						point[smuMonitor.Monitor.DatumName] = dut.Measure(smuMonitor.SmuDscr, current);
-					}
+					dut.Measure(monitor.Sequence, point);
 					if (sweep.IndexName.Length > 0) point[sweep.IndexName] = k + 1;
 					if (monitor.TimeStampName.Length > 0) point[monitor.TimeStampName] = (k + 1) * interval;
 					yield return point;
 				}
 			}
-		}
-
-		// The VAR1 values: start to stop by the step (linear) or by the points a decade (log), and back for a double sweep.
-		private static double[] PrimaryValues(SmuPrimarySweepSetup primary)
-		{
-			double start = Value(primary.Start);
-			double stop = Value(primary.Stop);
-			int count = Math.Max(1, ToCount(primary.StepCount));
-			int perDecade = primary.Scale == SweepScale.Log10 ? 10 : primary.Scale == SweepScale.Log25 ? 25 :
-				primary.Scale == SweepScale.Log50 ? 50 : 0;
-			double step = Math.Abs(Value(primary.StepWidth));
-			if (double.IsNaN(step)) step = 0.0;
-			List<double> values = new List<double>();
-			for (int k = 0; k < count; k++)
-			{
-				if (perDecade > 0)
-					values.Add(start * Math.Pow(10.0, Math.Sign(Math.Abs(stop) - Math.Abs(start)) * (double)k / perDecade));
-				else
-					values.Add(start + Math.Sign(stop - start) * step * k);
-			}
-			if (primary.Locus == SweepOptions.DoubleLocus)
-			{
-				for (int k = count - 1; k >= 0; k--) values.Add(values[k]);
-			}
-			return values.ToArray();
-		}
-
-		private static double Value(IQualifiedDouble value)
-		{
-			return value == null ? double.NaN : value.Value;
-		}
-
-		private static int ToCount(IQualifiedDouble value)
-		{
-			double v = Value(value);
-			return double.IsNaN(v) ? 0 : (int)Math.Round(Math.Min(v, int.MaxValue));
-		}
-
-		private static T CloneOf<T>(T item) where T : class
-		{
-			ICloneable cloneable = item as ICloneable;
-			return cloneable == null ? item : (T)cloneable.Clone();
 		}
 
 		[System.Xml.Serialization.XmlRoot("Binding", Namespace = "Agilent.B1500.Instrumentation.Models.AgB1500A.Functions.IvSweepSetupFunctionBase")]
