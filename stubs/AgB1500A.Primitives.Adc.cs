@@ -1,6 +1,7 @@
 // Stand-in for the B1500A instrument's primitive setups (Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives): the A/D
-// converter setups (high speed ADC averaging, high resolution ADC integration time). Plain data holders.
-// Written from how the primitive tests plug-in calls it.
+// converter setups (high speed ADC averaging, high resolution ADC integration time). Plain data holders; a coefficient setup
+// clones by Setup.Clone (a copy of its fields), its copy constructor serves the plug-in's scripts. Written from how the
+// primitive tests plug-in calls it.
 using System;
 using Agilent.B1500.DataModels;
 
@@ -101,11 +102,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			: base(x)
 		{
 		}
-
-		public override object Clone()
-		{
-			return new HrAdcAutoIntegTimeSetup(this);
-		}
 	}
 
 	// Coefficient: a multiple of 80 us.
@@ -120,11 +116,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			: base(x)
 		{
 		}
-
-		public override object Clone()
-		{
-			return new HrAdcManualIntegTimeSetup(this);
-		}
 	}
 
 	// Coefficient: power line cycles.
@@ -138,11 +129,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		protected HrAdcPlcIntegTimeSetup(HrAdcPlcIntegTimeSetup x)
 			: base(x)
 		{
-		}
-
-		public override object Clone()
-		{
-			return new HrAdcPlcIntegTimeSetup(this);
 		}
 	}
 
@@ -228,19 +214,19 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public virtual HrAdcAutoIntegTimeSetup AutoIO
 		{
 			get { return auto; }
-			set { if (value == null) throw new ArgumentNullException("value"); auto = value; }
+			set { auto = Required.NotNull(value, "value"); }
 		}
 
 		public virtual HrAdcManualIntegTimeSetup ManualIO
 		{
 			get { return manual; }
-			set { if (value == null) throw new ArgumentNullException("value"); manual = value; }
+			set { manual = Required.NotNull(value, "value"); }
 		}
 
 		public virtual HrAdcPlcIntegTimeSetup PlcIO
 		{
 			get { return plc; }
-			set { if (value == null) throw new ArgumentNullException("value"); plc = value; }
+			set { plc = Required.NotNull(value, "value"); }
 		}
 
 		public IDescriptor AutoZeroSwitch
@@ -304,11 +290,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			: base(x)
 		{
 		}
-
-		public override object Clone()
-		{
-			return new HsAdcAutoAveragingSetup(this);
-		}
 	}
 
 	// Coefficient: the number of samples.
@@ -322,11 +303,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		protected HsAdcManualAveragingSetup(HsAdcManualAveragingSetup x)
 			: base(x)
 		{
-		}
-
-		public override object Clone()
-		{
-			return new HsAdcManualAveragingSetup(this);
 		}
 	}
 
@@ -342,11 +318,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			: base(x)
 		{
 		}
-
-		public override object Clone()
-		{
-			return new HsAdcPlcAveragingSetup(this);
-		}
 	}
 
 	// Coefficient: the integration time in seconds.
@@ -360,11 +331,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		protected HsAdcTimeAveragingSetup(HsAdcTimeAveragingSetup x)
 			: base(x)
 		{
-		}
-
-		public override object Clone()
-		{
-			return new HsAdcTimeAveragingSetup(this);
 		}
 	}
 
@@ -487,25 +453,25 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public virtual HsAdcAutoAveragingSetup AutoIO
 		{
 			get { return auto; }
-			set { if (value == null) throw new ArgumentNullException("value"); auto = value; }
+			set { auto = Required.NotNull(value, "value"); }
 		}
 
 		public virtual HsAdcManualAveragingSetup ManualIO
 		{
 			get { return manual; }
-			set { if (value == null) throw new ArgumentNullException("value"); manual = value; }
+			set { manual = Required.NotNull(value, "value"); }
 		}
 
 		public virtual HsAdcPlcAveragingSetup PlcIO
 		{
 			get { return plc; }
-			set { if (value == null) throw new ArgumentNullException("value"); plc = value; }
+			set { plc = Required.NotNull(value, "value"); }
 		}
 
 		public virtual HsAdcTimeAveragingSetup TimeIO
 		{
 			get { return time; }
-			set { if (value == null) throw new ArgumentNullException("value"); time = value; }
+			set { time = Required.NotNull(value, "value"); }
 		}
 
 		public override object Clone()
@@ -551,13 +517,13 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public virtual HsAdcSetup HsAdcIO
 		{
 			get { return hsAdc; }
-			set { if (value == null) throw new ArgumentNullException("value"); hsAdc = value; }
+			set { hsAdc = Required.NotNull(value, "value"); }
 		}
 
 		public virtual HrAdcSetup HrAdcIO
 		{
 			get { return hrAdc; }
-			set { if (value == null) throw new ArgumentNullException("value"); hrAdc = value; }
+			set { hrAdc = Required.NotNull(value, "value"); }
 		}
 
 		public bool HrAdcEnabled

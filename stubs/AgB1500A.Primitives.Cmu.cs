@@ -1,6 +1,7 @@
 // Stand-in for the B1500A instrument's primitive setups (Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives): the CMU's
 // port, bias and capacitance monitor setups, and the measurement-wide setups (timing, wait time, selector relays).
-// Plain data holders. Written from how the primitive tests plug-in calls it.
+// Plain data holders; a setup whose fields are all plain values clones by Setup.Clone (a copy of its fields), its copy
+// constructor serves the plug-in's scripts. Written from how the primitive tests plug-in calls it.
 using System;
 using System.Collections.Generic;
 using Agilent.B1500.DataModels;
@@ -18,8 +19,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public CmuPortSetup(ISetupContext context, CmuDescriptor cmuDscr)
 			: base(context)
 		{
-			if (cmuDscr == null) throw new ArgumentNullException("cmuDscr");
-			this.cmuDscr = cmuDscr;
+			this.cmuDscr = Required.NotNull(cmuDscr, "cmuDscr");
 		}
 
 		protected CmuPortSetup(CmuPortSetup x)
@@ -31,22 +31,13 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public virtual CmuDescriptor CmuDscr
 		{
 			get { return cmuDscr; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				cmuDscr = value;
-			}
+			set { cmuDscr = Required.NotNull(value, "value"); }
 		}
 
 		public override ResourceDescriptor ResDscr
 		{
 			get { return CmuDscr; }
 			set { CmuDscr = (CmuDescriptor)value; }
-		}
-
-		public override object Clone()
-		{
-			return new CmuPortSetup(this);
 		}
 	}
 
@@ -59,8 +50,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public CmuVBiasSetup(ISetupContext context, CmuDescriptor cmuDscr)
 			: base(context)
 		{
-			if (cmuDscr == null) throw new ArgumentNullException("cmuDscr");
-			this.cmuDscr = cmuDscr;
+			this.cmuDscr = Required.NotNull(cmuDscr, "cmuDscr");
 			source = Num.Q(0.0);
 		}
 
@@ -75,11 +65,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public CmuDescriptor CmuDscr
 		{
 			get { return cmuDscr; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				cmuDscr = value;
-			}
+			set { cmuDscr = Required.NotNull(value, "value"); }
 		}
 
 		public override ResourceDescriptor ResDscr
@@ -100,11 +86,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		{
 			get { return dependent; }
 			set { dependent = value; }
-		}
-
-		public override object Clone()
-		{
-			return new CmuVBiasSetup(this);
 		}
 	}
 
@@ -220,8 +201,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 
 		internal void SetName(string kind, string name)
 		{
-			if (name == null) throw new ArgumentNullException("name");
-			names[kind] = name;
+			names[kind] = Required.NotNull(name, "name");
 		}
 	}
 
@@ -274,11 +254,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public CmuDescriptor CmuDscr
 		{
 			get { return cmuDscr; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				cmuDscr = value;
-			}
+			set { cmuDscr = Required.NotNull(value, "value"); }
 		}
 
 		public override ResourceDescriptor ResDscr
@@ -334,29 +310,24 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			get { return dcMonitorName; }
 			set { dcMonitorName = value; }
 		}
-
-		public override object Clone()
-		{
-			return new CmuCMonitorSetup(this);
-		}
 	}
 
 	// Measurement-wide setups.
 
-	// Hold time before the first step and delay time before each measurement, seconds.
-	public class IvSweepTimingSetup : Setup
+	// Hold time before the first step and delay time before each measurement, seconds: the timing of the I/V and C-V sweeps.
+	public abstract class SweepTimingSetup : Setup
 	{
 		private IQualifiedDouble holdTime;
 		private IQualifiedDouble delayTime;
 
-		public IvSweepTimingSetup(ISetupContext context)
+		protected SweepTimingSetup(ISetupContext context)
 			: base(context)
 		{
 			holdTime = Num.Q(0.0);
 			delayTime = Num.Q(0.0);
 		}
 
-		protected IvSweepTimingSetup(IvSweepTimingSetup x)
+		protected SweepTimingSetup(SweepTimingSetup x)
 			: base(x)
 		{
 			holdTime = x.holdTime;
@@ -374,10 +345,19 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			get { return delayTime; }
 			set { delayTime = value; }
 		}
+	}
 
-		public override object Clone()
+	// The hold and delay times of an I/V sweep.
+	public class IvSweepTimingSetup : SweepTimingSetup
+	{
+		public IvSweepTimingSetup(ISetupContext context)
+			: base(context)
 		{
-			return new IvSweepTimingSetup(this);
+		}
+
+		protected IvSweepTimingSetup(IvSweepTimingSetup x)
+			: base(x)
+		{
 		}
 	}
 
@@ -448,11 +428,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			get { return monitorStat; }
 			set { monitorStat = value; }
 		}
-
-		public override object Clone()
-		{
-			return new WaitTimeSetup(this);
-		}
 	}
 
 	// The states of the selector's semiconductor relays.
@@ -508,10 +483,16 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			get { return channel3; }
 			set { channel3 = value; }
 		}
+	}
 
-		public override object Clone()
+	// The checks of what the setups must be given.
+	internal static class Required
+	{
+		// The value; ArgumentNullException for the parameter by the name when it is null.
+		public static T NotNull<T>(T value, string name) where T : class
 		{
-			return new SelectorSemiconductorRelaySetup(this);
+			if (value == null) throw new ArgumentNullException(name);
+			return value;
 		}
 	}
 }

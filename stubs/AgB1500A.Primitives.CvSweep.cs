@@ -1,7 +1,8 @@
 // Stand-in for the B1500A instrument's primitive setups of the C-V sweep (Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives):
 // the DC bias sweep of the CMU or of an SMU (VAR1), the CMU's frequencies (the secondary sweep), the impedance models the CMU
 // measures, the CMU's A/D converter, the monitors and the timing, and the source that holds the sweeps. Plain data holders with
-// the staircase arithmetic of the I/V sweeps. Written from how the primitive tests plug-in calls it.
+// the staircase arithmetic of the I/V sweeps; a setup whose fields are all plain values clones by Setup.Clone (a copy of its
+// fields), its copy constructor serves the plug-in's scripts. Written from how the primitive tests plug-in calls it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -201,8 +202,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public CmuPrimarySweepSetup(ISetupContext context, CmuDescriptor cmuDscr)
 			: base(context)
 		{
-			if (cmuDscr == null) throw new ArgumentNullException("cmuDscr");
-			this.cmuDscr = cmuDscr;
+			this.cmuDscr = Required.NotNull(cmuDscr, "cmuDscr");
 		}
 
 		protected CmuPrimarySweepSetup(CmuPrimarySweepSetup x)
@@ -215,11 +215,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public CmuDescriptor CmuDscr
 		{
 			get { return cmuDscr; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				cmuDscr = value;
-			}
+			set { cmuDscr = Required.NotNull(value, "value"); }
 		}
 
 		public override ResourceDescriptor ResDscr
@@ -240,14 +236,8 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 
 		public void Associate(CmuVBiasSetup bias)
 		{
-			if (bias == null) throw new ArgumentNullException("bias");
-			this.bias = bias;
+			this.bias = Required.NotNull(bias, "bias");
 			bias.CmuDscr = cmuDscr;
-		}
-
-		public override object Clone()
-		{
-			return new CmuPrimarySweepSetup(this);
 		}
 	}
 
@@ -261,8 +251,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public SmuPrimaryCvSweepSetup(ISetupContext context, SmuDescriptor smuDscr)
 			: base(context)
 		{
-			if (smuDscr == null) throw new ArgumentNullException("smuDscr");
-			this.smuDscr = smuDscr;
+			this.smuDscr = Required.NotNull(smuDscr, "smuDscr");
 			compliance = Num.Q(0.1);
 		}
 
@@ -277,11 +266,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public SmuDescriptor SmuDscr
 		{
 			get { return smuDscr; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				smuDscr = value;
-			}
+			set { smuDscr = Required.NotNull(value, "value"); }
 		}
 
 		public override ResourceDescriptor ResDscr
@@ -309,26 +294,17 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 
 		public void Associate(SmuVBiasSetup bias)
 		{
-			if (bias == null) throw new ArgumentNullException("bias");
-			this.bias = bias;
+			this.bias = Required.NotNull(bias, "bias");
 			bias.Compliance = Compliance;
-		}
-
-		public override object Clone()
-		{
-			return new SmuPrimaryCvSweepSetup(this);
 		}
 	}
 
 	// The primary sweep of a C-V sweep: the CMU's or an SMU's.
-	public class PrimaryCvSweepSetup : Setup
+	public class PrimaryCvSweepSetup : PrimarySweepSetupBase
 	{
 		private CmuPrimarySweepSetup cmuSweep;
 		private SmuPrimaryCvSweepSetup smuSweep;
 		private ChannelUnitPrimaryCvSweepSetup sweep;
-		private IDescriptor stopCondition;
-		private IDescriptor postOutput;
-		private IDescriptor biasRetention;
 
 		public PrimaryCvSweepSetup(ISetupContext context, CmuDescriptor cmuDscr, CmuPrimarySweepSetup cmuSweep,
 			SmuDescriptor smuDscr, SmuPrimaryCvSweepSetup smuSweep)
@@ -340,9 +316,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			cmuSweep.CmuDscr = cmuDscr;
 			smuSweep.SmuDscr = smuDscr;
 			sweep = cmuSweep;
-			stopCondition = SweepCondition.None;
-			postOutput = PostSweepOutput.Start;
-			biasRetention = SmuOptions.Off;
 		}
 
 		protected PrimaryCvSweepSetup(PrimaryCvSweepSetup x)
@@ -351,9 +324,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			cmuSweep = (CmuPrimarySweepSetup)x.cmuSweep.Clone();
 			smuSweep = (SmuPrimaryCvSweepSetup)x.smuSweep.Clone();
 			sweep = x.sweep == x.smuSweep ? (ChannelUnitPrimaryCvSweepSetup)smuSweep : cmuSweep;
-			stopCondition = x.stopCondition;
-			postOutput = x.postOutput;
-			biasRetention = x.biasRetention;
 		}
 
 		// The stop conditions of a C-V sweep.
@@ -411,33 +381,9 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			}
 		}
 
-		public virtual IDescriptor StopCondition
-		{
-			get { return stopCondition; }
-			set { stopCondition = value; }
-		}
-
-		public IDescriptorSet StopConditions
-		{
-			get { return StopCriterion.Set; }
-		}
-
-		public virtual IDescriptor PostOutput
-		{
-			get { return postOutput; }
-			set { postOutput = value; }
-		}
-
 		public IDescriptorSet PostOutputs
 		{
 			get { return PostSweepOutput.Set; }
-		}
-
-		// Whether the biases keep their output after the sweep.
-		public virtual IDescriptor BiasRetention
-		{
-			get { return biasRetention; }
-			set { biasRetention = value; }
 		}
 
 		public override object Clone()
@@ -457,8 +403,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public CmuFrequencySetup(ISetupContext context, CmuDescriptor cmuDscr)
 			: base(context)
 		{
-			if (cmuDscr == null) throw new ArgumentNullException("cmuDscr");
-			this.cmuDscr = cmuDscr;
+			this.cmuDscr = Required.NotNull(cmuDscr, "cmuDscr");
 			frequency = Num.Q(1e6);
 		}
 
@@ -472,11 +417,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public CmuDescriptor CmuDscr
 		{
 			get { return cmuDscr; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				cmuDscr = value;
-			}
+			set { cmuDscr = Required.NotNull(value, "value"); }
 		}
 
 		// Hertz.
@@ -484,11 +425,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		{
 			get { return frequency; }
 			set { frequency = value; }
-		}
-
-		public override object Clone()
-		{
-			return new CmuFrequencySetup(this);
 		}
 	}
 
@@ -505,8 +441,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public FrequencySetupSequence(CmuFrequencySetup[] setups)
 			: this()
 		{
-			if (setups == null) throw new ArgumentNullException("setups");
-			items.AddRange(setups);
+			items.AddRange(Required.NotNull(setups, "setups"));
 		}
 
 		protected FrequencySetupSequence(FrequencySetupSequence x)
@@ -553,8 +488,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 
 		public void Insert(int index, CmuFrequencySetup setup)
 		{
-			if (setup == null) throw new ArgumentNullException("setup");
-			items.Insert(index, setup);
+			items.Insert(index, Required.NotNull(setup, "setup"));
 		}
 
 		public override void Move(int from, int to)
@@ -622,11 +556,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public CmuDescriptor CmuDscr
 		{
 			get { return cmuDscr; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				cmuDscr = value;
-			}
+			set { cmuDscr = Required.NotNull(value, "value"); }
 		}
 
 		public FrequencySetupSequence Sequence
@@ -645,11 +575,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public virtual string DatumName
 		{
 			get { return datumName; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				datumName = value;
-			}
+			set { datumName = Required.NotNull(value, "value"); }
 		}
 
 		// The AC level, volts.
@@ -697,7 +623,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public virtual CmuSecondarySweepSetup SweepIO
 		{
 			get { return sweep; }
-			set { if (value == null) throw new ArgumentNullException("value"); sweep = value; }
+			set { sweep = Required.NotNull(value, "value"); }
 		}
 
 		public override object Clone()
@@ -743,13 +669,13 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public virtual PrimaryCvSweepSetup PrimaryIO
 		{
 			get { return primary; }
-			set { if (value == null) throw new ArgumentNullException("value"); primary = value; }
+			set { primary = Required.NotNull(value, "value"); }
 		}
 
 		public virtual SecondaryCvSweepSetup SecondaryIO
 		{
 			get { return secondary; }
-			set { if (value == null) throw new ArgumentNullException("value"); secondary = value; }
+			set { secondary = Required.NotNull(value, "value"); }
 		}
 
 		// The name of the index datum; empty for none.
@@ -983,11 +909,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			: base(x)
 		{
 		}
-
-		public override object Clone()
-		{
-			return new CmuAdcAutoIntegTimeSetup(this);
-		}
 	}
 
 	// Coefficient: power line cycles.
@@ -1001,11 +922,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		protected CmuAdcPlcIntegTimeSetup(CmuAdcPlcIntegTimeSetup x)
 			: base(x)
 		{
-		}
-
-		public override object Clone()
-		{
-			return new CmuAdcPlcIntegTimeSetup(this);
 		}
 	}
 
@@ -1073,13 +989,13 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public virtual CmuAdcAutoIntegTimeSetup AutoIO
 		{
 			get { return auto; }
-			set { if (value == null) throw new ArgumentNullException("value"); auto = value; }
+			set { auto = Required.NotNull(value, "value"); }
 		}
 
 		public virtual CmuAdcPlcIntegTimeSetup PlcIO
 		{
 			get { return plc; }
-			set { if (value == null) throw new ArgumentNullException("value"); plc = value; }
+			set { plc = Required.NotNull(value, "value"); }
 		}
 
 		public override object Clone()
@@ -1100,8 +1016,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public CvSweepMonitorSetup(ISetupContext context, MonitorSetupSequence sequence, MonitorSetupSequence smuSequence)
 			: base(context, sequence)
 		{
-			if (smuSequence == null) throw new ArgumentNullException("smuSequence");
-			this.smuSequence = smuSequence;
+			this.smuSequence = Required.NotNull(smuSequence, "smuSequence");
 			smuSequence.Context = context;
 			timeStampName = string.Empty;
 		}
@@ -1123,8 +1038,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			get { return smuSequence.ToArray(); }
 			set
 			{
-				if (value == null) throw new ArgumentNullException("value");
-				smuSequence = CreateSmuSequence(value);
+				smuSequence = CreateSmuSequence(Required.NotNull(value, "value"));
 				smuSequence.Context = Context;
 			}
 		}
@@ -1147,41 +1061,17 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		}
 	}
 
-	// Hold time before the first step and delay time before each measurement, seconds.
-	public class CvSweepTimingSetup : Setup
+	// The hold and delay times of a C-V sweep.
+	public class CvSweepTimingSetup : SweepTimingSetup
 	{
-		private IQualifiedDouble holdTime;
-		private IQualifiedDouble delayTime;
-
 		public CvSweepTimingSetup(ISetupContext context)
 			: base(context)
 		{
-			holdTime = Num.Q(0.0);
-			delayTime = Num.Q(0.0);
 		}
 
 		protected CvSweepTimingSetup(CvSweepTimingSetup x)
 			: base(x)
 		{
-			holdTime = x.holdTime;
-			delayTime = x.delayTime;
-		}
-
-		public virtual IQualifiedDouble HoldTime
-		{
-			get { return holdTime; }
-			set { holdTime = value; }
-		}
-
-		public virtual IQualifiedDouble DelayTime
-		{
-			get { return delayTime; }
-			set { delayTime = value; }
-		}
-
-		public override object Clone()
-		{
-			return new CvSweepTimingSetup(this);
 		}
 	}
 }

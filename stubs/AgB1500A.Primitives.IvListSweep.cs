@@ -109,17 +109,13 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	public class SmuIvListSweepSetup : Setup
 	{
 		private SmuDescriptor smuDscr;
-		private SmuIListSweepSetup iSweep;
-		private SmuVListSweepSetup vSweep;
-		private SmuListSweepSetup sweep;
+		private readonly SmuIvPair<SmuListSweepSetup, SmuIListSweepSetup, SmuVListSweepSetup> pair;
 
 		public SmuIvListSweepSetup(ISetupContext context, SmuDescriptor smuDscr, SmuIListSweepSetup iSweep, SmuVListSweepSetup vSweep)
 			: base(context)
 		{
 			if (smuDscr == null || iSweep == null || vSweep == null) throw new ArgumentNullException();
-			this.iSweep = iSweep;
-			this.vSweep = vSweep;
-			sweep = vSweep;
+			pair = new SmuIvPair<SmuListSweepSetup, SmuIListSweepSetup, SmuVListSweepSetup>(iSweep, vSweep);
 			SmuDscr = smuDscr;
 		}
 
@@ -127,9 +123,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			: base(x)
 		{
 			smuDscr = x.smuDscr;
-			iSweep = (SmuIListSweepSetup)x.iSweep.Clone();
-			vSweep = (SmuVListSweepSetup)x.vSweep.Clone();
-			sweep = x.sweep == x.iSweep ? (SmuListSweepSetup)iSweep : vSweep;
+			pair = new SmuIvPair<SmuListSweepSetup, SmuIListSweepSetup, SmuVListSweepSetup>(x.pair);
 		}
 
 		// The unit of both lists.
@@ -139,28 +133,24 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			set
 			{
 				if (value == null) throw new ArgumentNullException("value");
-				smuDscr = iSweep.SmuDscr = vSweep.SmuDscr = value;
+				smuDscr = pair.I.SmuDscr = pair.V.SmuDscr = value;
 			}
 		}
 
 		public SmuListSweepSetup Sweep
 		{
-			get { return sweep; }
-			set
-			{
-				if (value != iSweep && value != vSweep) throw new ArgumentException("Not a sweep of this setup.", "value");
-				sweep = value;
-			}
+			get { return pair.Effective; }
+			set { pair.Choose(value, "Not a sweep of this setup."); }
 		}
 
 		public SmuIListSweepSetup ISweep
 		{
-			get { return iSweep; }
+			get { return pair.I; }
 		}
 
 		public SmuVListSweepSetup VSweep
 		{
-			get { return vSweep; }
+			get { return pair.V; }
 		}
 
 		internal override ResourceDescriptor Unit
@@ -202,12 +192,9 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	}
 
 	// The primary sweep of an I/V list sweep: the list sweeps of the VAR1 units, stepped together.
-	public class PrimaryIvListSweepSetup : Setup
+	public class PrimaryIvListSweepSetup : PrimarySweepSetupBase
 	{
 		private SmuIvListSweepSetupSequence sequence;
-		private IDescriptor stopCondition;
-		private IDescriptor postOutput;
-		private IDescriptor biasRetention;
 
 		public PrimaryIvListSweepSetup(ISetupContext context, SmuIvListSweepSetupSequence sequence)
 			: base(context)
@@ -215,18 +202,12 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			if (sequence == null) throw new ArgumentNullException("sequence");
 			this.sequence = sequence;
 			sequence.Context = context;
-			stopCondition = SweepCondition.None;
-			postOutput = PostSweepOutput.Start;
-			biasRetention = SmuOptions.Off;
 		}
 
 		protected PrimaryIvListSweepSetup(PrimaryIvListSweepSetup x)
 			: base(x)
 		{
 			sequence = (SmuIvListSweepSetupSequence)x.sequence.Clone();
-			stopCondition = x.stopCondition;
-			postOutput = x.postOutput;
-			biasRetention = x.biasRetention;
 		}
 
 		// The stop conditions of a list sweep.
@@ -252,30 +233,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 				foreach (SmuIvListSweepSetup setup in sequence) count = Math.Min(count, setup.Sweep.Count);
 				return count;
 			}
-		}
-
-		public virtual IDescriptor StopCondition
-		{
-			get { return stopCondition; }
-			set { stopCondition = value; }
-		}
-
-		public IDescriptorSet StopConditions
-		{
-			get { return SweepCondition.StopConditions; }
-		}
-
-		public virtual IDescriptor PostOutput
-		{
-			get { return postOutput; }
-			set { postOutput = value; }
-		}
-
-		// Whether the biases keep their output after the sweep.
-		public virtual IDescriptor BiasRetention
-		{
-			get { return biasRetention; }
-			set { biasRetention = value; }
 		}
 
 		public override object Clone()
@@ -381,53 +338,44 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	// The secondary sweep of an I/V list sweep: none, a voltage or a current list.
 	public class SecondaryIvListSweepSetup : Setup
 	{
-		private SmuSecondaryIListSweepSetup iSweep;
-		private SmuSecondaryVListSweepSetup vSweep;
-		private SmuSecondaryListSweepSetup sweep;
+		private readonly SmuIvPair<SmuSecondaryListSweepSetup, SmuSecondaryIListSweepSetup, SmuSecondaryVListSweepSetup> pair;
 
 		public SecondaryIvListSweepSetup(ISetupContext context, SmuDescriptor smuDscr, SmuSecondaryIListSweepSetup iSweep,
 			SmuSecondaryVListSweepSetup vSweep)
 			: base(context)
 		{
 			if (smuDscr == null || iSweep == null || vSweep == null) throw new ArgumentNullException();
-			this.iSweep = iSweep;
-			this.vSweep = vSweep;
+			pair = new SmuIvPair<SmuSecondaryListSweepSetup, SmuSecondaryIListSweepSetup, SmuSecondaryVListSweepSetup>(
+				iSweep, vSweep);
 			iSweep.SmuDscr = vSweep.SmuDscr = smuDscr;
-			sweep = vSweep;
 		}
 
 		protected SecondaryIvListSweepSetup(SecondaryIvListSweepSetup x)
 			: base(x)
 		{
-			iSweep = (SmuSecondaryIListSweepSetup)x.iSweep.Clone();
-			vSweep = (SmuSecondaryVListSweepSetup)x.vSweep.Clone();
-			sweep = x.sweep == x.iSweep ? (SmuSecondaryListSweepSetup)iSweep : vSweep;
+			pair = new SmuIvPair<SmuSecondaryListSweepSetup, SmuSecondaryIListSweepSetup, SmuSecondaryVListSweepSetup>(x.pair);
 		}
 
 		public SmuSecondaryListSweepSetup Sweep
 		{
-			get { return sweep; }
-			set
-			{
-				if (value != iSweep && value != vSweep) throw new ArgumentException("Not a sweep of this setup.", "value");
-				sweep = value;
-			}
+			get { return pair.Effective; }
+			set { pair.Choose(value, "Not a sweep of this setup."); }
 		}
 
 		public SmuSecondaryIListSweepSetup ISweep
 		{
-			get { return iSweep; }
+			get { return pair.I; }
 		}
 
 		public SmuSecondaryVListSweepSetup VSweep
 		{
-			get { return vSweep; }
+			get { return pair.V; }
 		}
 
 		public void Disable()
 		{
-			iSweep.Enabled = false;
-			vSweep.Enabled = false;
+			pair.I.Enabled = false;
+			pair.V.Enabled = false;
 		}
 
 		public override object Clone()
@@ -437,65 +385,27 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	}
 
 	// The sources of an I/V list sweep: the primary and the secondary list sweeps.
-	public class IvListSweepSourceSetup : Setup
+	public class IvListSweepSourceSetup : SweepSourceSetup<PrimaryIvListSweepSetup, SecondaryIvListSweepSetup>
 	{
-		// The most points the instrument measures in one sweep measurement.
-		public const int MaxMonitoringTotalCount = 100001;
-
-		private PrimaryIvListSweepSetup primary;
-		private SecondaryIvListSweepSetup secondary;
-		private string indexName;
-
 		public IvListSweepSourceSetup(ISetupContext context, PrimaryIvListSweepSetup primary, SecondaryIvListSweepSetup secondary)
-			: base(context)
+			: base(context, primary, secondary)
 		{
-			if (primary == null || secondary == null) throw new ArgumentNullException();
-			this.primary = primary;
-			this.secondary = secondary;
-			indexName = string.Empty;
 		}
 
 		protected IvListSweepSourceSetup(IvListSweepSourceSetup x)
 			: base(x)
 		{
-			primary = (PrimaryIvListSweepSetup)x.primary.Clone();
-			secondary = (SecondaryIvListSweepSetup)x.secondary.Clone();
-			indexName = x.indexName;
 		}
 
-		public PrimaryIvListSweepSetup Primary
+		internal override int PrimaryCount
 		{
-			get { return primary; }
+			get { return Primary.Count; }
 		}
 
-		public SecondaryIvListSweepSetup Secondary
+		// The values of the secondary list, 1 when it is off.
+		internal override int SecondaryCount
 		{
-			get { return secondary; }
-		}
-
-		// The name of the index datum; empty for none.
-		public string IndexName
-		{
-			get { return indexName; }
-			set { indexName = value ?? string.Empty; }
-		}
-
-		// The number of points the sweep measures: primary points x secondary values.
-		public int MonitoringTotalCount
-		{
-			get
-			{
-				long count = primary.Count;
-				if (secondary.Sweep.Enabled) count *= secondary.Sweep.Count;
-				return (int)Math.Min(count, int.MaxValue);
-			}
-		}
-
-		protected void AssertMonitoringTotalCountInRange()
-		{
-			if (MonitoringTotalCount > MaxMonitoringTotalCount)
-				throw new InvalidOperationException(string.Format(
-					"The sweep measures {0} points, more than {1}.", MonitoringTotalCount, MaxMonitoringTotalCount));
+			get { return Secondary.Sweep.Enabled ? Secondary.Sweep.Count : 1; }
 		}
 
 		public override object Clone()
@@ -505,27 +415,16 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	}
 
 	// The monitors of an I/V list sweep and the name of its time stamp datum.
-	public class IvListSweepMonitorSetup : MultiChannelMonitorSetup
+	public class IvListSweepMonitorSetup : TimeStampedMonitorSetup
 	{
-		private string timeStampName;
-
 		public IvListSweepMonitorSetup(ISetupContext context, MonitorSetupSequence sequence)
 			: base(context, sequence)
 		{
-			timeStampName = string.Empty;
 		}
 
 		protected IvListSweepMonitorSetup(IvListSweepMonitorSetup x)
 			: base(x)
 		{
-			timeStampName = x.timeStampName;
-		}
-
-		// The name of the time stamp datum; empty for none.
-		public string TimeStampName
-		{
-			get { return timeStampName; }
-			set { timeStampName = value ?? string.Empty; }
 		}
 
 		public override object Clone()

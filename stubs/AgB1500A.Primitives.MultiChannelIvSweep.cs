@@ -116,27 +116,21 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	// The sweep range of an SMU: a voltage or a current range.
 	public class SmuIvSweepRangeSetup : Setup
 	{
-		private SmuISweepRangeSetup iSweep;
-		private SmuVSweepRangeSetup vSweep;
-		private SmuSweepRangeSetup sweep;
+		private readonly SmuIvPair<SmuSweepRangeSetup, SmuISweepRangeSetup, SmuVSweepRangeSetup> pair;
 
 		public SmuIvSweepRangeSetup(ISetupContext context, SmuDescriptor smuDscr, SmuISweepRangeSetup iSweep,
 			SmuVSweepRangeSetup vSweep)
 			: base(context)
 		{
 			if (smuDscr == null || iSweep == null || vSweep == null) throw new ArgumentNullException();
-			this.iSweep = iSweep;
-			this.vSweep = vSweep;
-			sweep = vSweep;
+			pair = new SmuIvPair<SmuSweepRangeSetup, SmuISweepRangeSetup, SmuVSweepRangeSetup>(iSweep, vSweep);
 			SmuDscr = smuDscr;
 		}
 
 		protected SmuIvSweepRangeSetup(SmuIvSweepRangeSetup x)
 			: base(x)
 		{
-			iSweep = (SmuISweepRangeSetup)x.iSweep.Clone();
-			vSweep = (SmuVSweepRangeSetup)x.vSweep.Clone();
-			sweep = x.sweep == x.iSweep ? (SmuSweepRangeSetup)iSweep : vSweep;
+			pair = new SmuIvPair<SmuSweepRangeSetup, SmuISweepRangeSetup, SmuVSweepRangeSetup>(x.pair);
 		}
 
 		public enum SetupSwitch
@@ -147,59 +141,45 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 
 		public SmuDescriptor SmuDscr
 		{
-			get { return vSweep.SmuDscr; }
+			get { return pair.V.SmuDscr; }
 			set
 			{
 				if (value == null) throw new ArgumentNullException("value");
-				iSweep.SmuDscr = vSweep.SmuDscr = value;
+				pair.I.SmuDscr = pair.V.SmuDscr = value;
 			}
 		}
 
 		public SmuSweepRangeSetup Sweep
 		{
-			get { return sweep; }
-			set
-			{
-				if (value != iSweep && value != vSweep) throw new ArgumentException("Not a range of this setup.", "value");
-				sweep = value;
-			}
+			get { return pair.Effective; }
+			set { pair.Choose(value, "Not a range of this setup."); }
 		}
 
 		public SmuISweepRangeSetup ISweep
 		{
-			get { return iSweep; }
+			get { return pair.I; }
 		}
 
 		public SmuVSweepRangeSetup VSweep
 		{
-			get { return vSweep; }
+			get { return pair.V; }
 		}
 
 		public virtual SmuISweepRangeSetup ISweepIO
 		{
-			get { return iSweep; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				if (sweep == iSweep) sweep = value;
-				iSweep = value;
-			}
+			get { return pair.I; }
+			set { pair.I = value; }
 		}
 
 		public virtual SmuVSweepRangeSetup VSweepIO
 		{
-			get { return vSweep; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				if (sweep == vSweep) sweep = value;
-				vSweep = value;
-			}
+			get { return pair.V; }
+			set { pair.V = value; }
 		}
 
 		public SetupSwitch Effective
 		{
-			get { return sweep == vSweep ? SetupSwitch.Voltage : SetupSwitch.Current; }
+			get { return pair.VoltageInEffect ? SetupSwitch.Voltage : SetupSwitch.Current; }
 		}
 
 		internal override ResourceDescriptor Unit
@@ -251,15 +231,12 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	}
 
 	// The primary sweep of a multi channel I/V sweep: the ranges of the VAR1 channels, swept together in one number of steps.
-	public class PrimaryMultiChannelIvSweepSetup : Setup
+	public class PrimaryMultiChannelIvSweepSetup : PrimarySweepSetupBase
 	{
 		private SmuIvSweepRangeSetupSequence sequence;
 		private IDescriptor locus;
 		private IDescriptor scale;
 		private IQualifiedDouble step;
-		private IDescriptor stopCondition;
-		private IDescriptor postOutput;
-		private IDescriptor biasRetention;
 
 		public PrimaryMultiChannelIvSweepSetup(ISetupContext context, SmuIvSweepRangeSetupSequence sequence)
 			: base(context)
@@ -270,9 +247,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			locus = SweepOptions.SingleLocus;
 			scale = SweepScale.Linear;
 			step = new IntegralQualifiedDouble(11);
-			stopCondition = SweepCondition.None;
-			postOutput = IntrinsicPostSweepOutput.Start;
-			biasRetention = SmuOptions.Off;
 		}
 
 		protected PrimaryMultiChannelIvSweepSetup(PrimaryMultiChannelIvSweepSetup x)
@@ -282,9 +256,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			locus = x.locus;
 			scale = x.scale;
 			step = x.step;
-			stopCondition = x.stopCondition;
-			postOutput = x.postOutput;
-			biasRetention = x.biasRetention;
 		}
 
 		public SmuIvSweepRangeSetupSequence Sequence
@@ -351,33 +322,9 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			get { return Locus == SweepOptions.DoubleLocus ? 2 * StepCount : StepCount; }
 		}
 
-		public virtual IDescriptor StopCondition
-		{
-			get { return stopCondition; }
-			set { stopCondition = value; }
-		}
-
-		public IDescriptorSet StopConditions
-		{
-			get { return SweepCondition.StopConditions; }
-		}
-
-		public virtual IDescriptor PostOutput
-		{
-			get { return postOutput; }
-			set { postOutput = value; }
-		}
-
 		public IDescriptorSet PostOutputs
 		{
 			get { return IntrinsicPostSweepOutput.Set; }
-		}
-
-		// Whether the biases keep their output after the sweep.
-		public virtual IDescriptor BiasRetention
-		{
-			get { return biasRetention; }
-			set { biasRetention = value; }
 		}
 
 		public override object Clone()
@@ -408,75 +355,39 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	}
 
 	// The sources of a multi channel I/V sweep: the multi channel primary sweep and the secondary sweep.
-	public class MultiChannelIvSweepSourceSetup : Setup
+	public class MultiChannelIvSweepSourceSetup : SweepSourceSetup<PrimaryMultiChannelIvSweepSetup, SecondaryIvSweepSetup>
 	{
-		private PrimaryMultiChannelIvSweepSetup primary;
-		private SecondaryIvSweepSetup secondary;
-		private string indexName;
-
 		public MultiChannelIvSweepSourceSetup(ISetupContext context, PrimaryMultiChannelIvSweepSetup primary,
 			SecondaryIvSweepSetup secondary)
-			: base(context)
+			: base(context, primary, secondary)
 		{
-			if (primary == null || secondary == null) throw new ArgumentNullException();
-			this.primary = primary;
-			this.secondary = secondary;
-			indexName = string.Empty;
 		}
 
 		protected MultiChannelIvSweepSourceSetup(MultiChannelIvSweepSourceSetup x)
 			: base(x)
 		{
-			primary = (PrimaryMultiChannelIvSweepSetup)x.primary.Clone();
-			secondary = (SecondaryIvSweepSetup)x.secondary.Clone();
-			indexName = x.indexName;
-		}
-
-		public PrimaryMultiChannelIvSweepSetup Primary
-		{
-			get { return primary; }
-		}
-
-		public SecondaryIvSweepSetup Secondary
-		{
-			get { return secondary; }
 		}
 
 		public virtual PrimaryMultiChannelIvSweepSetup PrimaryIO
 		{
-			get { return primary; }
-			set { if (value == null) throw new ArgumentNullException("value"); primary = value; }
+			get { return Primary; }
+			set { SetPrimary(value); }
 		}
 
 		public virtual SecondaryIvSweepSetup SecondaryIO
 		{
-			get { return secondary; }
-			set { if (value == null) throw new ArgumentNullException("value"); secondary = value; }
+			get { return Secondary; }
+			set { SetSecondary(value); }
 		}
 
-		// The name of the index datum; empty for none.
-		public string IndexName
+		internal override int PrimaryCount
 		{
-			get { return indexName; }
-			set { indexName = value ?? string.Empty; }
+			get { return Primary.SampleCount; }
 		}
 
-		// The number of points the sweep measures: primary points x secondary steps.
-		public int MonitoringTotalCount
+		internal override int SecondaryCount
 		{
-			get
-			{
-				long count = primary.SampleCount;
-				if (secondary.Sweep.Enabled) count *= secondary.Sweep.Count;
-				return (int)Math.Min(count, int.MaxValue);
-			}
-		}
-
-		protected void AssertMonitoringTotalCountInRange()
-		{
-			if (MonitoringTotalCount > IvSweepSourceSetup.MaxMonitoringTotalCount)
-				throw new InvalidOperationException(string.Format(
-					"The sweep measures {0} points, more than {1}.", MonitoringTotalCount, IvSweepSourceSetup.MaxMonitoringTotalCount));
+			get { return Secondary.Sweep.Enabled ? Secondary.Sweep.Count : 1; }
 		}
 
 		public override object Clone()
@@ -486,58 +397,21 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	}
 
 	// The monitors of a multi channel I/V sweep, and the name of its time stamp.
-	public class MultiChannelIvSweepMonitorSetup : Setup
+	public class MultiChannelIvSweepMonitorSetup : TimeStampedMonitorSetup
 	{
-		private MonitorSetupSequence sequence;
-		private string timeStampName;
-
 		public MultiChannelIvSweepMonitorSetup(ISetupContext context, MonitorSetupSequence sequence)
-			: base(context)
+			: base(context, sequence)
 		{
-			if (sequence == null) throw new ArgumentNullException("sequence");
-			this.sequence = sequence;
-			sequence.Context = context;
-			timeStampName = string.Empty;
 		}
 
 		protected MultiChannelIvSweepMonitorSetup(MultiChannelIvSweepMonitorSetup x)
 			: base(x)
 		{
-			sequence = (MonitorSetupSequence)x.sequence.Clone();
-			timeStampName = x.timeStampName;
-		}
-
-		// The name of the time stamp datum; empty for none.
-		public string TimeStampName
-		{
-			get { return timeStampName; }
-			set { timeStampName = value ?? string.Empty; }
-		}
-
-		public MonitorSetupSequence Sequence
-		{
-			get { return sequence; }
-		}
-
-		public virtual ChannelUnitMonitorSetup[] SetupSequenceIO
-		{
-			get { return sequence.ToArray(); }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				sequence = CreateSequence(value);
-				sequence.Context = Context;
-			}
 		}
 
 		public override object Clone()
 		{
 			return new MultiChannelIvSweepMonitorSetup(this);
-		}
-
-		protected virtual MonitorSetupSequence CreateSequence(ChannelUnitMonitorSetup[] setups)
-		{
-			return new MonitorSetupSequence(setups, sequence.Providers);
 		}
 	}
 
@@ -603,36 +477,30 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	// The pulse channel of an SMU: a current or a voltage pulse.
 	public class SmuIvPulseChannelSetup : Setup
 	{
-		private SmuIPulseChannelSetup iPulse;
-		private SmuVPulseChannelSetup vPulse;
-		private SmuPulseChannelSetup pulse;
+		private readonly SmuIvPair<SmuPulseChannelSetup, SmuIPulseChannelSetup, SmuVPulseChannelSetup> pair;
 
 		public SmuIvPulseChannelSetup(ISetupContext context, SmuDescriptor smuDscr, SmuIPulseChannelSetup iPulse,
 			SmuVPulseChannelSetup vPulse)
 			: base(context)
 		{
 			if (smuDscr == null || iPulse == null || vPulse == null) throw new ArgumentNullException();
-			this.iPulse = iPulse;
-			this.vPulse = vPulse;
-			pulse = vPulse;
+			pair = new SmuIvPair<SmuPulseChannelSetup, SmuIPulseChannelSetup, SmuVPulseChannelSetup>(iPulse, vPulse);
 			SmuDscr = smuDscr;
 		}
 
 		protected SmuIvPulseChannelSetup(SmuIvPulseChannelSetup x)
 			: base(x)
 		{
-			iPulse = (SmuIPulseChannelSetup)x.iPulse.Clone();
-			vPulse = (SmuVPulseChannelSetup)x.vPulse.Clone();
-			pulse = x.pulse == x.iPulse ? (SmuPulseChannelSetup)iPulse : vPulse;
+			pair = new SmuIvPair<SmuPulseChannelSetup, SmuIPulseChannelSetup, SmuVPulseChannelSetup>(x.pair);
 		}
 
 		public SmuDescriptor SmuDscr
 		{
-			get { return vPulse.SmuDscr; }
+			get { return pair.V.SmuDscr; }
 			set
 			{
 				if (value == null) throw new ArgumentNullException("value");
-				iPulse.SmuDscr = vPulse.SmuDscr = value;
+				pair.I.SmuDscr = pair.V.SmuDscr = value;
 			}
 		}
 
@@ -643,45 +511,34 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 
 		public SmuPulseChannelSetup Pulse
 		{
-			get { return pulse; }
+			get { return pair.Effective; }
 			set
 			{
-				if (value != iPulse && value != vPulse) throw new ArgumentException("Not a pulse of this setup.", "value");
-				pulse = value;
-				pulse.Enabled = true;
+				pair.Choose(value, "Not a pulse of this setup.");
+				value.Enabled = true;
 			}
 		}
 
 		public SmuIPulseChannelSetup IPulse
 		{
-			get { return iPulse; }
+			get { return pair.I; }
 		}
 
 		public SmuVPulseChannelSetup VPulse
 		{
-			get { return vPulse; }
+			get { return pair.V; }
 		}
 
 		public virtual SmuIPulseChannelSetup IPulseIO
 		{
-			get { return iPulse; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				if (pulse == iPulse) pulse = value;
-				iPulse = value;
-			}
+			get { return pair.I; }
+			set { pair.I = value; }
 		}
 
 		public virtual SmuVPulseChannelSetup VPulseIO
 		{
-			get { return vPulse; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				if (pulse == vPulse) pulse = value;
-				vPulse = value;
-			}
+			get { return pair.V; }
+			set { pair.V = value; }
 		}
 
 		internal override ResourceDescriptor Unit
@@ -739,19 +596,16 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 
 	// The pulses of a multi channel pulsed measurement: a pulse channel a pulsed SMU, and the period, the measurement delay
 	// and the averaging they share.
-	public class MultiChannelIvPulseSetup : Setup, IMultiChannelIvPulseSetup
+	public class MultiChannelIvPulseSetup : MultiChannelSetup<SmuIvPulseChannelSetupSequence, SmuIvPulseChannelSetup>,
+		IMultiChannelIvPulseSetup
 	{
-		private SmuIvPulseChannelSetupSequence sequence;
 		private IQualifiedDouble period;
 		private IQualifiedDouble measurementDelayTime;
 		private IQualifiedDouble pulseAveragingCount;
 
 		public MultiChannelIvPulseSetup(ISetupContext context, SmuIvPulseChannelSetupSequence sequence)
-			: base(context)
+			: base(context, sequence)
 		{
-			if (sequence == null) throw new ArgumentNullException("sequence");
-			this.sequence = sequence;
-			sequence.Context = context;
 			period = Num.Q(0.01);
 			measurementDelayTime = Num.Q(0.0);
 			pulseAveragingCount = new IntegralQualifiedDouble(1);
@@ -760,27 +614,9 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		protected MultiChannelIvPulseSetup(MultiChannelIvPulseSetup x)
 			: base(x)
 		{
-			sequence = (SmuIvPulseChannelSetupSequence)x.sequence.Clone();
 			period = x.period;
 			measurementDelayTime = x.measurementDelayTime;
 			pulseAveragingCount = x.pulseAveragingCount;
-		}
-
-		public SmuIvPulseChannelSetupSequence Sequence
-		{
-			get { return sequence; }
-		}
-
-		// The sequence's setups, for serialization.
-		public virtual SmuIvPulseChannelSetup[] SetupSequenceIO
-		{
-			get { return sequence.ToArray(); }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				sequence = CreateSequence(value);
-				sequence.Context = Context;
-			}
 		}
 
 		// The pulse period; the word AUTO lets the instrument choose it.
@@ -811,25 +647,18 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		// Sets the period to AUTO when the text is that word; ArgumentException for any other text.
 		protected void ParseAsAutoPeriod(string text)
 		{
-			Period = ParseAsAuto(text);
+			Period = SetupIntrinsic.ParseWord(text, SetupIntrinsic.AutoPeriod);
 		}
 
 		// Sets the measurement delay to AUTO when the text is that word; ArgumentException for any other text.
 		protected void ParseAsAutoMeasurementDelayTime(string text)
 		{
-			MeasurementDelayTime = ParseAsAuto(text);
+			MeasurementDelayTime = SetupIntrinsic.ParseWord(text, SetupIntrinsic.AutoPeriod);
 		}
 
-		protected virtual SmuIvPulseChannelSetupSequence CreateSequence(SmuIvPulseChannelSetup[] setups)
+		protected override SmuIvPulseChannelSetupSequence CreateSequence(SmuIvPulseChannelSetup[] setups)
 		{
 			return new SmuIvPulseChannelSetupSequence(setups);
-		}
-
-		private static IQualifiedDouble ParseAsAuto(string text)
-		{
-			if (text == null) throw new ArgumentNullException("text");
-			if (text.Trim() != SetupIntrinsic.AutoPeriod.ToString()) throw new ArgumentException("Not AUTO: " + text, "text");
-			return SetupIntrinsic.AutoPeriod;
 		}
 	}
 }

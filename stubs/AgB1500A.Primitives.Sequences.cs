@@ -485,13 +485,13 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		}
 	}
 
-	// Multi channel setups: a sequence of channel unit setups.
-
-	public class MultiChannelPortSetup : Setup
+	// Multi channel setups: a sequence of setups, one a unit, that the setup hands its context.
+	public abstract class MultiChannelSetup<TSequence, TSetup> : Setup
+		where TSequence : SetupSequence<TSetup> where TSetup : Setup
 	{
-		private PortSetupSequence sequence;
+		private TSequence sequence;
 
-		public MultiChannelPortSetup(ISetupContext context, PortSetupSequence sequence)
+		protected MultiChannelSetup(ISetupContext context, TSequence sequence)
 			: base(context)
 		{
 			if (sequence == null) throw new ArgumentNullException("sequence");
@@ -499,19 +499,19 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			sequence.Context = context;
 		}
 
-		protected MultiChannelPortSetup(MultiChannelPortSetup x)
+		protected MultiChannelSetup(MultiChannelSetup<TSequence, TSetup> x)
 			: base(x)
 		{
-			sequence = (PortSetupSequence)x.sequence.Clone();
+			sequence = (TSequence)x.sequence.Clone();
 		}
 
-		public PortSetupSequence Sequence
+		public TSequence Sequence
 		{
 			get { return sequence; }
 		}
 
 		// The sequence's setups, for serialization.
-		public virtual ChannelUnitPortSetup[] SetupSequenceIO
+		public virtual TSetup[] SetupSequenceIO
 		{
 			get { return sequence.ToArray(); }
 			set
@@ -520,6 +520,22 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 				sequence = CreateSequence(value);
 				sequence.Context = Context;
 			}
+		}
+
+		// A sequence of the setups read from a setup file.
+		protected abstract TSequence CreateSequence(TSetup[] setups);
+	}
+
+	public class MultiChannelPortSetup : MultiChannelSetup<PortSetupSequence, ChannelUnitPortSetup>
+	{
+		public MultiChannelPortSetup(ISetupContext context, PortSetupSequence sequence)
+			: base(context, sequence)
+		{
+		}
+
+		protected MultiChannelPortSetup(MultiChannelPortSetup x)
+			: base(x)
+		{
 		}
 
 		public override object Clone()
@@ -527,44 +543,22 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			return new MultiChannelPortSetup(this);
 		}
 
-		protected virtual PortSetupSequence CreateSequence(ChannelUnitPortSetup[] setups)
+		protected override PortSetupSequence CreateSequence(ChannelUnitPortSetup[] setups)
 		{
-			return new PortSetupSequence(setups, sequence.Providers);
+			return new PortSetupSequence(setups, Sequence.Providers);
 		}
 	}
 
-	public class MultiChannelBiasSetup : Setup
+	public class MultiChannelBiasSetup : MultiChannelSetup<BiasSetupSequence, ChannelUnitBiasSetup>
 	{
-		private BiasSetupSequence sequence;
-
 		public MultiChannelBiasSetup(ISetupContext context, BiasSetupSequence sequence)
-			: base(context)
+			: base(context, sequence)
 		{
-			if (sequence == null) throw new ArgumentNullException("sequence");
-			this.sequence = sequence;
-			sequence.Context = context;
 		}
 
 		protected MultiChannelBiasSetup(MultiChannelBiasSetup x)
 			: base(x)
 		{
-			sequence = (BiasSetupSequence)x.sequence.Clone();
-		}
-
-		public BiasSetupSequence Sequence
-		{
-			get { return sequence; }
-		}
-
-		public virtual ChannelUnitBiasSetup[] SetupSequenceIO
-		{
-			get { return sequence.ToArray(); }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				sequence = CreateSequence(value);
-				sequence.Context = Context;
-			}
 		}
 
 		public override object Clone()
@@ -572,45 +566,23 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			return new MultiChannelBiasSetup(this);
 		}
 
-		protected virtual BiasSetupSequence CreateSequence(ChannelUnitBiasSetup[] setups)
+		protected override BiasSetupSequence CreateSequence(ChannelUnitBiasSetup[] setups)
 		{
-			return new BiasSetupSequence(setups, sequence.Providers);
+			return new BiasSetupSequence(setups, Sequence.Providers);
 		}
 	}
 
 	// The monitors of a measurement: a sequence of channel unit monitor setups.
-	public class MultiChannelMonitorSetup : Setup
+	public class MultiChannelMonitorSetup : MultiChannelSetup<MonitorSetupSequence, ChannelUnitMonitorSetup>
 	{
-		private MonitorSetupSequence sequence;
-
 		public MultiChannelMonitorSetup(ISetupContext context, MonitorSetupSequence sequence)
-			: base(context)
+			: base(context, sequence)
 		{
-			if (sequence == null) throw new ArgumentNullException("sequence");
-			this.sequence = sequence;
-			sequence.Context = context;
 		}
 
 		protected MultiChannelMonitorSetup(MultiChannelMonitorSetup x)
 			: base(x)
 		{
-			sequence = (MonitorSetupSequence)x.sequence.Clone();
-		}
-
-		public MonitorSetupSequence Sequence
-		{
-			get { return sequence; }
-		}
-
-		public virtual ChannelUnitMonitorSetup[] SetupSequenceIO
-		{
-			get { return sequence.ToArray(); }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				sequence = CreateSequence(value);
-				sequence.Context = Context;
-			}
 		}
 
 		public override object Clone()
@@ -618,30 +590,26 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			return new MultiChannelMonitorSetup(this);
 		}
 
-		protected virtual MonitorSetupSequence CreateSequence(ChannelUnitMonitorSetup[] setups)
+		protected override MonitorSetupSequence CreateSequence(ChannelUnitMonitorSetup[] setups)
 		{
-			return new MonitorSetupSequence(setups, sequence.Providers);
+			return new MonitorSetupSequence(setups, Sequence.Providers);
 		}
 	}
 
-	public class IvSweepMonitorSetup : Setup
+	// The monitors of a sweep measurement and the name of its time stamp datum.
+	public abstract class TimeStampedMonitorSetup : MultiChannelMonitorSetup
 	{
-		private MonitorSetupSequence sequence;
 		private string timeStampName;
 
-		public IvSweepMonitorSetup(ISetupContext context, MonitorSetupSequence sequence)
-			: base(context)
+		protected TimeStampedMonitorSetup(ISetupContext context, MonitorSetupSequence sequence)
+			: base(context, sequence)
 		{
-			if (sequence == null) throw new ArgumentNullException("sequence");
-			this.sequence = sequence;
-			sequence.Context = context;
 			timeStampName = string.Empty;
 		}
 
-		protected IvSweepMonitorSetup(IvSweepMonitorSetup x)
+		protected TimeStampedMonitorSetup(TimeStampedMonitorSetup x)
 			: base(x)
 		{
-			sequence = (MonitorSetupSequence)x.sequence.Clone();
 			timeStampName = x.timeStampName;
 		}
 
@@ -651,31 +619,23 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			get { return timeStampName; }
 			set { timeStampName = value ?? string.Empty; }
 		}
+	}
 
-		public MonitorSetupSequence Sequence
+	public class IvSweepMonitorSetup : TimeStampedMonitorSetup
+	{
+		public IvSweepMonitorSetup(ISetupContext context, MonitorSetupSequence sequence)
+			: base(context, sequence)
 		{
-			get { return sequence; }
 		}
 
-		public virtual ChannelUnitMonitorSetup[] SetupSequenceIO
+		protected IvSweepMonitorSetup(IvSweepMonitorSetup x)
+			: base(x)
 		{
-			get { return sequence.ToArray(); }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				sequence = CreateSequence(value);
-				sequence.Context = Context;
-			}
 		}
 
 		public override object Clone()
 		{
 			return new IvSweepMonitorSetup(this);
-		}
-
-		protected virtual MonitorSetupSequence CreateSequence(ChannelUnitMonitorSetup[] setups)
-		{
-			return new MonitorSetupSequence(setups, sequence.Providers);
 		}
 	}
 }

@@ -1,6 +1,7 @@
 // Stand-in for the B1500A instrument's primitive setups (Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives): the SMU's
-// port, bias (constant source), monitor and pulse setups. Plain data holders: they keep what is set, and the measurement
-// functions read them. Written from how the primitive tests plug-in calls it.
+// port, bias (constant source), monitor and pulse setups, the base a bias shares with the sweeps, and the current/voltage pair
+// every I/V setup holds. Plain data holders: they keep what is set, and the measurement functions read them. Written from how
+// the primitive tests plug-in calls it.
 using System;
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.AgB1500A.Intrinsics;
@@ -55,6 +56,77 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		internal static bool IsWord(IQualifiedDouble value, IQualifiedDouble word)
 		{
 			return value != null && value.ToString() == word.ToString() && value is WordQualifiedDouble;
+		}
+
+		// The word when the text is that word; ArgumentException for any other text.
+		internal static IQualifiedDouble ParseWord(string text, IQualifiedDouble word)
+		{
+			if (text == null) throw new ArgumentNullException("text");
+			if (text.Trim() != word.ToString()) throw new ArgumentException("Not " + word + ": " + text, "text");
+			return word;
+		}
+	}
+
+	// The current and the voltage setup of an SMU's source (bias, pulse, sweep or sweep range) and the one in effect: what
+	// the I/V setups of this namespace hold. Setting I or V replaces that setup, and keeps it in effect if it was.
+	internal sealed class SmuIvPair<T, TI, TV> where T : Setup where TI : T where TV : T
+	{
+		private TI i;
+		private TV v;
+		private T effective;
+
+		public SmuIvPair(TI i, TV v)
+		{
+			this.i = i;
+			this.v = v;
+			effective = v;
+		}
+
+		// Clones of x's setups, the same one in effect.
+		public SmuIvPair(SmuIvPair<T, TI, TV> x)
+		{
+			i = (TI)x.i.Clone();
+			v = (TV)x.v.Clone();
+			effective = x.effective == x.i ? (T)i : v;
+		}
+
+		public TI I
+		{
+			get { return i; }
+			set
+			{
+				if (value == null) throw new ArgumentNullException("value");
+				if (effective == i) effective = value;
+				i = value;
+			}
+		}
+
+		public TV V
+		{
+			get { return v; }
+			set
+			{
+				if (value == null) throw new ArgumentNullException("value");
+				if (effective == v) effective = value;
+				v = value;
+			}
+		}
+
+		public T Effective
+		{
+			get { return effective; }
+		}
+
+		public bool VoltageInEffect
+		{
+			get { return effective == v; }
+		}
+
+		// Puts value, one of the two setups, in effect; ArgumentException with the message for any other.
+		public void Choose(T value, string message)
+		{
+			if (value != i && value != v) throw new ArgumentException(message, "value");
+			effective = value;
 		}
 	}
 
@@ -148,39 +220,27 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		}
 	}
 
-	// Bias: a constant source.
+	// Source: what a bias and a sweep of an SMU share, the unit, the compliance and the pulse setup that pulses them.
 
-	public abstract class SmuBiasSetup : Setup
+	public abstract class SmuSourceSetupBase : Setup
 	{
 		private SmuDescriptor smuDscr;
-		private IQualifiedDouble @base;
-		private IQualifiedDouble source;
 		private IQualifiedDouble compliance;
-		private bool sampling;
-		private bool inCommonMode;
-		private bool pulsed;
-		private bool multiChannelPulsed;
 		private SmuPulseSetup pulse;
 
-		protected SmuBiasSetup(double compliance)
+		protected SmuSourceSetupBase(ISetupContext context, SmuDescriptor smuDscr, double compliance)
+			: base(context)
 		{
-			smuDscr = SmuDescriptor.CreateVirtual();
-			@base = Num.Q(0.0);
-			source = Num.Q(0.0);
+			if (smuDscr == null) throw new ArgumentNullException("smuDscr");
+			this.smuDscr = smuDscr;
 			this.compliance = Num.Q(compliance);
 		}
 
-		protected SmuBiasSetup(SmuBiasSetup x)
+		protected SmuSourceSetupBase(SmuSourceSetupBase x)
 			: base(x)
 		{
 			smuDscr = x.smuDscr;
-			@base = x.@base;
-			source = x.source;
 			compliance = x.compliance;
-			sampling = x.sampling;
-			inCommonMode = x.inCommonMode;
-			pulsed = x.pulsed;
-			multiChannelPulsed = x.multiChannelPulsed;
 			pulse = x.pulse;
 		}
 
@@ -188,6 +248,59 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		{
 			get { return smuDscr; }
 			set { smuDscr = value; }
+		}
+
+		public virtual IQualifiedDouble Compliance
+		{
+			get { return compliance; }
+			set { compliance = value; }
+		}
+
+		// The name of the forced datum.
+		public abstract string DatumName { get; }
+
+		// The pulse setup that pulses this source, or null.
+		internal SmuPulseSetup Pulse
+		{
+			get { return pulse; }
+		}
+
+		public void Associate(SmuPulseSetup pulse)
+		{
+			if (pulse == null) throw new ArgumentNullException("pulse");
+			this.pulse = pulse;
+			pulse.SmuDscr = smuDscr;
+			pulse.Enabled = true;
+		}
+	}
+
+	// Bias: a constant source.
+
+	public abstract class SmuBiasSetup : SmuSourceSetupBase
+	{
+		private IQualifiedDouble @base;
+		private IQualifiedDouble source;
+		private bool sampling;
+		private bool inCommonMode;
+		private bool pulsed;
+		private bool multiChannelPulsed;
+
+		protected SmuBiasSetup(double compliance)
+			: base(new NullSetupContext(), SmuDescriptor.CreateVirtual(), compliance)
+		{
+			@base = Num.Q(0.0);
+			source = Num.Q(0.0);
+		}
+
+		protected SmuBiasSetup(SmuBiasSetup x)
+			: base(x)
+		{
+			@base = x.@base;
+			source = x.source;
+			sampling = x.sampling;
+			inCommonMode = x.inCommonMode;
+			pulsed = x.pulsed;
+			multiChannelPulsed = x.multiChannelPulsed;
 		}
 
 		// The base value the source returns to between samples (sampling measurements).
@@ -201,12 +314,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		{
 			get { return source; }
 			set { source = value; }
-		}
-
-		public virtual IQualifiedDouble Compliance
-		{
-			get { return compliance; }
-			set { compliance = value; }
 		}
 
 		public bool Sampling
@@ -236,22 +343,11 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		// The pulse setup the pulsed bias takes its pulse from.
 		public SmuPulseSetup PulseSetup
 		{
-			get { return pulse; }
+			get { return Pulse; }
 		}
 
 		// V or I, pulsed or not.
 		public abstract IDescriptor SourceMode { get; }
-
-		// The name of the forced datum.
-		public abstract string DatumName { get; }
-
-		public void Associate(SmuPulseSetup pulse)
-		{
-			if (pulse == null) throw new ArgumentNullException("pulse");
-			this.pulse = pulse;
-			pulse.SmuDscr = smuDscr;
-			pulse.Enabled = true;
-		}
 	}
 
 	public class SmuVBiasSetup : SmuBiasSetup
@@ -313,9 +409,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	// The bias of an SMU: a voltage or a current source, or the common.
 	public class SmuIvBiasSetup : ChannelUnitBiasSetup
 	{
-		private SmuIBiasSetup iBias;
-		private SmuVBiasSetup vBias;
-		private SmuBiasSetup bias;
+		private readonly SmuIvPair<SmuBiasSetup, SmuIBiasSetup, SmuVBiasSetup> pair;
 		private bool dependent;
 
 		public SmuIvBiasSetup(ISetupContext context, SmuDescriptor smuDscr, SmuIBiasSetup iBias, SmuVBiasSetup vBias)
@@ -324,18 +418,14 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			if (smuDscr == null) throw new ArgumentNullException("smuDscr");
 			if (iBias == null) throw new ArgumentNullException("iBias");
 			if (vBias == null) throw new ArgumentNullException("vBias");
-			this.iBias = iBias;
-			this.vBias = vBias;
-			bias = vBias;
+			pair = new SmuIvPair<SmuBiasSetup, SmuIBiasSetup, SmuVBiasSetup>(iBias, vBias);
 			SmuDscr = smuDscr;
 		}
 
 		protected SmuIvBiasSetup(SmuIvBiasSetup x)
 			: base(x)
 		{
-			iBias = (SmuIBiasSetup)x.iBias.Clone();
-			vBias = (SmuVBiasSetup)x.vBias.Clone();
-			bias = x.bias == x.iBias ? (SmuBiasSetup)iBias : vBias;
+			pair = new SmuIvPair<SmuBiasSetup, SmuIBiasSetup, SmuVBiasSetup>(x.pair);
 			dependent = x.dependent;
 		}
 
@@ -350,12 +440,12 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 
 		public SmuDescriptor SmuDscr
 		{
-			get { return vBias.SmuDscr; }
+			get { return pair.V.SmuDscr; }
 			set
 			{
 				if (value == null) throw new ArgumentNullException("value");
-				iBias.SmuDscr = value;
-				vBias.SmuDscr = value;
+				pair.I.SmuDscr = value;
+				pair.V.SmuDscr = value;
 			}
 		}
 
@@ -368,53 +458,39 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		// The effective source: IBias or VBias.
 		public SmuBiasSetup Bias
 		{
-			get { return bias; }
-			set
-			{
-				if (value != iBias && value != vBias) throw new ArgumentException("Not a source of this bias.", "value");
-				bias = value;
-			}
+			get { return pair.Effective; }
+			set { pair.Choose(value, "Not a source of this bias."); }
 		}
 
 		public SmuIBiasSetup IBias
 		{
-			get { return iBias; }
+			get { return pair.I; }
 		}
 
 		public SmuVBiasSetup VBias
 		{
-			get { return vBias; }
+			get { return pair.V; }
 		}
 
 		public virtual SmuIBiasSetup IBiasIO
 		{
-			get { return iBias; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				if (bias == iBias) bias = value;
-				iBias = value;
-			}
+			get { return pair.I; }
+			set { pair.I = value; }
 		}
 
 		public virtual SmuVBiasSetup VBiasIO
 		{
-			get { return vBias; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				if (bias == vBias) bias = value;
-				vBias = value;
-			}
+			get { return pair.V; }
+			set { pair.V = value; }
 		}
 
 		public bool InCommonMode
 		{
-			get { return vBias.InCommonMode; }
+			get { return pair.V.InCommonMode; }
 			set
 			{
-				iBias.InCommonMode = value;
-				vBias.InCommonMode = value;
+				pair.I.InCommonMode = value;
+				pair.V.InCommonMode = value;
 			}
 		}
 
@@ -427,13 +503,13 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 
 		public SetupSwitch Effective
 		{
-			get { return bias == vBias ? SetupSwitch.Normal : SetupSwitch.Reverse; }
+			get { return pair.VoltageInEffect ? SetupSwitch.Normal : SetupSwitch.Reverse; }
 		}
 
 		public void ClearPulsed()
 		{
-			iBias.Pulsed = iBias.MultiChannelPulsed = false;
-			vBias.Pulsed = vBias.MultiChannelPulsed = false;
+			pair.I.Pulsed = pair.I.MultiChannelPulsed = false;
+			pair.V.Pulsed = pair.V.MultiChannelPulsed = false;
 		}
 
 		public override object Clone()
@@ -849,9 +925,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		// Sets the period to AUTO when the text is that word; ArgumentException for any other text.
 		protected void ParseAsAutoPeriod(string text)
 		{
-			if (text == null) throw new ArgumentNullException("text");
-			if (text.Trim() != SetupIntrinsic.AutoPeriod.ToString()) throw new ArgumentException("Not AUTO: " + text, "text");
-			Period = SetupIntrinsic.AutoPeriod;
+			Period = SetupIntrinsic.ParseWord(text, SetupIntrinsic.AutoPeriod);
 		}
 	}
 
@@ -892,75 +966,58 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	// The pulse of the measurement: a current or a voltage pulse, or none.
 	public class SmuIvPulseSetup : Setup
 	{
-		private SmuIPulseSetup iPulse;
-		private SmuVPulseSetup vPulse;
-		private SmuPulseSetup pulse;
+		private readonly SmuIvPair<SmuPulseSetup, SmuIPulseSetup, SmuVPulseSetup> pair;
 
 		public SmuIvPulseSetup(ISetupContext context, SmuDescriptor smuDscr, SmuIPulseSetup iPulse, SmuVPulseSetup vPulse)
 			: base(context)
 		{
 			if (smuDscr == null || iPulse == null || vPulse == null) throw new ArgumentNullException();
-			this.iPulse = iPulse;
-			this.vPulse = vPulse;
+			pair = new SmuIvPair<SmuPulseSetup, SmuIPulseSetup, SmuVPulseSetup>(iPulse, vPulse);
 			iPulse.SmuDscr = vPulse.SmuDscr = smuDscr;
-			pulse = vPulse;
 		}
 
 		protected SmuIvPulseSetup(SmuIvPulseSetup x)
 			: base(x)
 		{
-			iPulse = (SmuIPulseSetup)x.iPulse.Clone();
-			vPulse = (SmuVPulseSetup)x.vPulse.Clone();
-			pulse = x.pulse == x.iPulse ? (SmuPulseSetup)iPulse : vPulse;
+			pair = new SmuIvPair<SmuPulseSetup, SmuIPulseSetup, SmuVPulseSetup>(x.pair);
 		}
 
 		public SmuPulseSetup Pulse
 		{
-			get { return pulse; }
+			get { return pair.Effective; }
 			set
 			{
-				if (value != iPulse && value != vPulse) throw new ArgumentException("Not a pulse of this setup.", "value");
-				pulse = value;
-				pulse.Enabled = true;
+				pair.Choose(value, "Not a pulse of this setup.");
+				value.Enabled = true;
 			}
 		}
 
 		public SmuIPulseSetup IPulse
 		{
-			get { return iPulse; }
+			get { return pair.I; }
 		}
 
 		public SmuVPulseSetup VPulse
 		{
-			get { return vPulse; }
+			get { return pair.V; }
 		}
 
 		public virtual SmuIPulseSetup IPulseIO
 		{
-			get { return iPulse; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				if (pulse == iPulse) pulse = value;
-				iPulse = value;
-			}
+			get { return pair.I; }
+			set { pair.I = value; }
 		}
 
 		public virtual SmuVPulseSetup VPulseIO
 		{
-			get { return vPulse; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				if (pulse == vPulse) pulse = value;
-				vPulse = value;
-			}
+			get { return pair.V; }
+			set { pair.V = value; }
 		}
 
 		public void Disable()
 		{
-			iPulse.Enabled = false;
-			vPulse.Enabled = false;
+			pair.I.Enabled = false;
+			pair.V.Enabled = false;
 		}
 
 		public override object Clone()

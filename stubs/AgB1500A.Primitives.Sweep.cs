@@ -1,6 +1,7 @@
 // Stand-in for the B1500A instrument's primitive setups (Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives): the SMU
-// sweep setups (primary VAR1, synchronous VAR1', secondary VAR2) and the I/V sweep source that holds them. Plain data holders
-// with the staircase arithmetic (step count from start, stop and step). Written from how the primitive tests plug-in calls it.
+// sweep setups (primary VAR1, synchronous VAR1', secondary VAR2) and the I/V sweep source that holds them, with the bases the
+// other sweeps share (a primary sweep's end, a sweep source). Plain data holders with the staircase arithmetic (step count from
+// start, stop and step). Written from how the primitive tests plug-in calls it.
 using System;
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterface;
@@ -72,43 +73,22 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	}
 
 	// Power compliance and the associations a sweep shares with the bias and pulse setups of its unit.
-	public abstract class SmuSweepSetupBase : Setup
+	public abstract class SmuSweepSetupBase : SmuSourceSetupBase
 	{
-		private SmuDescriptor smuDscr;
-		private IQualifiedDouble compliance;
 		private IQualifiedDouble powerCompliance;
 		private SmuBiasSetup bias;
-		private SmuPulseSetup pulse;
 
 		protected SmuSweepSetupBase(ISetupContext context, SmuDescriptor smuDscr, double compliance)
-			: base(context)
+			: base(context, smuDscr, compliance)
 		{
-			if (smuDscr == null) throw new ArgumentNullException("smuDscr");
-			this.smuDscr = smuDscr;
-			this.compliance = Num.Q(compliance);
 			powerCompliance = SetupIntrinsic.PowerComplianceOff;
 		}
 
 		protected SmuSweepSetupBase(SmuSweepSetupBase x)
 			: base(x)
 		{
-			smuDscr = x.smuDscr;
-			compliance = x.compliance;
 			powerCompliance = x.powerCompliance;
 			bias = x.bias;
-			pulse = x.pulse;
-		}
-
-		public SmuDescriptor SmuDscr
-		{
-			get { return smuDscr; }
-			set { smuDscr = value; }
-		}
-
-		public virtual IQualifiedDouble Compliance
-		{
-			get { return compliance; }
-			set { compliance = value; }
 		}
 
 		// The power compliance; the word OFF when there is none.
@@ -123,9 +103,6 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			get { return !SetupIntrinsic.IsWord(PowerCompliance, SetupIntrinsic.PowerComplianceOff); }
 		}
 
-		// The name of the forced datum.
-		public abstract string DatumName { get; }
-
 		// The bias setup of the same unit that follows this sweep, or null.
 		public SmuBiasSetup AssociatedBias
 		{
@@ -135,7 +112,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		// The pulse setup that pulses this sweep, or null.
 		public SmuPulseSetup AssociatedPulse
 		{
-			get { return pulse; }
+			get { return Pulse; }
 		}
 
 		public void Associate(SmuBiasSetup bias)
@@ -145,21 +122,10 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			bias.Compliance = Compliance;
 		}
 
-		public void Associate(SmuPulseSetup pulse)
-		{
-			if (pulse == null) throw new ArgumentNullException("pulse");
-			this.pulse = pulse;
-			pulse.SmuDscr = smuDscr;
-			pulse.Enabled = true;
-		}
-
 		// Sets the power compliance OFF when the text is that word; ArgumentException for any other text.
 		protected void ParseAsPowerCompliance(string text)
 		{
-			if (text == null) throw new ArgumentNullException("text");
-			if (text.Trim() != SetupIntrinsic.PowerComplianceOff.ToString())
-				throw new ArgumentException("Not OFF: " + text, "text");
-			PowerCompliance = SetupIntrinsic.PowerComplianceOff;
+			PowerCompliance = SetupIntrinsic.ParseWord(text, SetupIntrinsic.PowerComplianceOff);
 		}
 	}
 
@@ -616,93 +582,28 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		}
 	}
 
-	// The primary sweep of an I/V sweep: a voltage or a current sweep.
-	public class PrimaryIvSweepSetup : Setup
+	// What a primary sweep does at its end: the condition it stops on, what its source outputs after it, and whether the
+	// biases keep their output.
+	public abstract class PrimarySweepSetupBase : Setup
 	{
-		private SmuPrimaryISweepSetup iSweep;
-		private SmuPrimaryVSweepSetup vSweep;
-		private SmuPrimarySweepSetup sweep;
 		private IDescriptor stopCondition;
 		private IDescriptor postOutput;
 		private IDescriptor biasRetention;
 
-		public PrimaryIvSweepSetup(ISetupContext context, SmuDescriptor smuDscr, SmuPrimaryISweepSetup iSweep,
-			SmuPrimaryVSweepSetup vSweep)
+		protected PrimarySweepSetupBase(ISetupContext context)
 			: base(context)
 		{
-			if (smuDscr == null || iSweep == null || vSweep == null) throw new ArgumentNullException();
-			this.iSweep = iSweep;
-			this.vSweep = vSweep;
-			iSweep.SmuDscr = vSweep.SmuDscr = smuDscr;
-			sweep = vSweep;
 			stopCondition = SweepCondition.None;
 			postOutput = PostSweepOutput.Start;
 			biasRetention = SmuOptions.Off;
 		}
 
-		protected PrimaryIvSweepSetup(PrimaryIvSweepSetup x)
+		protected PrimarySweepSetupBase(PrimarySweepSetupBase x)
 			: base(x)
 		{
-			iSweep = (SmuPrimaryISweepSetup)x.iSweep.Clone();
-			vSweep = (SmuPrimaryVSweepSetup)x.vSweep.Clone();
-			sweep = x.sweep == x.iSweep ? (SmuPrimarySweepSetup)iSweep : vSweep;
 			stopCondition = x.stopCondition;
 			postOutput = x.postOutput;
 			biasRetention = x.biasRetention;
-		}
-
-		// Normal: the primary sweep forces voltage; otherwise current.
-		public enum SetupSwitch
-		{
-			Normal,
-			Reverse
-		}
-
-		public SmuPrimarySweepSetup Sweep
-		{
-			get { return sweep; }
-			set
-			{
-				if (value != iSweep && value != vSweep) throw new ArgumentException("Not a sweep of this setup.", "value");
-				sweep = value;
-			}
-		}
-
-		public SmuPrimaryISweepSetup ISweep
-		{
-			get { return iSweep; }
-		}
-
-		public SmuPrimaryVSweepSetup VSweep
-		{
-			get { return vSweep; }
-		}
-
-		public virtual SmuPrimaryISweepSetup ISweepIO
-		{
-			get { return iSweep; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				if (sweep == iSweep) sweep = value;
-				iSweep = value;
-			}
-		}
-
-		public virtual SmuPrimaryVSweepSetup VSweepIO
-		{
-			get { return vSweep; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				if (sweep == vSweep) sweep = value;
-				vSweep = value;
-			}
-		}
-
-		public SetupSwitch Effective
-		{
-			get { return sweep == vSweep ? SetupSwitch.Normal : SetupSwitch.Reverse; }
 		}
 
 		public virtual IDescriptor StopCondition
@@ -722,16 +623,77 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			set { postOutput = value; }
 		}
 
-		public IDescriptorSet PostOutputs
-		{
-			get { return PostSweepOutput.Set; }
-		}
-
 		// Whether the biases keep their output after the sweep.
 		public virtual IDescriptor BiasRetention
 		{
 			get { return biasRetention; }
 			set { biasRetention = value; }
+		}
+	}
+
+	// The primary sweep of an I/V sweep: a voltage or a current sweep.
+	public class PrimaryIvSweepSetup : PrimarySweepSetupBase
+	{
+		private readonly SmuIvPair<SmuPrimarySweepSetup, SmuPrimaryISweepSetup, SmuPrimaryVSweepSetup> pair;
+
+		public PrimaryIvSweepSetup(ISetupContext context, SmuDescriptor smuDscr, SmuPrimaryISweepSetup iSweep,
+			SmuPrimaryVSweepSetup vSweep)
+			: base(context)
+		{
+			if (smuDscr == null || iSweep == null || vSweep == null) throw new ArgumentNullException();
+			pair = new SmuIvPair<SmuPrimarySweepSetup, SmuPrimaryISweepSetup, SmuPrimaryVSweepSetup>(iSweep, vSweep);
+			iSweep.SmuDscr = vSweep.SmuDscr = smuDscr;
+		}
+
+		protected PrimaryIvSweepSetup(PrimaryIvSweepSetup x)
+			: base(x)
+		{
+			pair = new SmuIvPair<SmuPrimarySweepSetup, SmuPrimaryISweepSetup, SmuPrimaryVSweepSetup>(x.pair);
+		}
+
+		// Normal: the primary sweep forces voltage; otherwise current.
+		public enum SetupSwitch
+		{
+			Normal,
+			Reverse
+		}
+
+		public SmuPrimarySweepSetup Sweep
+		{
+			get { return pair.Effective; }
+			set { pair.Choose(value, "Not a sweep of this setup."); }
+		}
+
+		public SmuPrimaryISweepSetup ISweep
+		{
+			get { return pair.I; }
+		}
+
+		public SmuPrimaryVSweepSetup VSweep
+		{
+			get { return pair.V; }
+		}
+
+		public virtual SmuPrimaryISweepSetup ISweepIO
+		{
+			get { return pair.I; }
+			set { pair.I = value; }
+		}
+
+		public virtual SmuPrimaryVSweepSetup VSweepIO
+		{
+			get { return pair.V; }
+			set { pair.V = value; }
+		}
+
+		public SetupSwitch Effective
+		{
+			get { return pair.VoltageInEffect ? SetupSwitch.Normal : SetupSwitch.Reverse; }
+		}
+
+		public IDescriptorSet PostOutputs
+		{
+			get { return PostSweepOutput.Set; }
 		}
 
 		public override object Clone()
@@ -743,27 +705,21 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 	// The secondary sweep of an I/V sweep: none, a voltage or a current sweep.
 	public class SecondaryIvSweepSetup : Setup
 	{
-		private SmuSecondaryISweepSetup iSweep;
-		private SmuSecondaryVSweepSetup vSweep;
-		private SmuSecondarySweepSetup sweep;
+		private readonly SmuIvPair<SmuSecondarySweepSetup, SmuSecondaryISweepSetup, SmuSecondaryVSweepSetup> pair;
 
 		public SecondaryIvSweepSetup(ISetupContext context, SmuDescriptor smuDscr, SmuSecondaryISweepSetup iSweep,
 			SmuSecondaryVSweepSetup vSweep)
 			: base(context)
 		{
 			if (smuDscr == null || iSweep == null || vSweep == null) throw new ArgumentNullException();
-			this.iSweep = iSweep;
-			this.vSweep = vSweep;
+			pair = new SmuIvPair<SmuSecondarySweepSetup, SmuSecondaryISweepSetup, SmuSecondaryVSweepSetup>(iSweep, vSweep);
 			iSweep.SmuDscr = vSweep.SmuDscr = smuDscr;
-			sweep = vSweep;
 		}
 
 		protected SecondaryIvSweepSetup(SecondaryIvSweepSetup x)
 			: base(x)
 		{
-			iSweep = (SmuSecondaryISweepSetup)x.iSweep.Clone();
-			vSweep = (SmuSecondaryVSweepSetup)x.vSweep.Clone();
-			sweep = x.sweep == x.iSweep ? (SmuSecondarySweepSetup)iSweep : vSweep;
+			pair = new SmuIvPair<SmuSecondarySweepSetup, SmuSecondaryISweepSetup, SmuSecondaryVSweepSetup>(x.pair);
 		}
 
 		// Normal: the secondary sweep forces voltage; otherwise current.
@@ -777,55 +733,41 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 
 		public SmuSecondarySweepSetup Sweep
 		{
-			get { return sweep; }
-			set
-			{
-				if (value != iSweep && value != vSweep) throw new ArgumentException("Not a sweep of this setup.", "value");
-				sweep = value;
-			}
+			get { return pair.Effective; }
+			set { pair.Choose(value, "Not a sweep of this setup."); }
 		}
 
 		public SmuSecondaryISweepSetup ISweep
 		{
-			get { return iSweep; }
+			get { return pair.I; }
 		}
 
 		public SmuSecondaryVSweepSetup VSweep
 		{
-			get { return vSweep; }
+			get { return pair.V; }
 		}
 
 		public virtual SmuSecondaryISweepSetup ISweepIO
 		{
-			get { return iSweep; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				if (sweep == iSweep) sweep = value;
-				iSweep = value;
-			}
+			get { return pair.I; }
+			set { pair.I = value; }
 		}
 
 		public virtual SmuSecondaryVSweepSetup VSweepIO
 		{
-			get { return vSweep; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				if (sweep == vSweep) sweep = value;
-				vSweep = value;
-			}
+			get { return pair.V; }
+			set { pair.V = value; }
 		}
 
 		public SetupSwitch Effective
 		{
-			get { return sweep == vSweep ? SetupSwitch.Normal : SetupSwitch.Reverse; }
+			get { return pair.VoltageInEffect ? SetupSwitch.Normal : SetupSwitch.Reverse; }
 		}
 
 		public void Disable()
 		{
-			iSweep.Enabled = false;
-			vSweep.Enabled = false;
+			pair.I.Enabled = false;
+			pair.V.Enabled = false;
 		}
 
 		public override object Clone()
@@ -834,17 +776,17 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		}
 	}
 
-	// The sources of an I/V sweep: the primary and the secondary sweep.
-	public class IvSweepSourceSetup : Setup
+	// The sources of a sweep measurement: the primary and the secondary sweep, and the name of the index datum.
+	public abstract class SweepSourceSetup<TPrimary, TSecondary> : Setup where TPrimary : Setup where TSecondary : Setup
 	{
 		// The most points the instrument measures in one sweep measurement.
 		public const int MaxMonitoringTotalCount = 100001;
 
-		private PrimaryIvSweepSetup primary;
-		private SecondaryIvSweepSetup secondary;
+		private TPrimary primary;
+		private TSecondary secondary;
 		private string indexName;
 
-		public IvSweepSourceSetup(ISetupContext context, PrimaryIvSweepSetup primary, SecondaryIvSweepSetup secondary)
+		protected SweepSourceSetup(ISetupContext context, TPrimary primary, TSecondary secondary)
 			: base(context)
 		{
 			if (primary == null || secondary == null) throw new ArgumentNullException();
@@ -853,34 +795,22 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			indexName = string.Empty;
 		}
 
-		protected IvSweepSourceSetup(IvSweepSourceSetup x)
+		protected SweepSourceSetup(SweepSourceSetup<TPrimary, TSecondary> x)
 			: base(x)
 		{
-			primary = (PrimaryIvSweepSetup)x.primary.Clone();
-			secondary = (SecondaryIvSweepSetup)x.secondary.Clone();
+			primary = (TPrimary)x.primary.Clone();
+			secondary = (TSecondary)x.secondary.Clone();
 			indexName = x.indexName;
 		}
 
-		public PrimaryIvSweepSetup Primary
+		public TPrimary Primary
 		{
 			get { return primary; }
 		}
 
-		public SecondaryIvSweepSetup Secondary
+		public TSecondary Secondary
 		{
 			get { return secondary; }
-		}
-
-		public virtual PrimaryIvSweepSetup PrimaryIO
-		{
-			get { return primary; }
-			set { if (value == null) throw new ArgumentNullException("value"); primary = value; }
-		}
-
-		public virtual SecondaryIvSweepSetup SecondaryIO
-		{
-			get { return secondary; }
-			set { if (value == null) throw new ArgumentNullException("value"); secondary = value; }
 		}
 
 		// The name of the index datum; empty for none.
@@ -890,22 +820,72 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			set { indexName = value ?? string.Empty; }
 		}
 
-		// The number of points the sweep measures: primary steps (both ways for a double sweep) x secondary steps.
+		// The number of points the sweep measures: primary points x secondary steps.
 		public int MonitoringTotalCount
 		{
-			get
-			{
-				long count = primary.Sweep.SampleCount;
-				if (secondary.Sweep.Enabled) count *= secondary.Sweep.Count;
-				return (int)Math.Min(count, int.MaxValue);
-			}
+			get { return (int)Math.Min((long)PrimaryCount * SecondaryCount, int.MaxValue); }
 		}
+
+		// The points of the primary sweep (both ways for a double sweep).
+		internal abstract int PrimaryCount { get; }
+
+		// The steps of the secondary sweep, 1 when it is off.
+		internal abstract int SecondaryCount { get; }
 
 		protected void AssertMonitoringTotalCountInRange()
 		{
 			if (MonitoringTotalCount > MaxMonitoringTotalCount)
 				throw new InvalidOperationException(string.Format(
 					"The sweep measures {0} points, more than {1}.", MonitoringTotalCount, MaxMonitoringTotalCount));
+		}
+
+		// Replaces the primary sweep (the setup file's).
+		internal void SetPrimary(TPrimary value)
+		{
+			if (value == null) throw new ArgumentNullException("value");
+			primary = value;
+		}
+
+		internal void SetSecondary(TSecondary value)
+		{
+			if (value == null) throw new ArgumentNullException("value");
+			secondary = value;
+		}
+	}
+
+	// The sources of an I/V sweep: the primary and the secondary sweep.
+	public class IvSweepSourceSetup : SweepSourceSetup<PrimaryIvSweepSetup, SecondaryIvSweepSetup>
+	{
+		public IvSweepSourceSetup(ISetupContext context, PrimaryIvSweepSetup primary, SecondaryIvSweepSetup secondary)
+			: base(context, primary, secondary)
+		{
+		}
+
+		protected IvSweepSourceSetup(IvSweepSourceSetup x)
+			: base(x)
+		{
+		}
+
+		public virtual PrimaryIvSweepSetup PrimaryIO
+		{
+			get { return Primary; }
+			set { SetPrimary(value); }
+		}
+
+		public virtual SecondaryIvSweepSetup SecondaryIO
+		{
+			get { return Secondary; }
+			set { SetSecondary(value); }
+		}
+
+		internal override int PrimaryCount
+		{
+			get { return Primary.Sweep.SampleCount; }
+		}
+
+		internal override int SecondaryCount
+		{
+			get { return Secondary.Sweep.Enabled ? Secondary.Sweep.Count : 1; }
 		}
 
 		public override object Clone()

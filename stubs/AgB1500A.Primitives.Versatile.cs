@@ -1,7 +1,8 @@
 // Stand-in for the B1500A instrument's direct control setups (Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives): the
 // procedure (a sequence of FLEX commands, each enabled or not, with its instruction's parameters) and the monitor (a sequence
 // of observables, each a named reading of a unit: an SMU's V or I, a CMU's Cp or G). A sequence creates its items through
-// its CreateSetup hook, so the items are the plug-in's scripts. Written from how the primitive tests plug-in calls them.
+// its CreateSetup hook, so the items are the plug-in's scripts; an observable clones by Setup.Clone (a copy of its fields), its
+// copy constructor serves the plug-in's scripts. Written from how the primitive tests plug-in calls them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -41,8 +42,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			get { return mnemonic; }
 			set
 			{
-				if (value == null) throw new ArgumentNullException("value");
-				mnemonic = value;
+				mnemonic = Required.NotNull(value, "value");
 				instruction = value.CreateInstruction();
 			}
 		}
@@ -75,36 +75,31 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		// instrument has no such unit.
 		public ChannelUnit MapInCtxt(ResourceDescriptor unit)
 		{
-			if (unit == null) throw new ArgumentNullException("unit");
-			return ChannelUnit.Map(Context, unit);
+			return ChannelUnit.Map(Context, Required.NotNull(unit, "unit"));
 		}
 	}
 
-	// The commands of a procedure, in order.
-	public class CommandSetupSequence : ICloneable, IEnumerable<CommandSetup>
+	// The setups of direct control, in order: a procedure's commands or a monitor's observables.
+	public abstract class VersatileSetupSequence<T> : ICloneable, IEnumerable<T> where T : Setup
 	{
-		private readonly List<CommandSetup> items;
-		private ISetupContext context;
+		private readonly List<T> items;
 
-		public CommandSetupSequence()
+		protected VersatileSetupSequence()
 		{
-			items = new List<CommandSetup>();
-			context = new NullSetupContext();
+			items = new List<T>();
 		}
 
-		public CommandSetupSequence(CommandSetup[] setups)
+		protected VersatileSetupSequence(T[] setups)
 			: this()
 		{
-			if (setups == null) throw new ArgumentNullException("setups");
-			items.AddRange(setups);
+			items.AddRange(Required.NotNull(setups, "setups"));
 		}
 
-		protected CommandSetupSequence(CommandSetupSequence x)
+		protected VersatileSetupSequence(VersatileSetupSequence<T> x)
 		{
 			if (x == null) throw new ArgumentNullException("x");
-			items = new List<CommandSetup>();
-			foreach (CommandSetup item in x.items) items.Add((CommandSetup)item.Clone());
-			context = x.context;
+			items = new List<T>();
+			foreach (T item in x.items) items.Add((T)item.Clone());
 		}
 
 		public int Count
@@ -112,9 +107,61 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			get { return items.Count; }
 		}
 
-		public CommandSetup this[int index]
+		public T this[int index]
 		{
 			get { return items[index]; }
+		}
+
+		public void Clear()
+		{
+			items.Clear();
+		}
+
+		public T[] ToArray()
+		{
+			return items.ToArray();
+		}
+
+		public IEnumerator<T> GetEnumerator()
+		{
+			return items.GetEnumerator();
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return items.GetEnumerator();
+		}
+
+		public abstract object Clone();
+
+		// Appends the setup and returns it.
+		protected T Append(T setup)
+		{
+			items.Add(setup);
+			return setup;
+		}
+	}
+
+	// The commands of a procedure, in order.
+	public class CommandSetupSequence : VersatileSetupSequence<CommandSetup>
+	{
+		private ISetupContext context;
+
+		public CommandSetupSequence()
+		{
+			context = new NullSetupContext();
+		}
+
+		public CommandSetupSequence(CommandSetup[] setups)
+			: base(setups)
+		{
+			context = new NullSetupContext();
+		}
+
+		protected CommandSetupSequence(CommandSetupSequence x)
+			: base(x)
+		{
+			context = x.context;
 		}
 
 		// The context the sequence creates its commands for: its procedure's function's.
@@ -127,32 +174,10 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		// Appends a new command and returns it.
 		public CommandSetup Add()
 		{
-			CommandSetup setup = CreateSetup();
-			items.Add(setup);
-			return setup;
+			return Append(CreateSetup());
 		}
 
-		public void Clear()
-		{
-			items.Clear();
-		}
-
-		public CommandSetup[] ToArray()
-		{
-			return items.ToArray();
-		}
-
-		public IEnumerator<CommandSetup> GetEnumerator()
-		{
-			return items.GetEnumerator();
-		}
-
-		IEnumerator IEnumerable.GetEnumerator()
-		{
-			return items.GetEnumerator();
-		}
-
-		public virtual object Clone()
+		public override object Clone()
 		{
 			return new CommandSetupSequence(this);
 		}
@@ -174,8 +199,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public VersatileProcedureSetup(ISetupContext context, CommandSetupSequence sequence)
 			: base(context)
 		{
-			if (sequence == null) throw new ArgumentNullException("sequence");
-			this.sequence = sequence;
+			this.sequence = Required.NotNull(sequence, "sequence");
 			biasRetention = Switch.Off;
 			primarySetup = Switch.Off;
 		}
@@ -210,21 +234,13 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public virtual IDescriptor BiasRetention
 		{
 			get { return biasRetention; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				biasRetention = value;
-			}
+			set { biasRetention = Required.NotNull(value, "value"); }
 		}
 
 		public Switch PrimarySetup
 		{
 			get { return primarySetup; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				primarySetup = value;
-			}
+			set { primarySetup = Required.NotNull(value, "value"); }
 		}
 
 		public override object Clone()
@@ -303,8 +319,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public VersatileObservableSetup(ISetupContext context, ResourceDescriptor unit)
 			: base(context)
 		{
-			if (unit == null) throw new ArgumentNullException("unit");
-			this.unit = unit;
+			this.unit = Required.NotNull(unit, "unit");
 			type = unit is CmuDescriptor ? VersatileObservableType.Cp : VersatileObservableType.I;
 			name = string.Empty;
 		}
@@ -320,21 +335,13 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public new ResourceDescriptor Unit
 		{
 			get { return unit; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				unit = value;
-			}
+			set { unit = Required.NotNull(value, "value"); }
 		}
 
 		public VersatileObservableType Type
 		{
 			get { return type; }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				type = value;
-			}
+			set { type = Required.NotNull(value, "value"); }
 		}
 
 		// The name of the datum read.
@@ -343,76 +350,32 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 			get { return name; }
 			set { name = value ?? string.Empty; }
 		}
-
-		public override object Clone()
-		{
-			return new VersatileObservableSetup(this);
-		}
 	}
 
 	// The observables of a monitor, in order.
-	public class VersatileObservableSetupSequnece : ICloneable, IEnumerable<VersatileObservableSetup>
+	public class VersatileObservableSetupSequnece : VersatileSetupSequence<VersatileObservableSetup>
 	{
-		private readonly List<VersatileObservableSetup> items;
-
 		public VersatileObservableSetupSequnece()
 		{
-			items = new List<VersatileObservableSetup>();
 		}
 
 		public VersatileObservableSetupSequnece(VersatileObservableSetup[] setups)
-			: this()
+			: base(setups)
 		{
-			if (setups == null) throw new ArgumentNullException("setups");
-			items.AddRange(setups);
 		}
 
 		protected VersatileObservableSetupSequnece(VersatileObservableSetupSequnece x)
+			: base(x)
 		{
-			if (x == null) throw new ArgumentNullException("x");
-			items = new List<VersatileObservableSetup>();
-			foreach (VersatileObservableSetup item in x.items) items.Add((VersatileObservableSetup)item.Clone());
-		}
-
-		public int Count
-		{
-			get { return items.Count; }
-		}
-
-		public VersatileObservableSetup this[int index]
-		{
-			get { return items[index]; }
 		}
 
 		// Appends a new observable (of a virtual SMU until its unit is set) and returns it.
 		public VersatileObservableSetup Add()
 		{
-			VersatileObservableSetup setup = CreateSetup(SmuDescriptor.CreateVirtual());
-			items.Add(setup);
-			return setup;
+			return Append(CreateSetup(SmuDescriptor.CreateVirtual()));
 		}
 
-		public void Clear()
-		{
-			items.Clear();
-		}
-
-		public VersatileObservableSetup[] ToArray()
-		{
-			return items.ToArray();
-		}
-
-		public IEnumerator<VersatileObservableSetup> GetEnumerator()
-		{
-			return items.GetEnumerator();
-		}
-
-		IEnumerator IEnumerable.GetEnumerator()
-		{
-			return items.GetEnumerator();
-		}
-
-		public virtual object Clone()
+		public override object Clone()
 		{
 			return new VersatileObservableSetupSequnece(this);
 		}
@@ -438,8 +401,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public VersatileMonitorSetup(ISetupContext context, VersatileObservableSetupSequnece sequence)
 			: base(context)
 		{
-			if (sequence == null) throw new ArgumentNullException("sequence");
-			this.sequence = sequence;
+			this.sequence = Required.NotNull(sequence, "sequence");
 			indexName = string.Empty;
 			timeStampName = string.Empty;
 		}
@@ -461,11 +423,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 		public virtual VersatileObservableSetup[] SetupSequenceIO
 		{
 			get { return sequence.ToArray(); }
-			set
-			{
-				if (value == null) throw new ArgumentNullException("value");
-				sequence = CreateSequence(value);
-			}
+			set { sequence = CreateSequence(Required.NotNull(value, "value")); }
 		}
 
 		public string IndexName
@@ -482,8 +440,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives
 
 		public void SetCandidatesQuery(CandidatesQuery query)
 		{
-			if (query == null) throw new ArgumentNullException("query");
-			queryCandidates = query;
+			queryCandidates = Required.NotNull(query, "query");
 		}
 
 		// The port whose units are observed when no candidates query is set.
