@@ -45,6 +45,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
         /// <param name="x"></param>
         protected MatrixInputStatus(MatrixInputStatus x)
         {
+            this.context = x.context;
             this.portNumber = x.portNumber;
             this.states = (bool[])x.states.Clone();
             queryLabel = new QueryLabel(Fallback);
