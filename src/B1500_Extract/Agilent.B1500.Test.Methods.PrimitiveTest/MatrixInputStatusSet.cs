@@ -189,7 +189,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
                 new OpenAllSetup(this.context).Dispatch();
                 close.Dispatch();
             }
-            catch (ArgumentException) { }
+            catch (ArgumentException) { throw; }
             catch (NlsException) { throw; }
             finally
             {
