@@ -23,15 +23,15 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
         public MultiChannelSpguAlwgScript( )
             : this(new NullSetupContext( ))
         {
-            waveform       = new AlwgData( );
-
-            waveformScript = null;
-            generator      = new AlwgBinaryGenerator(waveform);
         }
 
         public MultiChannelSpguAlwgScript(ISetupContext context)
             : base(context)
         {
+            waveform       = new AlwgData( );
+
+            waveformScript = null;
+            generator      = new AlwgBinaryGenerator(waveform);
         }
 
         protected MultiChannelSpguAlwgScript(MultiChannelSpguAlwgScript x)
