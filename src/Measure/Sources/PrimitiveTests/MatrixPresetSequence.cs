@@ -27,6 +27,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
         private AutoResetEvent changed;
         private Mutex mutex;
         private ArrayList bindings;
+        private static readonly object transfer = new object();
 
         public MatrixPresetSequence():base()
         {
@@ -307,6 +308,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 
 		public void Move(int[] indices, PS.IMatrixPresetSequence destination)
         {
+            lock(transfer)
+            {
             mutex.WaitOne();
             try
             {
@@ -350,10 +353,13 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
             {
                 mutex.ReleaseMutex();
             }
+            }
         }
 
 		public void Move(int from, PS.IMatrixPresetSequence destination, int to)
         {
+            lock(transfer)
+            {
             mutex.WaitOne();
             try
             {
@@ -394,10 +400,13 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
             {
                 mutex.ReleaseMutex();
             }
+            }
         }
 
 		public void Copy(int[] indices, PS.IMatrixPresetSequence destination)
 		{
+            lock(transfer)
+            {
             mutex.WaitOne();
             try
             {
@@ -433,10 +442,13 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
             {
                 mutex.ReleaseMutex();
             }
+            }
         }
 
 		public void Copy(int from, PS.IMatrixPresetSequence destination, int to)
 		{
+            lock(transfer)
+            {
             mutex.WaitOne();
             try
             {
@@ -473,6 +485,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
             finally
             {
                 mutex.ReleaseMutex();
+            }
             }
         }
         #endregion
