@@ -28,7 +28,7 @@ namespace Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterf
 	public class CmuSweepLocusOutOfOptionsException : SetupOptionException
 	{
 		public CmuSweepLocusOutOfOptionsException(string value, IDescriptorSet options)
-			: base("C-V sweep locus", value, options)
+			: base("Sweep locus", value, options)
 		{
 		}
 	}

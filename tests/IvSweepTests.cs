@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Agilent.B1500.Analysis.Methods;
+using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterface;
 using Agilent.B1500.Test.Methods.PrimitiveTest.Example;
 using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
 using Agilent.B1500.Transport.ServiceInterface;
@@ -79,6 +80,20 @@ Measurement.Secondary.Compliance[0] = 0.1
 				() => SetupFiles.Run(Sweep.Replace("Channel.VName[1] = \"V2\"", "Channel.VName[1] = \"V1\""), out printed));
 
 			Assert.IsType<DuplicateChannelDataNameException>(Innermost(x));
+		}
+
+		[Fact]
+		public void ALocusNamingNoSweepModeIsRefused()
+		{
+			foreach (string mode in new[] { "V", "I" })
+			{
+				string printed;
+				string bogus = Sweep.Replace("Channel.Mode[0] = \"V\"", "Channel.Mode[0] = \"" + mode + "\"")
+					+ "Measurement.Primary.Locus[0] = \"BOGUS\"\n";
+				Exception x = Record.Exception(() => SetupFiles.Run(bogus, out printed));
+
+				Assert.IsType<CmuSweepLocusOutOfOptionsException>(Innermost(x));
+			}
 		}
 
 		[Fact]

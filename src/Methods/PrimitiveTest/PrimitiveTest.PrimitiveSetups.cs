@@ -729,7 +729,14 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 
             try 
             { 
-                base.Locus = Agilent.B1500.Instrumentation.Models.AgB1500A.Intrinsics.SweepMode.FindInLoci(context.EvaluateAsString(locusScript));
+                var buf = context.EvaluateAsString(locusScript);
+                var l = Agilent.B1500.Instrumentation.Models.AgB1500A.Intrinsics.SweepMode.FindInLoci(buf);
+                if (l == null)
+                {
+                    throw new Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterface.CmuSweepLocusOutOfOptionsException(buf, Agilent.B1500.Instrumentation.Models.AgB1500A.Intrinsics.SweepMode.Loci);
+                }
+
+                base.Locus = l;
             }
             catch (NonStringScriptException)
             {
