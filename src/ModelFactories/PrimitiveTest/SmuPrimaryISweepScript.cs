@@ -234,8 +234,12 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 		private void EvaluateLocusScript(IScriptContext context)
 		{
 			if (locusScript == null) return;
-			try { base.Locus = Intrinsics.SweepMode.FindInLoci(context.EvaluateAsString(locusScript)); }
+			string parsed = string.Empty;
+			try { parsed = context.EvaluateAsString(locusScript); }
 			catch (NonStringScriptException) { throw; }
+			IDescriptor newLocus = Intrinsics.SweepMode.FindInLoci(parsed);
+			if (newLocus == null) throw new Primitives.ServiceInterface.CmuSweepLocusOutOfOptionsException(parsed, Intrinsics.SweepMode.Loci);
+			base.Locus = newLocus;
 		}
 		private void EvaluateScaleScript(IScriptContext context)
 		{
