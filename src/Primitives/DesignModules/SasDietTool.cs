@@ -245,7 +245,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
                 {
                     double value = base.Offset.Value;
                     offset.GetValue(ref value);
-                    base.Offset = new FullScaleQualifiedDouble(value);
+                    this.Offset = new FullScaleQualifiedDouble(value);
                 }
             }
 
@@ -262,7 +262,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
                 {
                     double value = base.Ratio.Value;
                     ratio.GetValue(ref value);
-                    base.Ratio = new FullScaleQualifiedDouble(value);
+                    this.Ratio = new FullScaleQualifiedDouble(value);
                 }
             }
 
@@ -279,7 +279,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
                 {
                     double value = base.Compliance.Value;
                     compliance.GetValue(ref value);
-                    base.Compliance = new FullScaleQualifiedDouble(value);
+                    this.Compliance = new FullScaleQualifiedDouble(value);
                 }
             }
 
@@ -298,13 +298,13 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
                     powerCompliance.GetValue(ref value);
                     try
                     {
-                        base.PowerCompliance = new FullScaleQualifiedDouble(value);
+                        this.PowerCompliance = new FullScaleQualifiedDouble(value);
                     }
                     catch (SmuPwrCmpOutOfRangeException ex)
                     {
                         if (Math.Abs(value) <= 4.0)
                         {
-                            base.PowerCompliance = new FullScaleQualifiedDouble(2.0);
+                            this.PowerCompliance = new FullScaleQualifiedDouble(2.0);
                         }
                         else
                         {
