@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Agilent.B1500.Analysis.Methods;
 using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Models.AgB1500A.Primitives.ServiceInterface;
 using Agilent.B1500.Scripting;
 using Agilent.B1500.Test.Methods.PrimitiveTest.Example;
 using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
@@ -73,6 +74,15 @@ Measurement.Bias.Source[2] = 0.0
 				() => SetupFiles.Run(Sweep.Replace(setting, replacement), out printed));
 
 			Assert.IsType(refusal, Innermost(x));
+		}
+
+		[Fact]
+		public void ALocusNamingNoSweepModeIsRefused()
+		{
+			string printed;
+			Exception x = Record.Exception(() => SetupFiles.Run(Sweep + "Measurement.Primary.Locus[0] = \"BOGUS\"\n", out printed));
+
+			Assert.IsType<CmuSweepLocusOutOfOptionsException>(Innermost(x));
 		}
 
 		[Fact]

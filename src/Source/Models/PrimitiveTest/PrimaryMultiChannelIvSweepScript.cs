@@ -372,7 +372,14 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 
             try
             {
-                base.Locus = Instrumentation.Models.AgB1500A.Intrinsics.SweepMode.FindInLoci(context.EvaluateAsString(locusScript));
+                var value = context.EvaluateAsString(locusScript);
+                var locus = Instrumentation.Models.AgB1500A.Intrinsics.SweepMode.FindInLoci(value);
+                if (locus == null)
+                {
+                    throw new Instrumentation.Models.AgB1500A.Primitives.ServiceInterface.CmuSweepLocusOutOfOptionsException(value, Instrumentation.Models.AgB1500A.Intrinsics.SweepMode.Loci);
+                }
+
+                base.Locus = locus;
             }
             catch (NonStringScriptException)
             {
