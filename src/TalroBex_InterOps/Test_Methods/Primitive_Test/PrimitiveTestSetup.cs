@@ -389,6 +389,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 			else
 			{
 				BoundFunction.SetDataSinker(null);
+				BoundFunction.SetBulkyDataSinker(null);
 			}
 		}
 
@@ -881,7 +882,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 				ret = 0;
 				if (buffer == null || buffer.Length == 0)
 				{
-					SealStream();
+					ret = WriteBuffering((IQualifiedDouble[])null);
 				}
 				else
 				{
@@ -897,7 +898,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 					}
 					if (flushing)
 					{
-						SealStream();
+						int r = WriteBuffering((IQualifiedDouble[])null);
+						ret = (r < 0 || ret < 0) ? -1 : ret + r;
 					}
 				}
 			}
