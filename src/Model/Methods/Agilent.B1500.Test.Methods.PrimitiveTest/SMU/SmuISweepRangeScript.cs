@@ -226,7 +226,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest {
                 } else {
                     double value = base.Start.Value;
                     p.GetValue(ref value);
-                    base.Start = new FullScaleQualifiedDouble(value);
+                    Start = new FullScaleQualifiedDouble(value);
                 }
             }
             p = package.Parameters["Measurement.Primary.Stop", index];
@@ -238,7 +238,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest {
                 } else {
                     double value = base.Stop.Value;
                     p.GetValue(ref value);
-                    base.Stop = new FullScaleQualifiedDouble(value);
+                    Stop = new FullScaleQualifiedDouble(value);
                 }
             }
             p = package.Parameters["Measurement.Primary.Compliance", index];
@@ -250,7 +250,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest {
                 } else {
                     double value = base.Compliance.Value;
                     p.GetValue(ref value);
-                    base.Compliance = new FullScaleQualifiedDouble(value);
+                    Compliance = new FullScaleQualifiedDouble(value);
                 }
             }
             p = package.Parameters["Measurement.Primary.PowerCompliance", index];
@@ -262,7 +262,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest {
                 } else {
                     double value = base.PowerCompliance.Value;
                     p.GetValue(ref value);
-                    base.PowerCompliance = new FullScaleQualifiedDouble(value);
+                    PowerCompliance = new FullScaleQualifiedDouble(value);
                 }
             }
         }
