@@ -253,7 +253,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
                 {
                     double value = base.Compliance.Value;
                     compliance.GetValue(ref value);
-                    base.Compliance = new FullScaleQualifiedDouble(value);
+                    this.Compliance = new FullScaleQualifiedDouble(value);
                 }
             }
 
@@ -270,7 +270,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
                 {
                     double value = base.PowerCompliance.Value;
                     powerCompliance.GetValue(ref value);
-                    base.PowerCompliance = new FullScaleQualifiedDouble(value);
+                    this.PowerCompliance = new FullScaleQualifiedDouble(value);
                 }
             }
         }
