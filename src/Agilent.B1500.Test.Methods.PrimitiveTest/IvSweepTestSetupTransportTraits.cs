@@ -115,7 +115,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 		}
 
 
-		public class Bug5723 {
+		public class PowerComplianceRange {
 
 			public const double WrongMaxPower	= 4.0;
 			public const double RightMaxPower	= 2.0;

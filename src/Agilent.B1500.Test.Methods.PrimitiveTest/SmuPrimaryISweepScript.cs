@@ -223,8 +223,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 					try { PowerCompliance = new FullScaleQualifiedDouble(val); }
 					catch (SmuPwrCmpOutOfRangeException exc)
 					{
-						if (Math.Abs(val) > 4) throw exc;
-						else PowerCompliance = new FullScaleQualifiedDouble(2.0);
+						if (Math.Abs(val) > IvSweepTestSetupTransportTraits.PowerComplianceRange.WrongMaxPower) throw exc;
+						else PowerCompliance = new FullScaleQualifiedDouble(IvSweepTestSetupTransportTraits.PowerComplianceRange.RightMaxPower);
 					}
 				}
             }

@@ -700,9 +700,9 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
                     }
                     catch (SmuPwrCmpOutOfRangeException oor)
                     {
-                        if(Math.Abs(val) <= 4d)
+                        if(Math.Abs(val) <= IvSweepTestSetupTransportTraits.PowerComplianceRange.WrongMaxPower)
                         {
-                            this.PowerCompliance = new FullScaleQualifiedDouble(2d);
+                            this.PowerCompliance = new FullScaleQualifiedDouble(IvSweepTestSetupTransportTraits.PowerComplianceRange.RightMaxPower);
                         }
                         else
                         {

@@ -376,9 +376,9 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
                // is selected as the primary SMU channel and the SMU version used for the PC-IV analysis.
                // So, auto unpacking mechanism checks the value range again and if the packed value is
                // between 2 and 4 does not raise an exception.
-               if (Math.Abs(normalValue) <= 4)
+               if (Math.Abs(normalValue) <= IvSweepTestSetupTransportTraits.PowerComplianceRange.WrongMaxPower)
                {
-                  ((InstrLib.AgB1500A.Primitives.SmuSecondarySweepSetup)this).PowerCompliance = new DataLib.FullScaleQualifiedDouble(2);
+                  ((InstrLib.AgB1500A.Primitives.SmuSecondarySweepSetup)this).PowerCompliance = new DataLib.FullScaleQualifiedDouble(IvSweepTestSetupTransportTraits.PowerComplianceRange.RightMaxPower);
                }
                else
                {

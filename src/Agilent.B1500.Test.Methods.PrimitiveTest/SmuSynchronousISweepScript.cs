@@ -333,9 +333,9 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
           }
           catch (SmuPwrCmpOutOfRangeException e)
           {
-            if (Math.Abs(val) <= 4.0)
+            if (Math.Abs(val) <= IvSweepTestSetupTransportTraits.PowerComplianceRange.WrongMaxPower)
               this.PowerCompliance =
-                new FullScaleQualifiedDouble(2.0);
+                new FullScaleQualifiedDouble(IvSweepTestSetupTransportTraits.PowerComplianceRange.RightMaxPower);
             else
               throw e;
           }

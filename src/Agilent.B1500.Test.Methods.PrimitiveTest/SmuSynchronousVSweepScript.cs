@@ -302,9 +302,9 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
                     }
                     catch (SmuPwrCmpOutOfRangeException ex)
                     {
-                        if (Math.Abs(value) <= 4.0)
+                        if (Math.Abs(value) <= IvSweepTestSetupTransportTraits.PowerComplianceRange.WrongMaxPower)
                         {
-                            this.PowerCompliance = new FullScaleQualifiedDouble(2.0);
+                            this.PowerCompliance = new FullScaleQualifiedDouble(IvSweepTestSetupTransportTraits.PowerComplianceRange.RightMaxPower);
                         }
                         else
                         {
