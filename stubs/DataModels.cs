@@ -672,7 +672,7 @@ namespace Agilent.B1500.DataModels
 
 namespace Agilent.B1500.DataModels.Exceptions
 {
-	// Imported by plug-in files not yet in the build; nothing taken from it so far.
+	// Imported by plug-in files that take nothing from it.
 	internal static class NamespaceDoc
 	{
 	}

@@ -1,5 +1,5 @@
-// Stand-in for the host namespaces that the plug-in's files import but take nothing from (yet): one
-// placeholder each, so that the imports resolve. A namespace leaves this list when it gets real stand-ins.
+// Stand-in for the host namespaces that the plug-in's files import but take nothing from: one
+// placeholder each, so that the imports resolve.
 namespace Agilent.B1500.Analysis.Methods.ApplicationTest { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.Analysis.Methods.Library { internal static class NamespaceDoc { } }
 namespace Agilent.B1500.Analysis.Methods.Library.ServiceInterface { internal static class NamespaceDoc { } }
