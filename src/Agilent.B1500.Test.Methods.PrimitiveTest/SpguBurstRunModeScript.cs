@@ -54,7 +54,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 			EvaluateCountScript(context);
 		}
 		public void Pack(IParameterPack package) {
-			Throw.ForNull((object)package);
+			Throw.ForNull(package);
 			if (CountScript != null) {
 				package.AddParameter("Measurement.Spgu.RunControl.Count", 0, CountScript);
 			}
@@ -63,7 +63,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 			}
 		}
 		public void Unpack(IParameterPack package) {
-			Throw.ForNull((object)package);
+			Throw.ForNull(package);
 			Parameter
 				parameter = package.Parameters["Measurement.Spgu.RunControl.Count"];
 			if (parameter != null) {

@@ -29,11 +29,11 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 			;
 		}
 		public void Pack(IParameterPack package) {
-			Throw.ForNull((object)package);
+			Throw.ForNull(package);
 			;
 		}
 		public void Unpack(IParameterPack package) {
-			Throw.ForNull((object)package);
+			Throw.ForNull(package);
 			;
 		}
 	}

@@ -204,14 +204,13 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 		}
 		public void Pack(IParameterPack package, int index) {
 			Throw.ForNull(package);
-			;
 			package.AddParameter("Channel.Unit", index,
 			                     port.SpguDscrScript == null?
-			                     ((object)port.SpguDscr).ToString()
+			                     port.SpguDscr.ToString()
 			                     : port.SpguDscrScript);
 			package.AddParameter("Channel.VName", index, vName);
 			package.AddParameter("Channel.Mode", index,
-			                     ((object)mode).ToString());
+			                     mode.ToString());
 		}
 		void  IPackableItem.Unpack(IParameterPack package, int index) {
 			Unpack(package, index);
