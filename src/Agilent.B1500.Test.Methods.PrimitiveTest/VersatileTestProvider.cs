@@ -20,14 +20,14 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 
 		#region  Public Methods
 
-		#region  Public Methods -      xlism.Model.ICloneable
+		#region  Public Methods -      System.ICloneable
 
 		public override object Clone()
 		{
 			return this;
 		}
 
-		#endregion  Public Methods -      xlism.Model.ICloneable
+		#endregion  Public Methods -      System.ICloneable
 
 		#region  Public Methods -      IPrimitiveTestProvider
 
