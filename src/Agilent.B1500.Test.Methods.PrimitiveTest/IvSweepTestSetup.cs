@@ -293,12 +293,12 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 
 				channelDefinition.Define(fcn).Unpack(testPack);
 
-				using(IvSweepChannelUnitBypass q = new IvSweepChannelUnitBypass(channelDefinition))
+				using(IvSweepChannelUnitBypass bypass = new IvSweepChannelUnitBypass(channelDefinition))
 				{
 					TranslationSet t = new TranslationSet();
 
-					t.Add("Measurement.Port.Unit", q.Translation);
-					t.Add("Measurement.Monitor.Unit", q.Translation);
+					t.Add("Measurement.Port.Unit", bypass.Translation);
+					t.Add("Measurement.Monitor.Unit", bypass.Translation);
 
 					fcn.Unpack(testPack, t);
 				}

@@ -193,11 +193,11 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 
                 IvtSamplingScriptFunction fn = this.function.Bound;
                 this.channelDefinition.Define (fn).Unpack (pack); 
-                using (IvtSamplingChannelUnitBypass calculation = new IvtSamplingChannelUnitBypass (this.channelDefinition))
+                using (IvtSamplingChannelUnitBypass bypass = new IvtSamplingChannelUnitBypass (this.channelDefinition))
                 {
                     TranslationSet ts = new TranslationSet (); 
-                    ts.Add ("Measurement.Port.Unit", calculation.Translation);
-                    ts.Add ("Measurement.Monitor.Unit", calculation.Translation);
+                    ts.Add ("Measurement.Port.Unit", bypass.Translation);
+                    ts.Add ("Measurement.Monitor.Unit", bypass.Translation);
                     fn.Unpack (pack, ts);
                 }
                 this.channelDefinition.SyncPortScripts (); 
