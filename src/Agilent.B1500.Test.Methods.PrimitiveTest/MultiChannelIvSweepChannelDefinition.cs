@@ -417,10 +417,10 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 						assignments.Add(assignment);
 					}
 				}
-				SpguPortScript as_cau = port[i] as SpguPortScript;
-				if (as_cau != null) {
+				SpguPortScript as_spgu = port[i] as SpguPortScript;
+				if (as_spgu != null) {
 					MultiChannelIvSweepSpguChannelAssignment assignment =
-						new MultiChannelIvSweepSpguChannelAssignment(as_cau);
+						new MultiChannelIvSweepSpguChannelAssignment(as_spgu);
 					assignment.SetSpguQuery(
 						new MultiChannelIvSweepSpguChannelAssignment.SpguQuery(
 						GetConcreteSpgus));
