@@ -19,7 +19,7 @@ using AMS = Agilent.B1500.Analysis.Methods.AutoAnalysisSetup;
 	FunctionModule(typeof(CodeModule), typeof(DataModule), typeof(Library.ServiceInterface.PrivateProfile), ModificationControl=false)
 	]
 	public class MatrixTestSetup : PrimitiveTestSetupAdapter, UTS.IMatrixTestSetup {
-		private const int DefaultOpenSessionTimeout = (int)5 * 1000;
+		private const int DefaultOpenSessionTimeout = 5 * 1000;
 
 		Instrumentation.Models.AgB220xA.Primitives.IMatrixSetupContext context;
 		MatrixInstructionSequence sequence;
