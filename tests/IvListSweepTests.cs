@@ -112,6 +112,16 @@ Channel.Mode[0] = ""VPULSE""
 		}
 
 		[Fact]
+		public void ExchangingTheUnitsOfTwoAlwgChannelsKeepsBothPatterns()
+		{
+			IvListSweepTestSetup setup = (IvListSweepTestSetup)Program.Import(new StandardPrimitiveTestCatalog(), SetupFiles.Write(List + SetupFiles.TwoAlwgSpgus(2)));
+			IIvListSweepChannelDefinition channels = ((IIvListSweepTestSetup)setup).ChannelDefinition;
+
+			SetupFiles.AssertExchangeKeepsPatterns(setup, () => setup.Function.Spgu.Alwg.Waveform.PatternSequenceList,
+				(firstUnit, secondUnit) => { channels[2].Unit = firstUnit; channels[3].Unit = secondUnit; });
+		}
+
+		[Fact]
 		public void ExportThenImportGivesBackTheList()
 		{
 			StandardPrimitiveTestCatalog catalog = new StandardPrimitiveTestCatalog();

@@ -97,6 +97,16 @@ Measurement.Secondary.Compliance[0] = 0.1
 		}
 
 		[Fact]
+		public void ExchangingTheUnitsOfTwoAlwgChannelsKeepsBothPatterns()
+		{
+			IvSweepTestSetup setup = (IvSweepTestSetup)Program.Import(new StandardPrimitiveTestCatalog(), SetupFiles.Write(Sweep + SetupFiles.TwoAlwgSpgus(2)));
+			IIvSweepChannelDefinition channels = ((IIvSweepTestSetup)setup).ChannelDefinition;
+
+			SetupFiles.AssertExchangeKeepsPatterns(setup, () => setup.Function.Spgu.Alwg.Waveform.PatternSequenceList,
+				(firstUnit, secondUnit) => { channels[2].Unit = firstUnit; channels[3].Unit = secondUnit; });
+		}
+
+		[Fact]
 		public void ExportThenImportGivesTheSameSetup()
 		{
 			StandardPrimitiveTestCatalog catalog = new StandardPrimitiveTestCatalog();

@@ -90,6 +90,16 @@ Measurement.Sampling.StopCondition.EventCount[0] = 1
 		}
 
 		[Fact]
+		public void ExchangingTheUnitsOfTwoAlwgChannelsKeepsBothPatterns()
+		{
+			IvtSamplingTestSetup setup = (IvtSamplingTestSetup)Program.Import(new StandardPrimitiveTestCatalog(), SetupFiles.Write(Sampling + SetupFiles.TwoAlwgSpgus(1)));
+			IIvtSamplingChannelDefinition channels = ((IIvtSamplingTestSetup)setup).ChannelDefinition;
+
+			SetupFiles.AssertExchangeKeepsPatterns(setup, () => setup.Function.Spgu.Alwg.Waveform.PatternSequenceList,
+				(firstUnit, secondUnit) => { channels[1].Unit = firstUnit; channels[2].Unit = secondUnit; });
+		}
+
+		[Fact]
 		public void ExportThenImportGivesTheSameSetup()
 		{
 			StandardPrimitiveTestCatalog catalog = new StandardPrimitiveTestCatalog();

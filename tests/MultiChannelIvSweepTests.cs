@@ -130,6 +130,16 @@ Measurement.Secondary.Count[0] = 3
 		}
 
 		[Fact]
+		public void ExchangingTheUnitsOfTwoAlwgChannelsKeepsBothPatterns()
+		{
+			MultiChannelIvSweepTestSetup setup = (MultiChannelIvSweepTestSetup)Program.Import(new StandardPrimitiveTestCatalog(), SetupFiles.Write(Sweep + SetupFiles.TwoAlwgSpgus(3)));
+			IMultiChannelIvSweepChannelDefinition channels = ((IMultiChannelIvSweepTestSetup)setup).ChannelDefinition;
+
+			SetupFiles.AssertExchangeKeepsPatterns(setup, () => setup.Function.Spgu.Alwg.Waveform.PatternSequenceList,
+				(firstUnit, secondUnit) => { channels[3].Unit = firstUnit; channels[4].Unit = secondUnit; });
+		}
+
+		[Fact]
 		public void ExportThenImportGivesTheSameSetup()
 		{
 			StandardPrimitiveTestCatalog catalog = new StandardPrimitiveTestCatalog();

@@ -90,6 +90,16 @@ Measurement.Spgu.Pulse.PulseUnit.PrimaryPulseSource.Peak[1] = 3.0
 		}
 
 		[Fact]
+		public void ExchangingTheUnitsOfTwoAlwgChannelsKeepsBothPatterns()
+		{
+			SpguControlTestSetup setup = (SpguControlTestSetup)Program.Import(new StandardPrimitiveTestCatalog(), SetupFiles.Write("Package = \"SPGU Control\"\n" + SetupFiles.TwoAlwgSpgus(0)));
+			ISpguControlChannelDefinition channels = ((ISpguControlTestSetup)setup).ChannelDefinition;
+
+			SetupFiles.AssertExchangeKeepsPatterns(setup, () => setup.Function.Spgu.Alwg.Waveform.PatternSequenceList,
+				(firstUnit, secondUnit) => { channels[0].Unit = firstUnit; channels[1].Unit = secondUnit; });
+		}
+
+		[Fact]
 		public void ExportThenImportGivesTheSameSetup()
 		{
 			StandardPrimitiveTestCatalog catalog = new StandardPrimitiveTestCatalog();

@@ -787,14 +787,14 @@ public class IvListSweepChannelDefinition
 			}
 			IAlwgPatternSequenceList patternSequences = 
 				function.Spgu.Alwg.Waveform.PatternSequenceList;
-			for(int i = 0; i < patternSequences.Count; i++) {
+			for(int i = patternSequences.Count - 1; i >= 0; i--) {
 				IResourceDescriptor chan =
 					patternSequences[i].Channel;
 				if(updates.ContainsKey(chan)) {
 					SpguDescriptor spgu =
 						updates[chan] as SpguDescriptor;
 					int index = patternSequences.IndexOf(spgu);
-					if (index >= 0) {
+					if (index >= 0 && !updates.ContainsKey(spgu)) {
 						// if current channel name is already
 						// assigned to other spgu.
 						patternSequences.RemoveAt(index);

@@ -853,12 +853,12 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest {
 			}
 
 			IAlwgPatternSequenceList sequence3 = function.Spgu.Alwg.Waveform.PatternSequenceList;
-			for (int index = 0; index < sequence3.Count; index++) {
+			for (int index = sequence3.Count - 1; index >= 0; index--) {
 				IResourceDescriptor pre = sequence3[index].Channel;
 				if (updates.ContainsKey(pre)) {
 					SpguDescriptor post = updates[pre] as SpguDescriptor;
 					int sharedIndex = sequence3.IndexOf(post);
-					if (sharedIndex >= 0) {
+					if (sharedIndex >= 0 && !updates.ContainsKey(post)) {
 						sequence3.RemoveAt(sharedIndex);
 					}
 					sequence3.Rename(pre, post);

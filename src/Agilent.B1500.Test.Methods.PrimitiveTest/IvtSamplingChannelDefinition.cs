@@ -438,12 +438,12 @@ public class IvtSamplingChannelDefinition : Setup, IIvtSamplingChannelDefinition
                                          }
                                      // Rename the channels of the waveform pattern sequences.
                                      IAlwgPatternSequenceList ppl          = function.Spgu.Alwg.Waveform.PatternSequenceList;
-                                     for (int i=0; i<ppl.Count; ++i) {
+                                     for (int i=ppl.Count-1; 0<=i; --i) {
                                         IResourceDescriptor res            = ppl[i].Channel;
                                         if (updates.ContainsKey(res)) {
                                            SpguDescriptor dscr             = updates[res] as SpguDescriptor;  // <ilasm style=datum id=6203 />
                                            int k                           = ppl.IndexOf(dscr);
-                                           if (0<=k) ppl.RemoveAt(k);
+                                           if (0<=k && !updates.ContainsKey(dscr)) ppl.RemoveAt(k);
                                            ppl.Rename(res, dscr);
                                            }
                                         }

@@ -788,12 +788,12 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 				}
 			}
 			Agilent.B1500.Test.Methods.ServiceInterface.IAlwgPatternSequenceList pattern_seq_list = function.Spgu.Alwg.Waveform.PatternSequenceList;
-			for(int i = 0 ; i < pattern_seq_list.Count; ++i) {
+			for(int i = pattern_seq_list.Count - 1 ; i >= 0; --i) {
 				IResourceDescriptor rd = pattern_seq_list[i].Channel;
 				if (updates.ContainsKey(rd)) {
 					SpguDescriptor new_rd = updates[rd] as SpguDescriptor;
 					int index = pattern_seq_list.IndexOf(new_rd);
-					if (index >= 0) {
+					if (index >= 0 && !updates.ContainsKey(new_rd)) {
 						pattern_seq_list.RemoveAt(index);
 					}
 					pattern_seq_list.Rename(rd, new_rd);

@@ -465,14 +465,14 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 
             // Spgu Alwg
             IAlwgPatternSequenceList alwgs = this.function.Spgu.Alwg.Waveform.PatternSequenceList;
-            for (int i = 0; i < alwgs.Count; i++)
+            for (int i = alwgs.Count - 1; i >= 0; i--)
             {
                 IResourceDescriptor dscr = alwgs[i].Channel;
                 if (updates.ContainsKey(dscr))
                 {
                     SpguDescriptor value = updates[dscr] as SpguDescriptor;
                     int index = alwgs.IndexOf(value);
-                    if (index >= 0)
+                    if (index >= 0 && !updates.ContainsKey(value))
                     {
                         alwgs.RemoveAt(index);
                     }
